@@ -1,0 +1,24 @@
+using UnityEngine;
+
+namespace Passengers.AdditionalItems.ReefBlower {
+  [CreateAssetMenu(menuName = "Scriptable Objects/Factories/Additional Items/Additional ReefBlower Factory",
+      order = 0)]
+  public class AdditionalReefBlowerFactory : PassengerAdditionalItemsFactory {
+    /// <summary>
+    /// Spawns the blower at spawnLocation, parents it there with the asset's local offset and
+    /// rotation, and binds it to the holder.
+    /// </summary>
+    public override PassengerAdditionalItem CreateItem(Transform spawnLocation, Passenger holder) {
+      var obj = Instantiate(additionalItemPrefab, spawnLocation.position, spawnLocation.rotation)
+         .GetComponent<AdditionalReefBlower>();
+
+      obj.transform.SetParent(spawnLocation);
+      obj.transform.localPosition = customSpawnPosition;
+      obj.transform.localRotation = Quaternion.Euler(customSpawnRotation);
+
+      obj.Holder = holder;
+
+      return obj;
+    }
+  }
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+
+namespace Passengers.AdditionalItems.Speaker {
+  [CreateAssetMenu(menuName = "Scriptable Objects/Factories/Additional Items/Additional Speaker Factory", order = 0)]
+  public class AdditionalSpeakerFactory : PassengerAdditionalItemsFactory {
+    /// <summary>
+    /// Spawns the speaker at spawnLocation, parents it there with the asset's local offset and
+    /// rotation, and binds it to the holder.
+    /// </summary>
+    public override PassengerAdditionalItem CreateItem(Transform spawnLocation, Passenger holder) {
+      var obj = Instantiate(additionalItemPrefab, spawnLocation.position, spawnLocation.rotation)
+         .GetComponent<AdditionalSpeaker>();
+
+      obj.transform.SetParent(spawnLocation);
+      obj.transform.localPosition = customSpawnPosition;
+      obj.transform.localRotation = Quaternion.Euler(customSpawnRotation);
+
+      obj.Holder = holder;
+
+      return obj;
+    }
+  }
+}

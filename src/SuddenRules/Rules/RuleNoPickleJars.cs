@@ -1,0 +1,40 @@
+using System.Linq;
+using UnityEngine;
+
+namespace SuddenRules.Rules
+{
+    [CreateAssetMenu(menuName = "Scriptable Objects/Sudden Rules/Rule No PickleJars")]
+    public class RuleNoPickleJars : SuddenRule
+    {
+        [SerializeField] private Passengers.PassengersManagerSocket passengersManagerSocket;
+        [SerializeField] private int minFine;
+        [SerializeField] private int maxFine;
+        private int _fine;
+        
+        /// <summary>
+        /// Integer Random.Range excludes maxFine, so the base fine runs from minFine to maxFine
+        /// minus one. The scaled result is truncated, for example 9 times 1.5 gives 13.
+        /// </summary>
+        public override void Apply()
+        {
+            _fine = (int)(Random.Range(minFine, maxFine)  * suddenRulesManagerSocket.Instance.FinesMultiplier);
+        }
+        
+        public override void FillSceneFields()
+        {
+            
+        }
+
+        public override int GetRuleViolatorsAmount()
+        {
+            return passengersManagerSocket.Instance.PassengersInBus.Where(p => p.AdditionalItemsFactory != null && p.AdditionalItemsFactory.AdditionalItemType == Passengers.AdditionalItem.PicklesJar).Count();
+        }
+        /// <summary>
+        /// Each passenger carrying a pickle jar counts once, for example 2 carriers at a fine of 13
+        /// cost 26. This is 0 before Apply sets the fine.
+        /// </summary>
+        public override int GetFineForRuleViolators() => GetRuleViolatorsAmount() * _fine;
+        public override bool IsPassengerRuleViolator(Passengers.Passenger passenger) => passenger.AdditionalItemsFactory != null && passenger.AdditionalItemsFactory.AdditionalItemType == Passengers.AdditionalItem.PicklesJar;
+        public override string TryGetNumber() => _fine.ToString();
+    }
+}
