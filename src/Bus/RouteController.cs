@@ -1,5 +1,5 @@
 using Balance;
-using Bus.Routes.Assessment;
+using Routes.Assessment;
 using Bus.Stops;
 using Controllers;
 using Endless;
@@ -432,7 +432,7 @@ namespace Bus
                 // routebar offset. It returns before the wrap check, so it never wraps twice.
                 if (_madeLoop && _distancePercentage >= routebar.RouteOffset)
                 {
-                    busController.Stop(playAudio: false);
+                    busController.Stop();
                     StartCoroutine(SetGameEnd());
                     return;
                 }
@@ -838,7 +838,7 @@ namespace Bus
                 SteamManager.Instance.UnlockAchievement("ACH_COMPLETE_NIGHT_NO_LIGHT");
             }
 
-            gameEndManagerSocket.Instance.EndGame(won: true);
+            gameEndManagerSocket.Instance.EndGame(isWon: true);
         }
 
         public void PauseStopCoroutine()
@@ -856,7 +856,7 @@ namespace Bus
             dinosaurAnimator.applyRootMotion = false;
             // The bus is stopped for good here. _dinosaurAnimationPlaying is never cleared in this
             // class, so the sequence runs once and then blocks Update and dinosaur moves.
-            busController.Stop(playAudio: false);
+            busController.Stop();
             _dinosaurAnimationPlaying = true;
 
             // Ground shake sound here
@@ -885,7 +885,7 @@ namespace Bus
             }
             else
             {
-                gameEndManagerSocket.Instance.EndGame(won: false);
+                gameEndManagerSocket.Instance.EndGame(isWon: false);
             }
 
             SteamManager.Instance.UnlockAchievement("ACH_LOST_BY_DINOSAUR");

@@ -1,5 +1,4 @@
 using Routes.Assessment;
-using Routes.Patterns;
 using SuddenRules;
 using SuddenRules.Rules;
 using Tickets;

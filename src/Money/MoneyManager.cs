@@ -8,7 +8,6 @@ using Routes;
 using Routes.Assessment;
 using SuddenRules;
 using Stats;
-using UI.MoneyActions;
 using UnityEngine;
 using TMPro;
 using UnityEngine.Localization;
@@ -163,7 +162,7 @@ namespace Money
                 AddBillsToBag(GetBillsFromAmount(suddenRuleViolatorKickedOutReward), localizationManagerSocket.Instance.GetMoneyActionsDescriptionsString(suddenRuleViolatorKickedOutKey));
             
             passengersManagerSocket.Instance.OnWonFight += isScammer =>
-                AddBillsToBag(isScammer ? GetBillsFromAmount(wonFightScammerReward) : GetBillsFromAmount(wonFightReward), localizationManagerSocket.Instance.GetMoneyActionsDescriptionsString(wonFightKey));
+                AddBillsToBag(isScammer.IsScammer ? GetBillsFromAmount(wonFightScammerReward) : GetBillsFromAmount(wonFightReward), localizationManagerSocket.Instance.GetMoneyActionsDescriptionsString(wonFightKey));
             
             // The bus-stop reward is counted from the passengers on board when the stop happens.
             passengersManagerSocket.Instance.OnBusStop += () => AddNonScammersBusStopReward();
@@ -206,7 +205,7 @@ namespace Money
             
             moneyGoalTutorialPanel.SetActive(true);
             moneyGoalTutorialFirstWindow.SetActive(true);
-            pauseMenu.PauseGame(showPanel:false);
+            pauseMenu.PauseGame(showUI:false);
             // Realtime waits are needed because the game is paused. The proceed input is ignored
             // for the first second.
             yield return new WaitForSecondsRealtime(1f);

@@ -7,7 +7,6 @@ using Passengers.Items.Cash;
 using Passengers.Items.TravelPass;
 using Pickupables;
 using Routes;
-using Routes.Stops;
 using UnityEngine;
 
 namespace Passengers
@@ -23,7 +22,7 @@ namespace Passengers
         /// </summary>
         public bool HasActivePassenger => GetActivePassenger() != null;
 
-        Seats.Seat[] Seats { get; }
+        Bus.Seats.Seat[] Seats { get; }
         DateTime CurrentDate { get; }
         Passenger[] AllPassengers { get; }
         Passenger[] PassengersInBus { get; }

@@ -7,7 +7,6 @@ using Bus;
 using Bus.Night;
 using Bus.Seats;
 using Bus.Stops;
-using Extensions;
 using Localization;
 using Passengers.AdditionalItems;
 using Passengers.Items.Card;
@@ -374,8 +373,8 @@ namespace Passengers
             }
 
 
-            // None on the data means "roll one". Any other value is fixed for the type.
-            var payingMethod = suitablePassengerTypeToSpawn.PayingMethod == PayingMethods.None
+            // Unset on the data means "roll one". Any other value is fixed for the type.
+            var payingMethod = suitablePassengerTypeToSpawn.PayingMethod == PayingMethods.Unset
                 ? suitablePassengerTypeToSpawn.GetRandomPayingMethod()
                 : suitablePassengerTypeToSpawn.PayingMethod;
 
@@ -386,7 +385,7 @@ namespace Passengers
                 if (_passengers.Count(p => p.PayingMethod == PayingMethods.Immediate) >= maxImmediatePaymentPassengers)
                     payingMethod = PayingMethods.Wait;
 
-            var desireToSit = suitablePassengerTypeToSpawn.DesireToSit == DesireToSit.None
+            var desireToSit = suitablePassengerTypeToSpawn.DesireToSit == DesireToSit.Unset
                 ? suitablePassengerTypeToSpawn.GetRandomDesireToSit()
                 : suitablePassengerTypeToSpawn.DesireToSit;
 
@@ -621,6 +620,7 @@ namespace Passengers
             passenger.OnWasServed += OnPassengerWasServed;
             passenger.OnWasUnserved += OnPassengerWasUnserved;
             passenger.OnScammerWasServed += OnScammerWasServed;
+            passenger.OnLegallyArriveAtDestination += OnPassengerLegallyArriveAtDestination;
             passenger.OnScammerKickedOut += OnScammerKickedOut;
             passenger.OnSuddenRuleViolatorKickedOut += OnSuddenRuleViolatorKickedOut;
             passenger.OnNonScammerKickedOut += OnNonScammerKickedOut;
@@ -758,6 +758,7 @@ namespace Passengers
             passenger.OnWasServed += OnPassengerWasServed;
             passenger.OnWasUnserved += OnPassengerWasUnserved;
             passenger.OnScammerWasServed += OnScammerWasServed;
+            passenger.OnLegallyArriveAtDestination += OnPassengerLegallyArriveAtDestination;
             passenger.OnScammerKickedOut += OnScammerKickedOut;
             passenger.OnSuddenRuleViolatorKickedOut += OnSuddenRuleViolatorKickedOut;
             passenger.OnNonScammerKickedOut += OnNonScammerKickedOut;

@@ -34,8 +34,8 @@ namespace Pickupables
         public override void Interact(GameObject interactor)
         {
             base.Interact(interactor);
-            // Pays out in bills marked legal, after the base pickup has run.
-            moneyManagerSocket.Instance.AddBillsToBag(moneyManagerSocket.Instance.GetBillsFromAmount(_moneyAmount, legal: true));
+            // Pays out the amount in bills, after the base pickup has run.
+            moneyManagerSocket.Instance.AddBillsToBag(moneyManagerSocket.Instance.GetBillsFromAmount(_moneyAmount));
         }
     }
 }

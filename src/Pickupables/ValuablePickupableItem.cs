@@ -46,7 +46,7 @@ namespace Pickupables
             // starts.
             _isTaken = true;
             base.Interact(interactor);
-            moneyManagerSocket.Instance.AddBillsToKuliok(moneyManagerSocket.Instance.GetBillsFromAmount(_cost, legal: true));
+            moneyManagerSocket.Instance.AddBillsToKuliok(moneyManagerSocket.Instance.GetBillsFromAmount(_cost));
             
             // Adds the item's price to the Steam stat for stolen valuables.
             SteamManager.Instance.IncreaseStat("VALUABLES_STOLEN_MONEY", _cost);

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Cinemachine;
 using Handing.Shop.SellableItems.LegUpgrade;
-using Handing.Shop.SellableItems.Legs;
-using Handing.Shop.SellableItems.Socks;
 using StateControl;
 
 namespace Player

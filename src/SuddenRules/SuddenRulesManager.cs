@@ -9,7 +9,7 @@ using Passengers;
 using StateControl;
 using SuddenRules.Rules;
 using TMPro;
-using TriggerEvents;
+using Menus;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.Localization.Components;

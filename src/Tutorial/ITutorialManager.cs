@@ -19,7 +19,7 @@ namespace Tutorial
         /// <summary>
         /// textKey is a localization key; atBottom picks where the panel sits.
         /// </summary>
-        void SetTutorialText(string textKey, bool atBottom);
+        void SetTutorialText(string textKey, bool atBottom = false);
         void HideTutorialPanels();
         void HideProgressPanel();
         void ShowProgressPanel();

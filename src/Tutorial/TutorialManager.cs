@@ -227,7 +227,7 @@ namespace Tutorial
 
             // Outside the Neutral state the tutorial panels are hidden without touching their
             // flags, so they come back as they were when Neutral returns.
-            if (stateController.CurrentState != State.Neutral)
+            if (stateController.CurrentState != States.RegularState)
             {
                 if (tutorialBottomPanel.activeSelf) { tutorialBottomPanel.SetActive(false); }
                 

@@ -1,5 +1,4 @@
 using System;
-using Bus.Routes;
 using Passengers;
 using Shopkeepers;
 using TMPro;

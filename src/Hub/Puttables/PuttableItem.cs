@@ -1,5 +1,4 @@
 using System;
-using Hub.Characters.Player;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -750,7 +750,7 @@ namespace Routes.Assessment
             _note = 'F';
             if (isGameWon && !isEndless)
             {
-                assessmentBar.SetValue(_currentScore, unlockSmoothly: false, setValueInfoOverlay: true);
+                assessmentBar.SetValue(_currentScore, smoothly: false, fromCurrentPercentage: true);
 
                 // Every threshold reached unlocks its own reward, so an A run also unlocks E
                 // through A, and S as well if the score is full.
@@ -790,7 +790,7 @@ namespace Routes.Assessment
 
             if (isEndless)
             {
-                endlessAssessmentBar.SetValue(_currentScore, unlockSmoothly: false, setValueInfoOverlay: true);
+                endlessAssessmentBar.SetValue(_currentScore, smoothly: false, fromCurrentPercentage: true);
                 if (_currentScore >= _eThresholdValue)
                 {
                     _note = 'E';
@@ -1015,7 +1015,7 @@ namespace Routes.Assessment
             // a parent is inactive.
             yield return new WaitUntil(() => periodicShowAssessmentLabel.activeInHierarchy);
 
-            periodicShowAssessmentBar.SetValue(_currentScore, unlockSmoothly: true, setValueInfoOverlay: true);
+            periodicShowAssessmentBar.SetValue(_currentScore, smoothly: true, fromCurrentPercentage: true);
 
             if (isEndless && _currentScore < _eThresholdValue)
             {
@@ -1046,7 +1046,7 @@ namespace Routes.Assessment
 
             infoOverlayAssessmentBar.InitializeThresholds(_maxScore, _eThresholdValue, _dThresholdValue, _cThresholdValue, _bThresholdValue, _aThresholdValue);
 
-            infoOverlayAssessmentBar.SetValue(_currentScore, unlockSmoothly: false, setValueInfoOverlay: false);
+            infoOverlayAssessmentBar.SetValue(_currentScore, smoothly: false, fromCurrentPercentage: false);
         }
         
         /// <summary>

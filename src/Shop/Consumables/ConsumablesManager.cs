@@ -208,7 +208,7 @@ namespace Shop.Consumables
             {
                 return;
             }
-            if (stateController.CurrentState != State.Playing)
+            if (stateController.CurrentState != States.RegularState)
             {
                 return;
             }
@@ -318,7 +318,7 @@ namespace Shop.Consumables
             {
                 return;
             }
-            if (stateController.CurrentState != State.Playing)
+            if (stateController.CurrentState != States.RegularState)
             {
                 return;
             }

@@ -1,5 +1,4 @@
 using Bus;
-using Handing.Punching;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,9 +1,7 @@
 using Bus;
 using Bus.Stops;
 using Handing.Shop.SellableItems;
-using Handing.Shop.Sellers;
 using Passengers;
-using Passengers.AdditionalItems.Discontent;
 using Shopkeepers;
 using System.Collections;
 using System.Collections.Generic;

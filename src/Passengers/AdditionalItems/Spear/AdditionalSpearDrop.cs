@@ -1,8 +1,8 @@
-using Passengers.Stats;
+using Stats;
 using Pickupables;
 using UnityEngine;
 using System.Linq;
-using Passengers.Utils.Ragdolls;
+using Utils.Ragdolls;
 
 namespace Passengers.AdditionalItems.Spear
 {

@@ -1,4 +1,4 @@
-using Passengers.Utils;
+using Utils;
 using UnityEngine;
 
 namespace Passengers.AdditionalItems.Sunscreen

@@ -1,4 +1,4 @@
-using Passengers.Stats;
+using Stats;
 using Pickupables;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using Shopkeepers;
-using UI.UIComponents.UIStates;
 using UnityEngine;
 
 namespace Handing.Shop.SellableItems.Fan

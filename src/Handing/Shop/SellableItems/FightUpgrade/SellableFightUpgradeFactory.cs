@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Fight;
 using Handing.Shop.SellableItems;
-using UI.UIComponents.UIStates;
 using UnityEngine;
 
 namespace Handing.Shop.SellableItems.FightUpgrade
