@@ -17,7 +17,7 @@ namespace Tutorial
     {
         void SetTutorialTextInputs(InputActionReference[] actions);
         /// <summary>
-        /// textKey is a localization key; atBottom picks where the panel sits.
+        /// textKey is a localization key; atBottom picks where the panel sits (default: the right panel).
         /// </summary>
         void SetTutorialText(string textKey, bool atBottom = false);
         void HideTutorialPanels();

@@ -442,7 +442,7 @@ namespace Utils
         /// <param name="action"> The InputActionReference to create the display string for. </param>
         /// <param name="playerInput"> The PlayerInput component associated with the action. </param>
         /// <returns></returns>
-        public static string MakeCompositeDisplayString(InputActionReference action, PlayerInput playerInput)
+        public static string MakeCompositeDisplayString(this InputActionReference action, PlayerInput playerInput)
         {
             var bindings = GetBindingsForControlScheme(action.action, playerInput.currentControlScheme);
             // Several bindings in the scheme are taken as composite parts, such as separate keys
@@ -482,7 +482,7 @@ namespace Utils
         /// <param name="action"> The InputAction to get the bindings from. </param>
         /// <param name="controlScheme"> The control scheme to filter the bindings by. </param>
         /// <returns></returns>
-        public static List<InputBinding> GetBindingsForControlScheme(InputAction action, string controlScheme)
+        public static List<InputBinding> GetBindingsForControlScheme(this InputAction action, string controlScheme)
         {
             var bindings = new List<InputBinding>();
 

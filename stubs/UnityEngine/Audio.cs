@@ -42,7 +42,14 @@ namespace UnityEngine
             set { _offset = value; _startClock = Time.unscaledTime; }
         }
 
-        public void Play() { _playing = true; _paused = false; _offset = 0f; _startClock = Time.unscaledTime; }
+        /// <summary>Starts from the beginning; a paused source resumes where it was paused.</summary>
+        public void Play()
+        {
+            if (!(_playing && _paused)) _offset = 0f;
+            _playing = true;
+            _paused = false;
+            _startClock = Time.unscaledTime;
+        }
         public void Stop() { _playing = false; _paused = false; _offset = 0f; }
         public void Pause() { if (_playing && !_paused) { _offset = Elapsed; _paused = true; } }
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f) => OneShots.Add(clip);

@@ -83,8 +83,6 @@ namespace UnityEngine
                 if (componentType.IsInstanceOfType(m_transform)) return m_transform;
                 return ReplaceTransform(componentType);
             }
-            if (componentType.IsDefined(typeof(DisallowMultipleComponent), true) && !(GetComponent(componentType) is null))
-                return GetComponent(componentType);
             var c = AddComponentRaw(componentType);
             if (m_live) Engine.Activate(c);
             return c;

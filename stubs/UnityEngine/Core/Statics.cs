@@ -73,23 +73,6 @@ namespace UnityEngine
             }
             EngineHost.Write(text);
         }
-
-        public static void Assert(bool condition)
-        {
-            if (!condition) LogError("Assertion failed");
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition) LogError("Assertion failed: " + Text(message));
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
     }
 
     public static partial class Application
