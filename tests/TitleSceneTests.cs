@@ -35,9 +35,13 @@ public class TitleSceneTests : IDisposable
 
     public void Dispose()
     {
+        Host.Quit();
         Console.SetOut(_stdout);
         EngineHost.Log = Console.WriteLine;
+        EngineHost.SceneSetup = null;
         EngineHost.Reset();
+        // The menus' onActionChange handlers outlive their scene (a static event); a new session starts without them.
+        typeof(UnityEngine.InputSystem.InputSystem).GetField("onActionChange", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
         Directory.Delete(_dir, true);
     }
 
@@ -147,6 +151,7 @@ public class TitleSceneTests : IDisposable
         Assert.Equal(0, PlayerPrefs.GetInt("displaymode"));
 
         Restart();
+        UiOf<Button>("Options").Press();
         Assert.Equal(0.1f, UiOf<Slider>("MasterVolume").value);
         Assert.Equal("10", UiOf<TMP_Text>("MasterVolumeValue").text);
         Assert.True(Assets.Get<AudioMixer>("Mixer").GetFloat("masterVolume", out var db) && Math.Abs(db + 20f) < 0.01f);
@@ -174,10 +179,11 @@ public class TitleSceneTests : IDisposable
         UiOf<Button>("Options").Press();
         UiOf<TMP_Dropdown>("Language").value = 2;
         Assert.Equal("ru", LocalizationSettings.SelectedLocale.Identifier.Code);
-        Assert.Equal(2, Assets.Get<LocalizationManagerSocket>().Instance.LocaleID == 0 ? PlayerPrefs.GetInt("LocaleKey") : -1);
+        Assert.Equal(2, PlayerPrefs.GetInt("LocaleKey"));
+        Assert.Equal(2, PlayerPrefs.GetInt("locale"));
 
         Restart();
-        EngineHost.Step();
+        UiOf<Button>("Options").Press();
         Assert.Equal("ru", LocalizationSettings.SelectedLocale.Identifier.Code);
         Assert.Equal(2, Assets.Get<LocalizationManagerSocket>().Instance.LocaleID);
         Assert.Equal(2, UiOf<TMP_Dropdown>("Language").value);

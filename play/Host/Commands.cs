@@ -7,7 +7,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
-using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -45,6 +44,7 @@ namespace Play
                     case "aim": Print((Scenes.Current?.Aim(parts[1])) ?? "no scene"); break;
                     case "screen": Print(Screen()); break;
                     case "scene": Print("scene " + SceneManager.GetActiveScene().buildIndex); break;
+                    case "files": Print(Files()); break;
                     case "quit": return false;
                     default: Print("unknown command: " + parts[0]); break;
                 }
@@ -56,6 +56,10 @@ namespace Play
             catch (FormatException)
             {
                 Print("bad number: " + line);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e); // a throwing handler is logged, as the engine does, and the program goes on
             }
             return !EngineHost.QuitRequested;
         }
@@ -106,6 +110,14 @@ namespace Play
             else if (go.GetComponents<IPointerClickHandler>().Length > 0)
                 foreach (var h in go.GetComponents<IPointerClickHandler>()) h.OnPointerClick(new PointerEventData(EventSystem.current));
             else Print(name + " has nothing to click");
+        }
+
+        /// <summary>The files in the data folder (saves, PlayerPrefs) with their sizes.</summary>
+        public static string Files()
+        {
+            var dir = new System.IO.DirectoryInfo(EngineHost.DataDir);
+            var files = dir.Exists ? dir.GetFiles().OrderBy(f => f.Name).Select(f => f.Name + " " + f.Length + " B") : Enumerable.Empty<string>();
+            return "files in " + dir.FullName + ": " + string.Join(", ", files);
         }
 
         /// <summary>What the screen shows: the active UI objects as a tree with their texts and values.</summary>

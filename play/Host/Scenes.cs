@@ -28,7 +28,13 @@ namespace Play
         public static readonly Dictionary<int, Func<SceneSetup>> Setups = new Dictionary<int, Func<SceneSetup>>
         {
             [0] = () => new TitleScene(),
+            [2] = () => new HubScene(),
         };
+
+        static Scenes()
+        {
+            for (int i = 3; i <= 14; i++) Setups[i] = () => new RouteScene(); // route scenes: 3..8 day, 9..14 night
+        }
 
         /// <summary>The set-up of the scene loaded last.</summary>
         public static SceneSetup Current { get; private set; }

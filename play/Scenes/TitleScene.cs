@@ -18,14 +18,15 @@ namespace Play
             Common.LocalizationManager();
             Common.DataPersistanceManager();
 
-            var mainMenu = Common.Root("MainMenu").AddComponent<MainMenu>();
-            var options = Common.Root("OptionsMenu").AddComponent<OptionsMenu>();
-            var credits = Common.Root("Credits").AddComponent<Credits>();
-            var mainMenuTheme = Music("MainMenuTheme", credits.gameObject);
-            var creditsTheme = Music("CreditsTheme", credits.gameObject);
+            var music = Common.Root("Music");
+            var mainMenuTheme = Music("MainMenuTheme", music);
+            var creditsTheme = Music("CreditsTheme", music);
             mainMenuTheme.Play(); // plays on awake
 
             var canvas = Ui.Node("Canvas", null);
+            var mainMenu = canvas.AddComponent<MainMenu>();
+            var options = canvas.AddComponent<OptionsMenu>();
+            var credits = canvas.AddComponent<Credits>();
             var menu = Ui.Node("Menu", canvas);
             var loader = Common.Loader(canvas, menu);
 

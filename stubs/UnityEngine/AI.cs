@@ -1,7 +1,11 @@
 // Stand-in for UnityEngine.AI (Unity engine): NavMesh queries over a triangle mesh the host hands
-// in (NavMesh.SetTriangulation; empty by default, as the baked data is not in the repo), and a
-// NavMeshAgent that keeps its settings and destination. Nothing steers agents: they are not moved,
-// and remainingDistance is the straight distance to the destination.
+// in (NavMesh.SetTriangulation; empty by default, as the baked data is not in the repo). With no
+// triangles, SamplePosition finds the asked point itself (so scenes without a baked mesh work). A
+// NavMeshAgent walks in a straight line to its destination at its speed, once per frame before the
+// scripts' Update (hooked in PhysicsWorld.Install), until it is nearer than stoppingDistance;
+// remainingDistance is the straight distance left. There are no paths, obstacles or avoidance.
+using System.Collections.Generic;
+
 namespace UnityEngine.AI
 {
     public struct NavMeshHit
@@ -30,10 +34,15 @@ namespace UnityEngine.AI
 
         public static NavMeshTriangulation CalculateTriangulation() => _mesh;
 
-        /// <summary>The closest point on a triangle whose area is in areaMask, within maxDistance.</summary>
+        /// <summary>The closest point on a triangle whose area is in areaMask, within maxDistance (the point itself when there are no triangles).</summary>
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
             hit = default;
+            if (_mesh.indices == null || _mesh.indices.Length == 0)
+            {
+                hit = new NavMeshHit { position = sourcePosition, distance = 0f, hit = true };
+                return true;
+            }
             float best = maxDistance;
             for (int t = 0; t * 3 + 2 < _mesh.indices.Length; t++)
             {
@@ -72,23 +81,48 @@ namespace UnityEngine.AI
         }
     }
 
+    /// <summary>
+    /// Walks straight to its destination each frame while enabled, active, with a path and not stopped;
+    /// it stops once nearer than stoppingDistance (keeping its path), or on the destination when that
+    /// is 0. With updatePosition off it moves only nextPosition; with updateRotation on it turns (at
+    /// angularSpeed) to face where it walks.
+    /// </summary>
     public class NavMeshAgent : Behaviour
     {
+        private static readonly List<NavMeshAgent> s_agents = new List<NavMeshAgent>();
+
         [System.NonSerialized] private Vector3 _nextPosition;
+        [System.NonSerialized] private bool _updatePosition = true;
+
+        public NavMeshAgent() => s_agents.Add(this);
 
         public float speed { get; set; } = 3.5f;
         public float angularSpeed { get; set; } = 120f;
+        public float acceleration { get; set; } = 8f;
         public float stoppingDistance { get; set; }
         public float radius { get; set; } = 0.5f;
         public bool isStopped { get; set; }
-        public bool updatePosition { get; set; } = true;
         public bool updateRotation { get; set; } = true;
         public bool pathPending => false;
         [field: System.NonSerialized] public bool hasPath { get; private set; }
         [field: System.NonSerialized] public Vector3 destination { get; private set; }
-        public Vector3 velocity { get; set; }
+        [field: System.NonSerialized] public Vector3 velocity { get; set; }
+        [field: System.NonSerialized] public Vector3 desiredVelocity { get; private set; }
 
         public float remainingDistance => hasPath ? Vector3.Distance(nextPosition, destination) : 0f;
+
+        /// <summary>Turning it back on moves the transform to the agent's simulated position.</summary>
+        public bool updatePosition
+        {
+            get => _updatePosition;
+            set
+            {
+                if (value == _updatePosition) return;
+                if (value) transform.position = _nextPosition;
+                else _nextPosition = transform.position;
+                _updatePosition = value;
+            }
+        }
 
         /// <summary>The agent's simulated position; it is the transform's while updatePosition is on.</summary>
         public Vector3 nextPosition
@@ -97,14 +131,20 @@ namespace UnityEngine.AI
             set { _nextPosition = value; if (updatePosition) transform.position = value; }
         }
 
+        /// <summary>Logs the engine's error and returns false on an agent that is disabled or inactive.</summary>
         public bool SetDestination(Vector3 target)
         {
+            if (!isActiveAndEnabled)
+            {
+                Debug.LogError("\"SetDestination\" can only be called on an active agent that has been placed on a NavMesh.");
+                return false;
+            }
             destination = target;
             hasPath = true;
             return true;
         }
 
-        public void ResetPath() { hasPath = false; velocity = Vector3.zero; }
+        public void ResetPath() { hasPath = false; velocity = desiredVelocity = Vector3.zero; }
 
         public bool Warp(Vector3 newPosition)
         {
@@ -112,6 +152,42 @@ namespace UnityEngine.AI
             _nextPosition = newPosition;
             ResetPath();
             return true;
+        }
+
+        internal static void MoveAll()
+        {
+            s_agents.RemoveAll(a => a.m_destroyed);
+            foreach (var a in s_agents.ToArray()) a.Move(Time.deltaTime);
+        }
+
+        internal static void ResetAll()
+        {
+            s_agents.Clear();
+            NavMesh.SetTriangulation(new NavMeshTriangulation { vertices = new Vector3[0], indices = new int[0], areas = new int[0] });
+        }
+
+        private void Move(float dt)
+        {
+            if (!enabled || !PhysicsWorld.Live(this) || !hasPath || isStopped || dt <= 0f)
+            {
+                velocity = desiredVelocity = Vector3.zero;
+                return;
+            }
+            var from = nextPosition;
+            var to = destination - from;
+            float dist = to.magnitude;
+            if (dist < stoppingDistance || dist < 1e-4f)
+            {
+                velocity = desiredVelocity = Vector3.zero;
+                return;
+            }
+            var dir = to / dist;
+            nextPosition = from + dir * Mathf.Min(speed * dt, dist);
+            desiredVelocity = dir * speed;
+            velocity = (nextPosition - from) / dt;
+            var flat = new Vector3(dir.x, 0f, dir.z);
+            if (updateRotation && flat.sqrMagnitude > 1e-8f)
+                transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(flat), angularSpeed * dt);
         }
     }
 }

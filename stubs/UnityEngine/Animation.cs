@@ -1,5 +1,9 @@
-// Stand-in for UnityEngine's animation (Unity engine): Animator keeps its parameters and the
-// state last asked for by Play; there is no state machine, so states only change through Play.
+// Stand-in for UnityEngine's animation (Unity engine): the Animator keeps its parameters and plays
+// the states its RuntimeAnimatorController describes. A controller is what the host registers in place
+// of the clips: states with a length and the state that follows, triggers that enter a state, and
+// animation events (a message sent to the Animator's GameObject's scripts a set time into a state).
+// Animators advance after LateUpdate (hooked in PhysicsWorld.Install) by Time.deltaTime x speed while
+// enabled and active. Bools, floats and integers are only kept: they drive no transitions.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,21 +11,76 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         public int fullPathHash { get; set; }
+        public int shortNameHash { get; set; }
         public float normalizedTime { get; set; }
+        public float length { get; set; }
         public bool IsName(string name) => fullPathHash == Animator.StringToHash(name);
+    }
+
+    /// <summary>
+    /// What a scene set-up registers in place of an animator controller asset; shared by every Animator
+    /// that uses it (instances of a template share their template's controller).
+    /// </summary>
+    public class RuntimeAnimatorController : Object
+    {
+        internal sealed class State
+        {
+            public float length = 1f;
+            public string next;
+            public readonly List<(float at, string message, object arg)> events = new List<(float, string, object)>();
+        }
+
+        internal readonly Dictionary<string, State> m_states = new Dictionary<string, State>();
+        internal readonly Dictionary<string, string> m_transitions = new Dictionary<string, string>();
+
+        /// <summary>The state an animator starts in (and returns to on Rebind); null for none.</summary>
+        public string defaultState { get; set; }
+
+        internal State Get(string state)
+        {
+            if (!m_states.TryGetValue(state, out var s)) m_states[state] = s = new State();
+            return s;
+        }
+
+        /// <summary>A state lasting length seconds; when it ends the animator goes to next (null: it stays, time running on).</summary>
+        public void AddState(string state, float length, string next = null)
+        {
+            var s = Get(state);
+            s.length = length;
+            s.next = next;
+        }
+
+        /// <summary>Setting this trigger enters state. A trigger with no transition enters the state of its own name if that is registered.</summary>
+        public void AddTransition(string trigger, string state) => m_transitions[trigger] = state;
+
+        /// <summary>When state has run atSeconds, message (with arg when not null) goes to the animator's GameObject's scripts.</summary>
+        public void AddEvent(string state, float atSeconds, string message, object arg = null)
+        {
+            var events = Get(state).events;
+            int i = events.FindIndex(e => e.at > atSeconds);
+            events.Insert(i < 0 ? events.Count : i, (atSeconds, message, arg));
+        }
     }
 
     public class Animator : Behaviour
     {
+        private static readonly List<Animator> s_animators = new List<Animator>();
+        private static readonly RuntimeAnimatorController s_none = new RuntimeAnimatorController();
+
         private readonly Dictionary<int, bool> _bools = new Dictionary<int, bool>();
         private readonly Dictionary<int, float> _floats = new Dictionary<int, float>();
         private readonly Dictionary<int, int> _ints = new Dictionary<int, int>();
-        private readonly HashSet<int> _triggers = new HashSet<int>();
-        private readonly Dictionary<int, AnimatorStateInfo> _states = new Dictionary<int, AnimatorStateInfo>();
+        private readonly List<string> _triggers = new List<string>();
+        private readonly Dictionary<int, (string name, float time, int fired)> _states = new Dictionary<int, (string, float, int)>();
+        private readonly HashSet<int> _fresh = new HashSet<int>();
+        [System.NonSerialized] private bool _started;
+
+        public Animator() => s_animators.Add(this);
 
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
         public bool keepAnimatorStateOnDisable { get; set; }
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
         public static int StringToHash(string name)
         {
@@ -33,34 +92,140 @@ namespace UnityEngine
             }
         }
 
+        // --- host registration (on this animator's controller, made when missing) --------------------
+
+        private RuntimeAnimatorController Controller => runtimeAnimatorController ??= new RuntimeAnimatorController();
+
+        public void RegisterState(string state, float length, string next = null) => Controller.AddState(state, length, next);
+
+        /// <summary>The trigger enters state, which lasts length seconds and then goes to next (null: stays).</summary>
+        public void RegisterTransition(string trigger, string state, float length = 1f, string next = null)
+        {
+            Controller.AddTransition(trigger, state);
+            Controller.AddState(state, length, next);
+        }
+
+        /// <summary>
+        /// An animation event at atSeconds into the state stateOrTrigger (a trigger name with no
+        /// transition of its own names the state it enters).
+        /// </summary>
+        public void RegisterEvent(string stateOrTrigger, float atSeconds, string message, object arg = null) =>
+            Controller.AddEvent(stateOrTrigger, atSeconds, message, arg);
+
+        // --- parameters ---------------------------------------------------------------------------
+
         public void SetBool(string name, bool value) => _bools[StringToHash(name)] = value;
         public void SetBool(int id, bool value) => _bools[id] = value;
         public bool GetBool(string name) => GetBool(StringToHash(name));
         public bool GetBool(int id) => _bools.TryGetValue(id, out var v) && v;
         public void SetFloat(string name, float value) => _floats[StringToHash(name)] = value;
         public void SetFloat(int id, float value) => _floats[id] = value;
+        public float GetFloat(string name) => _floats.TryGetValue(StringToHash(name), out var v) ? v : 0f;
         public void SetInteger(string name, int value) => _ints[StringToHash(name)] = value;
         public void SetInteger(int id, int value) => _ints[id] = value;
-        public void SetTrigger(string name) => _triggers.Add(StringToHash(name));
-        public void SetTrigger(int id) => _triggers.Add(id);
-        public void ResetTrigger(string name) => _triggers.Remove(StringToHash(name));
-        public void ResetTrigger(int id) => _triggers.Remove(id);
-        /// <summary>Whether a trigger is set and not yet reset (for the host: nothing consumes triggers).</summary>
-        public bool IsTriggerSet(string name) => _triggers.Contains(StringToHash(name));
+        public int GetInteger(string name) => _ints.TryGetValue(StringToHash(name), out var v) ? v : 0;
 
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) =>
-            _states[layer < 0 ? 0 : layer] = new AnimatorStateInfo { fullPathHash = StringToHash(stateName), normalizedTime = normalizedTime };
+        /// <summary>Set until the next animator update consumes it by entering a state (kept while nothing takes it).</summary>
+        public void SetTrigger(string name)
+        {
+            if (!_triggers.Contains(name)) _triggers.Add(name);
+        }
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
-            _states.TryGetValue(layerIndex, out var s) ? s : default;
+        public void ResetTrigger(string name) => _triggers.Remove(name);
+        /// <summary>Whether a trigger is set and not yet consumed (for the host).</summary>
+        public bool IsTriggerSet(string name) => _triggers.Contains(name);
+
+        // --- states ---------------------------------------------------------------------------------
+
+        /// <summary>Enters the state at once, normalizedTime into it.</summary>
+        public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
+        {
+            float length = runtimeAnimatorController != null && runtimeAnimatorController.m_states.TryGetValue(stateName, out var s) ? s.length : 1f;
+            Enter(layer < 0 ? 0 : layer, stateName, normalizedTime * length);
+            _fresh.Add(layer < 0 ? 0 : layer);
+        }
+
+        /// <summary>The current state's name hash and time; length 1 when the state is not registered.</summary>
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            if (!_states.TryGetValue(layerIndex, out var st)) return default;
+            float length = runtimeAnimatorController != null && runtimeAnimatorController.m_states.TryGetValue(st.name, out var s) ? s.length : 1f;
+            int hash = StringToHash(st.name);
+            return new AnimatorStateInfo { fullPathHash = hash, shortNameHash = hash, length = length, normalizedTime = length > 0f ? st.time / length : 1f };
+        }
+
+        /// <summary>The name of the current state of a layer (for the host; null when none).</summary>
+        public string CurrentStateName(int layer = 0) => _states.TryGetValue(layer, out var st) ? st.name : null;
 
         /// <summary>Back to the default state with parameters cleared.</summary>
         public void Rebind()
         {
-            _bools.Clear(); _floats.Clear(); _ints.Clear(); _triggers.Clear(); _states.Clear();
+            _bools.Clear(); _floats.Clear(); _ints.Clear(); _triggers.Clear(); _states.Clear(); _fresh.Clear();
+            _started = false;
         }
 
-        public void Update(float deltaTime) { }
+        private void Enter(int layer, string state, float time)
+        {
+            int fired = 0;
+            if (runtimeAnimatorController != null && runtimeAnimatorController.m_states.TryGetValue(state, out var s))
+                foreach (var e in s.events)
+                    if (e.at < time) fired++;
+            _states[layer] = (state, time, fired);
+        }
+
+        /// <summary>
+        /// Takes the set triggers, then advances the states by deltaTime (a state entered since the last
+        /// update starts from its entry time), firing the events due and following nexts.
+        /// </summary>
+        public void Update(float deltaTime)
+        {
+            var ctrl = runtimeAnimatorController ?? s_none;
+            if (!_started)
+            {
+                _started = true;
+                if (!_states.ContainsKey(0) && ctrl.defaultState != null) Enter(0, ctrl.defaultState, 0f);
+            }
+            foreach (var trigger in _triggers.ToArray())
+            {
+                string state = ctrl.m_transitions.TryGetValue(trigger, out var to) ? to : ctrl.m_states.ContainsKey(trigger) ? trigger : null;
+                if (state == null) continue;
+                _triggers.Remove(trigger);
+                Enter(0, state, 0f);
+                _fresh.Add(0);
+            }
+            foreach (int layer in new List<int>(_states.Keys))
+            {
+                var (name, time, fired) = _states[layer];
+                if (!_fresh.Remove(layer)) time += deltaTime;
+                for (int guard = 0; guard < 8; guard++)
+                {
+                    _states[layer] = (name, time, fired);
+                    if (!ctrl.m_states.TryGetValue(name, out var s)) break;
+                    while (fired < s.events.Count && s.events[fired].at <= time + 1e-4f)
+                    {
+                        var e = s.events[fired++];
+                        _states[layer] = (name, time, fired);
+                        EngineHost.SendMessage(gameObject, e.message, e.arg == null ? new object[0] : new[] { e.arg });
+                        if (!_states.TryGetValue(layer, out var now) || now.name != name || now.fired != fired) goto nextLayer;
+                    }
+                    if (s.next == null || time < s.length - 1e-4f) break;
+                    time = Mathf.Max(0f, time - s.length);
+                    name = s.next;
+                    Enter(layer, name, 0f);
+                    fired = _states[layer].fired;
+                }
+                nextLayer: ;
+            }
+        }
+
+        internal static void UpdateAll()
+        {
+            s_animators.RemoveAll(a => a.m_destroyed);
+            foreach (var a in s_animators.ToArray())
+                if (a.enabled && PhysicsWorld.Live(a)) a.Update(Time.deltaTime * a.speed);
+        }
+
+        internal static void ResetAll() => s_animators.Clear();
     }
 
     /// <summary>A clip of the given length; it holds no curves, so sampling moves nothing.</summary>

@@ -1145,14 +1145,14 @@ namespace Routes.Assessment
                 // can exist without a score, since an F saves no score.
                 if (data.RoutesNotes.ContainsKey(route.SceneId))
                 {
-                    _highscoreThresholdFractionValue = data.RoutesScores[route.SceneId];
+                    _highscoreThresholdFractionValue = data.RoutesScores.TryGetValue(route.SceneId, out var score) ? score : 0f;
                     _highscoreNote = data.RoutesNotes[route.SceneId];
                 }
             } else
             {
                 if (data.NightRoutesNotes.ContainsKey(route.NightSceneId))
                 {
-                    _highscoreThresholdFractionValue = data.NightRoutesScores[route.NightSceneId];
+                    _highscoreThresholdFractionValue = data.NightRoutesScores.TryGetValue(route.NightSceneId, out var score) ? score : 0f;
                     _highscoreNote = data.NightRoutesNotes[route.NightSceneId];
                 }
             }
@@ -1167,7 +1167,7 @@ namespace Routes.Assessment
         {
             if (isEndless || isTutorial) return;            
             // A run that exactly matches the stored best still overwrites it.
-            if (_highscoreThresholdFractionValue != -1 && _highscoreThresholdFractionValue > _currentScore / _maxScore) return;
+            if (_highscoreThresholdFractionValue != -1 && _highscoreThresholdFractionValue > (_note == 'F' ? 0f : _currentScore / _maxScore)) return;
             if (!_isAssessed) return;
 
             if (!isNight)

@@ -1,0 +1,436 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Bus;
+using DataPersistance;
+using GameEnd;
+using Handing;
+using Handing.Dialogue;
+using Hub.Puttables;
+using Money;
+using Passengers;
+using Play;
+using Routes.Assessment;
+using Stats;
+using Tickets;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The route scene's jobs, run through the host's route set-up (scene 3, Suburbs by day) with typed commands.</summary>
+public class RouteSceneTests : IDisposable
+{
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "route-" + Guid.NewGuid().ToString("N"));
+    private readonly List<string> _log = new List<string>();
+
+    public RouteSceneTests()
+    {
+        EngineHost.Reset();
+        // The locale-change event is static and EngineHost.Reset leaves it: drop the handlers of earlier tests' scenes.
+        typeof(UnityEngine.Localization.Settings.LocalizationSettings).GetField("SelectedLocaleChanged",
+            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        EngineHost.DataDir = _dir;
+        EngineHost.Log = _log.Add;
+        RouteScene.Options.Intros = false;
+    }
+
+    public void Dispose()
+    {
+        if (EngineHost.ActiveScene >= 0) Host.Quit(); // ends the scene (clears the game's static flags, as a scene change does)
+        EngineHost.Log = Console.WriteLine;
+        EngineHost.Reset();
+        if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
+    }
+
+    private static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>(true);
+    private static PassengersManager Riders => Find<PassengersManager>();
+    private static DialogueController Dialogue => Find<DialogueController>();
+    private static MoneyManager Money => Find<MoneyManager>();
+
+    private void Start(int scene = 3) => Host.Start(scene);
+
+    private void Run(params string[] lines)
+    {
+        foreach (var line in lines) Commands.Run(line);
+    }
+
+    private void NoErrors() => Assert.True(!Errors.Any(), string.Join("\n", Errors));
+
+    private IEnumerable<string> Errors => _log.Where(l => l.StartsWith("[Exception]") || l.StartsWith("[Error]"));
+
+    /// <summary>Runs until the bus has left stop 0 with its riders aboard.</summary>
+    private void BoardFirstStop() => Assert.True(EngineHost.RunUntil(() =>
+        Find<RouteController>().CurrentStopIndex == 0 && !Find<BusUnit>().IsStopped && Riders.PassengersInBus.Length > 0, 20f));
+
+    /// <summary>Talks to the rider holding item (Cash, Card, TravelPass) and starts the handing stage.</summary>
+    private void StartHanding(string item) => Run("aim " + item, "press Interact", "release Interact", "wait 0.3",
+        "press Proceed", "release Proceed", "wait 0.3");
+
+    private void Drag(string from, string to) => Run("aim " + from, "press Interact", "aim " + to, "release Interact");
+
+    [Fact]
+    public void FullLoopEndsTheRouteAsWonAndGradesIt()
+    {
+        RouteScene.Options.StopsWithoutNpcs = RouteScene.Options.Stops; // no inspector or shopkeeper
+        Start();
+        Assert.True(EngineHost.RunUntil(() => GameEndManager.IsGameEnd, 90f));
+        Assert.True(GameObject.Find("GameEndPanel").activeSelf);
+        Assert.Equal("Won", GameObject.Find("Result").GetComponent<UnityEngine.UI.Image>().sprite.name);
+        Assert.Equal('F', Find<AssessmentManager>().Note); // nobody served: below the E threshold
+        Assert.Equal(1, Find<StatsManager>().RoutesCompleted);
+        Assert.Equal(RouteScene.Options.Stops, Find<StatsManager>().StopsVisited);
+        NoErrors();
+    }
+
+    [Fact]
+    public void RidersBoardAtStopsTakeSeatsAndLeaveAtTheirDestination()
+    {
+        RouteScene.Options.StopsWithoutNpcs = RouteScene.Options.Stops;
+        Start();
+        BoardFirstStop();
+        Assert.All(Riders.PassengersInBus, p => Assert.Equal(Find<BusUnit>().transform, p.transform.parent));
+        // Riders take seats or stand; those whose stop it is walk off there and are removed.
+        var left = new HashSet<Passenger>();
+        var rode = new HashSet<Passenger>();
+        bool sat = false, stood = false;
+        EngineHost.RunUntil(() =>
+        {
+            foreach (var p in Riders.AllPassengers)
+                if (p.IsInBus)
+                {
+                    rode.Add(p);
+                    sat |= p.IsSitting;
+                    stood |= !p.IsSitting;
+                }
+                else if (rode.Contains(p)) left.Add(p);
+            return GameEndManager.IsGameEnd;
+        }, 90f);
+        Assert.True(sat && stood);
+        Assert.NotEmpty(left);
+        Assert.All(left, p => Assert.Null(p.transform.parent));
+        NoErrors();
+    }
+
+    [Fact]
+    public void CashPayerIsServedWithChangeFromTheBag()
+    {
+        RouteScene.Options.PaymentWeights = new[] { 1f, 0f, 0f, 0f, 0f, 0f };
+        Start();
+        BoardFirstStop();
+        StartHanding("Cash");
+        var rider = Dialogue.ActivePassenger;
+        int paid = rider.ExpectedChange + Money.TicketCost, before = Money.TotalAmount;
+        Drag("Cash", "Bag");
+        Assert.True(rider.HasPaid);
+        Assert.Equal(before + paid, Money.TotalAmount);
+        foreach (var bill in Money.GetBillsFromAmount(rider.ExpectedChange)) Drag("Pocket" + bill.Value, "Hand");
+        Assert.True(rider.GotChange);
+        Drag("TicketRoll", "Hand");
+        Run("wait 0.3");
+        Assert.True(rider.WasServed);
+        Assert.Equal(before + Money.TicketCost + 5, Money.TotalAmount); // fare kept, change given, served reward 5
+        Assert.False(Dialogue.enabled); // the dialogue closes once everything is handed over
+        Assert.Equal(1, Find<StatsManager>().PassengersServed);
+        NoErrors();
+    }
+
+    [Fact]
+    public void TooLittleChangeLeavesTheCashPayerUnserved()
+    {
+        RouteScene.Options.PaymentWeights = new[] { 1f, 0f, 0f, 0f, 0f, 0f };
+        Start();
+        BoardFirstStop();
+        StartHanding("Cash");
+        var rider = Dialogue.ActivePassenger;
+        Drag("Cash", "Bag");
+        Assume(rider.ExpectedChange > 1);
+        Drag("Pocket1", "Hand");
+        Drag("TicketRoll", "Hand");
+        Assert.False(rider.GotChange);
+        Assert.False(rider.WasServed);
+        Assert.True(Dialogue.enabled);
+    }
+
+    private static void Assume(bool condition) => Assert.True(condition, "scene set-up gave an unexpected passenger");
+
+    [Fact]
+    public void CardPaysAtThePosAndAnInvalidCardIsRefused()
+    {
+        RouteScene.Options.PaymentWeights = new[] { 0f, 1f, 0f, 0f, 1f, 0f };
+        Start();
+        BoardFirstStop();
+        EngineHost.RunUntil(() => Riders.PassengersInBus.Select(p => p.PaymentType).Distinct().Count() == 2, 30f);
+        foreach (var rider in Riders.PassengersInBus.GroupBy(p => p.PaymentType).Select(g => g.First()).ToList())
+        {
+            Run("aim passenger:" + RouteScene.Riders().IndexOf(rider),
+                "press Interact", "release Interact", "wait 0.3", "press Proceed", "release Proceed", "wait 0.3");
+            Assert.Same(rider, Dialogue.ActivePassenger);
+            Drag("POS", "Card");
+            Assert.Equal(rider.PaymentType == PaymentTypes.Card, rider.HasPaid);
+            if (rider.HasPaid) Drag("TicketRoll", "Hand"); // paid: the ticket ends the dialogue
+            else Run("press Cancel", "release Cancel"); // refused: walk away (Escape)
+            Run("wait 0.3");
+            Assert.False(Dialogue.enabled);
+            Assert.Equal(rider.PaymentType == PaymentTypes.Card, rider.WasServed);
+        }
+        NoErrors();
+    }
+
+    [Fact]
+    public void TravelPassIsShownAndTheTicketCompletesPayment()
+    {
+        RouteScene.Options.PaymentWeights = new[] { 0f, 0f, 1f, 0f, 0f, 0f };
+        Start();
+        BoardFirstStop();
+        StartHanding("TravelPass");
+        var rider = Dialogue.ActivePassenger;
+        Drag("TravelPass", "TravelPassIdle");
+        Assert.Equal(rider.FullName, GameObject.Find("TravelPass").transform.Find("Name").GetComponent<TMPro.TMP_Text>().text);
+        Drag("TicketRoll", "Hand");
+        Run("wait 0.3");
+        Assert.True(rider.HasPaid);
+        Assert.True(rider.WasServed);
+        NoErrors();
+    }
+
+    [Fact]
+    public void TicketsComeOffTheRollUntilItRunsOut()
+    {
+        RouteScene.Options.PaymentWeights = new[] { 0f, 0f, 1f, 0f, 0f, 0f };
+        RouteScene.Options.Tickets = 1;
+        Start();
+        BoardFirstStop();
+        var roll = Find<TicketRoll>();
+        StartHanding("TravelPass");
+        Drag("TravelPass", "TravelPassIdle");
+        Drag("TicketRoll", "POS"); // missed the passenger: the ticket goes back
+        Assert.Equal(1, roll.Amount);
+        Drag("TicketRoll", "Hand");
+        Assert.Equal(0, roll.Amount);
+        Assert.Equal(1, Find<StatsManager>().TicketsIssued);
+        Run("aim TicketRoll", "press Interact");
+        Assert.False(Find<HandController>().HoldingTicket); // the roll is empty
+        Run("release Interact");
+    }
+
+    [Fact]
+    public void GradesUnlockPuttablesAndTheSaveKeepsTheBest()
+    {
+        RouteScene.Options.StopsWithoutNpcs = RouteScene.Options.Stops;
+        var route = RouteScene.RouteOf(3).route;
+        char Finish(bool won, float score)
+        {
+            Host.Start(3);
+            var assessment = Find<AssessmentManager>();
+            Fields.Set(assessment, ("_maxScoreWithoutMoneyGoal", 10f), ("_currentScoreWithoutMoneyGoal", score), ("_currentScore", score));
+            Find<GameEndManager>().EndGame(won);
+            char note = assessment.Note;
+            Host.Quit();
+            EngineHost.Reset();
+            EngineHost.DataDir = _dir;
+            EngineHost.Log = _log.Add;
+            RouteScene.Options.Intros = false;
+            return note;
+        }
+        // Max 10 + 10% money-goal bonus = 11; thresholds E..A at 0.2, 0.4, 0.6, 0.75, 0.9 of it.
+        Assert.Equal('C', Finish(true, 7f));
+        Assert.Equal('C', SavedNote(route.SceneId));
+        foreach (var grade in new[] { "E", "D", "C" }) Assert.True(Unlocked(route.NotesPuttableDatas[grade].Id));
+        Assert.False(Unlocked(route.NotesPuttableDatas["B"].Id));
+        Assert.Equal('E', Finish(true, 3f)); // a worse run does not replace the best
+        Assert.Equal('F', Finish(false, 10f)); // a lost run grades F
+        Assert.Equal('C', SavedNote(route.SceneId));
+        Assert.Equal('A', Finish(true, 10f)); // 10 of 11: A; S needs the full score (the money goal's share too)
+        Assert.Equal('S', Finish(true, 11f));
+        Assert.Equal('S', SavedNote(route.SceneId));
+        Assert.True(Unlocked(route.NotesPuttableDatas["S"].Id));
+        NoErrors();
+    }
+
+    private System.Text.Json.JsonElement Saved(string dictionary, object key)
+    {
+        var root = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(_dir, Common.SaveFileName))).RootElement.GetProperty(dictionary);
+        var keys = root.GetProperty("keys").EnumerateArray().Select(k => k.ToString()).ToList();
+        return root.GetProperty("values")[keys.IndexOf(key.ToString())];
+    }
+
+    private char SavedNote(int scene) => (char)Saved("RoutesNotes", scene).GetInt32();
+    private bool Unlocked(string id) => Saved("PuttablesUnlocked", id).GetBoolean();
+
+    [Fact]
+    public void EachStopPaysForTheServedRidersAboard()
+    {
+        RouteScene.Options.StopsWithoutNpcs = RouteScene.Options.Stops;
+        RouteScene.Options.PaymentWeights = new[] { 0f, 1f, 0f, 0f, 0f, 0f };
+        Start();
+        BoardFirstStop();
+        foreach (var rider in Riders.PassengersInBus)
+        {
+            rider.HasPaid = true;
+            rider.GotTicket = true;
+        }
+        int served = Riders.PassengersInBus.Count(p => p.WasServed), last = Money.TotalAmount;
+        Assert.True(served > 0);
+        Assert.True(EngineHost.RunUntil(() =>
+        {
+            if (Find<RouteController>().CurrentStopIndex == 1) return true;
+            last = Money.TotalAmount;
+            return false;
+        }, 20f));
+        Assert.Equal(last + served, Money.TotalAmount); // 1 per served rider aboard
+    }
+
+    [Fact]
+    public void ProvokedRiderIsBribedOffOnlyWithTheMoney()
+    {
+        RouteScene.Options.PaymentWeights = new[] { 1f, 0f, 0f, 0f, 0f, 0f };
+        Start();
+        BoardFirstStop();
+        Run("aim passenger", "press Interact", "release Interact", "wait 0.3", "press Fight", "release Fight", "wait 0.3");
+        var rider = Dialogue.ActivePassenger;
+        Assert.True(rider.ReadyToFight);
+        Assert.True(GameObject.Find("PhraseAggressive").activeInHierarchy);
+        Money.DeductAmountFromBag(Money.TotalAmount - 5); // too little for the bribe (10)
+        Run("press SkipFight", "release SkipFight", "wait 0.3");
+        Assert.True(rider.ReadyToFight);
+        Assert.Equal(5, Money.TotalAmount);
+        Money.AddBillsToBag(Money.GetBillsFromAmount(20));
+        Run("press SkipFight", "release SkipFight", "wait 0.3");
+        Assert.False(rider.ReadyToFight);
+        Assert.Equal(15, Money.TotalAmount);
+        Run("press Cancel", "release Cancel", "wait 0.3");
+        Assert.False(Dialogue.enabled);
+        NoErrors();
+    }
+
+    [Fact]
+    public void InfoOverlayShowsWhileHeld()
+    {
+        Start();
+        Run("wait 0.5", "press InfoOverlay", "wait 0.1");
+        Assert.True(GameObject.Find("InfoPanel").activeInHierarchy);
+        Assert.Equal(RouteScene.Options.Tickets.ToString(), GameObject.Find("Tickets").GetComponent<TMPro.TMP_Text>().text);
+        Run("release InfoOverlay", "wait 0.1");
+        Assert.Null(GameObject.Find("InfoPanel"));
+    }
+
+    [Fact]
+    public void TheFirstRouteShowsTheMoneyGoalIntroOnce()
+    {
+        RouteScene.Options.Intros = true;
+        Start();
+        Run("wait 1");
+        Assert.True(GameObject.Find("MoneyGoalIntro").activeInHierarchy);
+        Assert.Equal(0f, Time.timeScale);
+        Run("wait 0.5", "press Proceed", "release Proceed", "wait 0.2");
+        Assert.Null(GameObject.Find("MoneyGoalIntro"));
+        Assert.Equal(1f, Time.timeScale);
+        Host.Quit();
+        EngineHost.Reset();
+        EngineHost.DataDir = _dir;
+        EngineHost.Log = _log.Add;
+        Start();
+        Run("wait 1");
+        Assert.Null(GameObject.Find("MoneyGoalIntro"));
+    }
+
+    [Fact]
+    public void PauseRestartsTheRouteAndTheEndGoesBackToTheHub()
+    {
+        RouteScene.Options.StopsWithoutNpcs = RouteScene.Options.Stops;
+        Start();
+        Run("wait 2", "press Cancel", "release Cancel", "wait 0.2");
+        Assert.True(GameObject.Find("PausePanel").activeInHierarchy);
+        Assert.Equal(0f, Time.timeScale);
+        Run("click Restart", "wait 1");
+        Assert.Equal(3, EngineHost.ActiveScene);
+        Assert.True(Time.time < 1.5f || Find<RouteController>().CurrentStopIndex <= 0);
+        Assert.True(EngineHost.RunUntil(() => GameEndManager.IsGameEnd, 90f));
+        Run("click EndHub", "wait 2");
+        Assert.Equal(2, EngineHost.ActiveScene);
+    }
+
+    [Fact]
+    public void EveryRouteSceneBuildsAndDrives()
+    {
+        foreach (int scene in new[] { 4, 5, 6, 7, 8, 9, 12, 14 })
+        {
+            Start(scene);
+            Run("wait 8");
+            Assert.True(Find<RouteController>().CurrentStopIndex >= 0, "scene " + scene);
+            Host.Quit();
+            EngineHost.Reset();
+            EngineHost.DataDir = _dir;
+            EngineHost.Log = _log.Add;
+            RouteScene.Options.Intros = false;
+        }
+        NoErrors();
+    }
+
+    [Fact]
+    public void LowDiscontentBringsTheShopkeeperAndTheLastStopTheInspectorWhoCatchesFareDodgers()
+    {
+        Start();
+        bool shopkeeper = false, inspector = false;
+        Assert.True(EngineHost.RunUntil(() =>
+        {
+            shopkeeper |= Find<Shopkeepers.ShopkeeperManager>().ShopkeeperInBus != null;
+            inspector |= Find<Controllers.ControllerManager>().ControllerInBus != null;
+            return GameEndManager.IsGameEnd;
+        }, 90f));
+        Assert.True(shopkeeper);
+        Assert.True(inspector);
+        Assert.Equal("Lost", GameObject.Find("Result").GetComponent<UnityEngine.UI.Image>().sprite.name); // nobody paid: caught
+        Assert.Equal('F', Find<AssessmentManager>().Note);
+        NoErrors();
+    }
+
+    [Fact]
+    public void ChangeIsMadeFromTheBagsBills()
+    {
+        Start();
+        foreach (int amount in new[] { 1, 3, 18, 37, 88 })
+        {
+            var bills = Money.GetBillsFromAmount(amount);
+            Assert.Equal(amount, bills.Sum(b => b.Value));
+            Assert.All(bills, b => Assert.Contains(b.Value, RouteScene.BillValues));
+        }
+        Assert.Equal(75, Money.TotalAmount); // 5x1, 5x2, 4x5, 2x10, 1x20
+    }
+
+    [Fact]
+    public void ServedScammerAndUnservedOutcomesFollowThePaymentType()
+    {
+        RouteScene.Options.StopsWithoutNpcs = RouteScene.Options.Stops;
+        RouteScene.Options.PaymentWeights = new[] { 1f, 1f, 1f, 1f, 1f, 1f };
+        Start();
+        Assert.True(EngineHost.RunUntil(() => Riders.PassengersInBus.Length >= 4, 30f));
+        var served = new List<Passenger>();
+        var scammers = new List<Passenger>();
+        Riders.OnPassengerWasServed += served.Add;
+        foreach (var rider in Riders.PassengersInBus)
+        {
+            rider.OnWasServed += served.Add;
+            rider.OnScammerWasServed += scammers.Add;
+            bool scam = rider.PaymentType is PaymentTypes.CashFake or PaymentTypes.CardInvalid or PaymentTypes.TravelPassIncorrect;
+            Assert.Equal(scam, rider.IsScammer);
+            if (rider.PaymentType == PaymentTypes.Cash) rider.HasPaid = true;
+            Assert.Equal(rider.PaymentType != PaymentTypes.Cash && rider.PaymentType != PaymentTypes.CashFake, rider.GotChange);
+            rider.GotTicket = true;
+            if (!scam && rider.PaymentType != PaymentTypes.Cash) rider.HasPaid = true;
+            if (rider.PaymentType == PaymentTypes.Cash) Assert.False(rider.WasServed); // still owed change
+            if (rider.PaymentType == PaymentTypes.Cash) rider.GotChange = true;
+            Assert.Equal(!scam, rider.WasServed);
+            Assert.Equal(scam, scammers.Contains(rider));
+        }
+    }
+
+    [Fact]
+    public void NamesComeFromTheShippedLists()
+    {
+        Start();
+        BoardFirstStop();
+        var surnames = File.ReadAllLines(Path.Combine(EngineHost.ResourcesDir, "surnames.txt"));
+        Assert.All(Riders.AllPassengers, p => Assert.Contains(p.FullName.Split(' ')[1], surnames));
+    }
+}
