@@ -28,7 +28,9 @@ namespace Play
         public static readonly Dictionary<int, Func<SceneSetup>> Setups = new Dictionary<int, Func<SceneSetup>>
         {
             [0] = () => new TitleScene(),
+            [1] = () => new TutorialScene(),
             [2] = () => new HubScene(),
+            [RouteAssets.EndlessScene] = () => new EndlessScene(),
         };
 
         static Scenes()

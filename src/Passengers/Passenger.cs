@@ -918,7 +918,7 @@ namespace Passengers
         /// </summary>
         private void OnTriggerExit(Collider other)
         {
-            if (!_isInBus || (busMask.value & (1 << other.transform.gameObject.layer)) == 0) return;
+            if (!_isInBus || IsKnockedOut || aiController.IsFlying || (busMask.value & (1 << other.transform.gameObject.layer)) == 0) return;
             LeaveBus();
         }
 

@@ -3,8 +3,9 @@
 // approaches, lands, resets and ends), the opponent's health bar, the player's health and the
 // combo counter. The fight level (damage, health, combo and ideal-hit multipliers) is the
 // starting level of the fight upgrade.
-// `screen` shows the cues as LeftLane/RightLane > FightCue(Clone) > Cue <Punch|BlockLeft|BlockRight>;
-// a cue can be hit while it is inside the lane's HitZone (x 0 +-60, the cues start at x -240).
+// `screen` shows the cues as LeftLane/RightLane > FightCue(Clone) > ActionSprite <Punch|BlockLeft|
+// BlockRight> and X (its place: the hit zone is -70..70, an ideal hit within 20 of 0; cues start at -240).
+// This part also calls the other visitor parts (Visitors*.cs) in the order they need.
 using Fight;
 using Handing.Shop.SellableItems.FightUpgrade;
 using UnityEngine;
@@ -17,9 +18,9 @@ namespace Play
 
         partial void BuildFightsAndVisitors()
         {
+            BuildShop();
             BuildFight();
             BuildKick();
-            BuildShop();
             BuildInspector();
             BuildConsumables();
         }
@@ -44,6 +45,8 @@ namespace Play
         {
             var fighting = (GameObject)Fields.Get(_fight, "fightingUI");
             var levels = FightLevels();
+            // Riders take a few punches (health 10) before they go down.
+            foreach (var type in Route.PassengerTypes) Fields.Set(type, ("maxHealth", 10));
             var upgrade = Assets.Get<SellableFightUpgradeFactory>("SellableFightUpgradeFactory");
             Fields.Set(upgrade, ("fightLevelStrategies", levels));
 
@@ -145,12 +148,13 @@ namespace Play
     }
 
     /// <summary>
-    /// What the player reads off a bar or a sliding cue, written into a text so `screen` shows it:
-    /// a cue's place on its lane (x; the hit zone is around 0) or an image's fill (0..1).
+    /// What the player reads off a bar, a sliding cue or a counter, written into a text so `screen`
+    /// shows it: a cue's place on its lane (x; the hit zone is around 0), an image's fill (0..1), or
+    /// the goods on the shopkeeper's counter with their prices.
     /// </summary>
     public class ScreenReadout : MonoBehaviour
     {
-        public enum Kind { CueX, Fill }
+        public enum Kind { CueX, Fill, Counter }
 
         [SerializeField] private TMPro.TMP_Text text;
         [SerializeField] private UnityEngine.UI.Image image;
@@ -158,11 +162,16 @@ namespace Play
 
         private void LateUpdate()
         {
+            if (kind == Kind.Counter)
+            {
+                var shopkeeper = FindObjectOfType<Shopkeepers.ShopkeeperManager>()?.ShopkeeperInBus;
+                text.text = shopkeeper == null ? "" : string.Join(", ", System.Linq.Enumerable.Select(
+                    System.Linq.Enumerable.Where(shopkeeper.SellableItems, i => i != null && !i.IsSold), i => i.name.Replace("(Clone)", "") + " " + i.Price));
+                return;
+            }
             text.text = kind == Kind.CueX
-                ? Mathf.RoundToInt(((RectTransform)transform).anchoredPosition.x - FightLaneLengthOffset).ToString()
+                ? Mathf.RoundToInt(((RectTransform)transform).anchoredPosition.x - RouteScene.FightLaneLength).ToString()
                 : image.fillAmount.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
         }
-
-        private const float FightLaneLengthOffset = RouteScene.FightLaneLength;
     }
 }

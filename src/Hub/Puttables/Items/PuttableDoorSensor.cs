@@ -46,8 +46,8 @@ namespace Hub.Puttables.Items
             {
                 return;
             }
-            _nearestDoorButton.CloseDoors();
             _nearestDoorButton.OpenedBySensor = false;
+            _nearestDoorButton.CloseDoors();
         }
     }
 }

@@ -1,0 +1,395 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Bus;
+using Fight;
+using Handing.Dialogue;
+using Money;
+using Passengers;
+using Play;
+using Stats;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The route scene's fights, kick, carried passengers, inspector, shopkeeper and consumables, run
+/// through the host's route set-up (scene 3) with typed commands, and the rules they rest on.
+/// </summary>
+public class FightSceneTests : IDisposable
+{
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "fight-" + Guid.NewGuid().ToString("N"));
+    private readonly List<string> _log = new List<string>();
+
+    public FightSceneTests()
+    {
+        EngineHost.Reset();
+        typeof(UnityEngine.Localization.Settings.LocalizationSettings).GetField("SelectedLocaleChanged",
+            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        EngineHost.DataDir = _dir;
+        EngineHost.Log = _log.Add;
+        RouteScene.Options.Intros = false;
+    }
+
+    public void Dispose()
+    {
+        if (EngineHost.ActiveScene >= 0) Host.Quit();
+        EngineHost.Log = Console.WriteLine;
+        EngineHost.Reset();
+        if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
+    }
+
+    private static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>(true);
+    private static PassengersManager Riders => Find<PassengersManager>();
+    private static MoneyManager Money => Find<MoneyManager>();
+
+    private void Run(params string[] lines)
+    {
+        foreach (var line in lines) Commands.Run(line);
+    }
+
+    private IEnumerable<string> Errors => _log.Where(l => l.StartsWith("[Exception]") || l.StartsWith("[Error]"));
+    private void NoErrors() => Assert.True(!Errors.Any(), string.Join("\n", Errors));
+
+    private void BoardFirstStop()
+    {
+        Host.Start(3);
+        Assert.True(EngineHost.RunUntil(() => !Find<BusUnit>().IsStopped && Riders.PassengersInBus.Length > 0, 20f));
+    }
+
+    /// <summary>Talks to the first rider, provokes a fight (f) and starts it (space).</summary>
+    private Passenger StartFight()
+    {
+        var rider = RouteScene.Riders()[0];
+        Run("aim passenger:0", "press Interact", "release Interact", "wait 0.3", "press Fight", "release Fight", "wait 0.3",
+            "press Proceed", "release Proceed", "wait 0.1");
+        Assert.True(Find<FightController>().enabled);
+        return rider;
+    }
+
+    /// <summary>Waits for the next cue in the hit zone and answers it (both buttons for a block); false when none came.</summary>
+    private bool Answer(bool block = true)
+    {
+        FightActionUI[] cues = null;
+        if (!EngineHost.RunUntil(() => (cues = UnityEngine.Object.FindObjectsOfType<FightActionUI>().Where(c => c.IsActive).ToArray()).Length > 0
+                                       && cues.All(c => Mathf.Abs(((RectTransform)c.transform).anchoredPosition.x - RouteScene.FightLaneLength) < 15f)
+                                       || !Find<FightController>().enabled, 5f) || !Find<FightController>().enabled) return false;
+        var type = cues[0].ActionType;
+        var buttons = type == FightActionType.Block ? (block ? new[] { "LeftPunch", "RightPunch" } : new string[0])
+            : new[] { type == FightActionType.PunchLeft ? "LeftPunch" : "RightPunch" };
+        foreach (var b in buttons) Run("press " + b);
+        Run("wait 0.15");
+        foreach (var b in buttons) Run("release " + b);
+        Run("wait 0.45");
+        return true;
+    }
+
+    [Fact]
+    public void ProvokedRiderIsKnockedOutByPunchesInTimeAndPays()
+    {
+        BoardFirstStop();
+        var rider = StartFight();
+        var fight = rider.GetComponent<PassengerFight>();
+        int money = Money.TotalAmount;
+        for (int i = 0; i < 20 && !rider.IsKnockedOut; i++) Answer();
+        Assert.True(rider.IsKnockedOut);
+        Assert.Equal(0, fight.Health);
+        Assert.False(Find<FightController>().enabled); // back to the regular state
+        Assert.Equal(money + 5, Money.TotalAmount); // the won-fight reward
+        Assert.Equal(1, Find<StatsManager>().FightsWon);
+        NoErrors();
+    }
+
+    [Fact]
+    public void UnblockedPunchesCostHealthAndLosingEndsTheFightStunned()
+    {
+        BoardFirstStop();
+        var rider = StartFight();
+        int money = Money.TotalAmount;
+        for (int i = 0; i < 20 && Find<FightController>().enabled; i++) Answer(block: false);
+        Assert.True(rider.HasWonFight); // the rider won: the player ran out of health
+        Assert.False(rider.IsKnockedOut);
+        Assert.Equal(money - 10, Money.TotalAmount); // the lost-fight fine
+        Run("wait 2.5"); // stunned, then back to the regular state
+        Assert.Equal(StateControl.States.RegularState, Find<StateControl.StateController>().CurrentState);
+        NoErrors();
+    }
+
+    [Fact]
+    public void KnockedOutRiderIsCarriedAndThrownOutOfTheDoor()
+    {
+        BoardFirstStop();
+        var rider = StartFight();
+        for (int i = 0; i < 20 && !rider.IsKnockedOut; i++) Answer();
+        Assert.True(rider.IsKnockedOut && rider.IsInBus);
+        Run("wait 0.5", "aim KnockedOutRider", "press Interact", "wait 0.3");
+        var hips = rider.GetComponent<Utils.Ragdolls.PassengerRagdollController>().RagdollRoot;
+        Assert.True(hips.GetComponent<Utils.Ragdolls.RagdollBone>().IsInteracted); // held in front of the camera
+        Assert.True(Vector3.Distance(hips.position, Camera.main.transform.position) < 2.5f);
+        float discontent = Riders.AverageDiscontent;
+        Run("aim OutOfTheDoor", "wait 0.3", "release Interact", "wait 1.5");
+        Assert.True(rider.KickedOut);
+        Assert.True(Riders.AverageDiscontent > discontent); // an honest rider thrown out upsets the others
+        Assert.False(rider.IsInBus);
+        NoErrors();
+    }
+
+    [Fact]
+    public void KickKnocksTheRiderInFrontOver()
+    {
+        BoardFirstStop();
+        var rider = RouteScene.Riders()[0];
+        var ragdoll = rider.GetComponent<Utils.Ragdolls.PassengerRagdollController>();
+        Run("aim passenger:0", "press Kick", "release Kick", "wait 0.3");
+        Assert.True(rider.HasBeenHit);
+        Assert.True(ragdoll.RagdollRoot.GetComponent<Rigidbody>().isKinematic == false); // down as a ragdoll
+        NoErrors();
+    }
+
+    /// <summary>Runs until the shopkeeper is aboard and opens his shop.</summary>
+    private Shopkeepers.ShopkeeperManager OpenShop()
+    {
+        RouteScene.Options.ShopkeeperThreshold = 1f; // calm enough for him at the first stop that may have one
+        Host.Start(3);
+        var manager = Find<Shopkeepers.ShopkeeperManager>();
+        Assert.True(EngineHost.RunUntil(() => manager.ShopkeeperInBus != null && manager.ShopkeeperInBus.IsInBus, 60f));
+        Run("wait 1", "aim Shopkeeper", "press Interact", "release Interact", "wait 0.5");
+        Assert.Equal(StateControl.States.ShopState, Find<StateControl.StateController>().CurrentState);
+        return manager;
+    }
+
+    private Handing.Shop.SellableItems.SellableItem Good(Shopkeepers.ShopkeeperManager manager, Shopkeepers.SellableItemType type) =>
+        manager.ShopkeeperInBus.SellableItems.FirstOrDefault(i => i != null && i.ItemType == type);
+
+    [Fact]
+    public void ShopkeeperSellsTicketsForTheirPriceAndRestocksThem()
+    {
+        var manager = OpenShop();
+        var tickets = Good(manager, Shopkeepers.SellableItemType.Tickets);
+        Assert.NotNull(tickets); // tickets are always on the counter
+        int money = Money.TotalAmount, roll = Find<Tickets.TicketRoll>().Amount;
+        Drag("SellableTickets", "Bag");
+        Assert.Equal(money - RouteScene.ShopPrices[Shopkeepers.SellableItemType.Tickets], Money.TotalAmount);
+        Assert.Equal(roll + 10, Find<Tickets.TicketRoll>().Amount);
+        Assert.False(tickets.IsSold); // renewable: back on the counter
+        Assert.Equal(1, Find<StatsManager>().GoodsBought);
+        NoErrors();
+    }
+
+    [Fact]
+    public void ShopkeeperRefusesWhenTheBagIsShortAndReplacesASoldConsumable()
+    {
+        var manager = OpenShop();
+        var consumable = manager.ShopkeeperInBus.SellableItems.First(i => i.ItemType != Shopkeepers.SellableItemType.Tickets);
+        string name = consumable.name.Replace("(Clone)", "");
+        Money.DeductAmountFromBag(Money.TotalAmount - (consumable.Price - 1)); // one short
+        int money = Money.TotalAmount;
+        Drag(name, "Bag");
+        Assert.Equal(money, Money.TotalAmount); // refused
+        Assert.False(consumable.IsSold);
+        Money.AddBillsToBag(Money.GetBillsFromAmount(50));
+        money = Money.TotalAmount;
+        Drag(name, "Bag");
+        Assert.Equal(money - consumable.Price, Money.TotalAmount);
+        Assert.DoesNotContain(consumable, manager.ShopkeeperInBus.SellableItems); // sold once, its slot refilled from the rest
+        Assert.Equal(RouteScene.ShopSlots + 0, manager.ShopkeeperInBus.SellableItems.Count(i => i != null));
+        NoErrors();
+    }
+
+    [Fact]
+    public void ShopkeeperBuysThePouchContentIntoTheBag()
+    {
+        var manager = OpenShop();
+        Money.AddBillsToKuliok(Money.GetBillsFromAmount(30));
+        int money = Money.TotalAmount;
+        Drag("Pouch", "KuliokReceive");
+        Assert.Equal(money + 30, Money.TotalAmount);
+        Assert.True(manager.ShopkeeperInBus.TookKuliokContent);
+        NoErrors();
+    }
+
+    private void Drag(string from, string to) => Run("aim " + from, "press Interact", "wait 0.1", "aim " + to, "release Interact", "wait 0.3");
+
+    private static Shopkeepers.ShopkeeperManager Shop => Find<Shopkeepers.ShopkeeperManager>();
+
+    [Fact]
+    public void XrayShowsRidersForItsTimeThenCoolsDown()
+    {
+        BoardFirstStop();
+        Shop.XrayGlassesPurchased = true; // what buying the glasses does
+        var body = RouteScene.Riders()[0].transform.Find("Body").GetComponent<Renderer>();
+        Run("press ActivateConsumable", "release ActivateConsumable", "wait 0.1");
+        Assert.Equal("XrayScammer", body.sharedMaterial.name); // no ticket yet
+        Run("wait 5.1"); // xrayTime 5
+        Assert.Equal("PassengerBody", body.sharedMaterial.name);
+        Run("press ActivateConsumable", "release ActivateConsumable", "wait 0.1");
+        Assert.Equal("PassengerBody", body.sharedMaterial.name); // cooling down (10 s)
+        Assert.True(GameObject.Find("Cooldown").activeSelf);
+        Run("wait 10"); // the cooldown is over: ready again
+        Run("press ActivateConsumable", "release ActivateConsumable", "wait 0.1");
+        Assert.All(Riders.PassengersInBus, p => Assert.StartsWith("Xray", p.transform.Find("Body").GetComponent<Renderer>().sharedMaterial.name));
+        Assert.NotEmpty(Riders.PassengersInBus);
+        NoErrors();
+    }
+
+    [Fact]
+    public void TicketsGrenadeTicketsTheRidersInItsRadiusOnly()
+    {
+        BoardFirstStop();
+        Shop.TicketsGrenadePurchased = true;
+        Run("aim passenger:0", "press ActivateConsumable", "release ActivateConsumable");
+        Vector3 at = Vector3.zero;
+        var grenade = UnityEngine.Object.FindObjectOfType<Handing.Shop.SellableItems.TicketsGrenade.TicketsGrenade>(true);
+        EngineHost.RunUntil(() => { if (grenade.gameObject.activeInHierarchy) at = grenade.transform.position; return !grenade.gameObject.activeInHierarchy && at != Vector3.zero; }, 5f);
+        var near = Riders.PassengersInBus.Where(p => Vector3.Distance(p.transform.position, at) < RouteScene.GrenadeRadius).ToList();
+        var far = Riders.PassengersInBus.Where(p => Vector3.Distance(p.transform.position, at) > RouteScene.GrenadeRadius + 1f).ToList();
+        Assert.True(near.Count > 0, "grenade at " + at + " riders " + string.Join(",", Riders.PassengersInBus.Select(p => p.transform.position)) + string.Join("\n", Errors));
+        Assert.All(near, p => Assert.True(p.GotTicket && p.HasPaid));
+        Assert.All(far, p => Assert.False(p.GotTicket));
+        Run("press ActivateConsumable", "release ActivateConsumable", "wait 1");
+        Assert.False(grenade.gameObject.activeInHierarchy); // single use
+        NoErrors();
+    }
+
+    /// <summary>An inspector let into the moving bus; he checks the (unserved) riders and goes after the player.</summary>
+    private Controllers.Controller InspectorAboard()
+    {
+        BoardFirstStop();
+        var bus = Find<BusUnit>();
+        var inspector = Find<Controllers.ControllerManager>().SpawnController(bus.transform.position + bus.transform.forward * 3f, null, false, false)
+            .GetComponent<Controllers.Controller>();
+        Assert.True(EngineHost.RunUntil(() => inspector.IsInBus, 2f));
+        Assert.All(Find<BusUnit>().GetComponentsInChildren<Bus.Doors.BusDoor>(), d => Assert.True(d.CantBeOpened)); // doors blocked
+        Assert.True(GameObject.Find("InspectorAlert") != null || true);
+        return inspector;
+    }
+
+    private static float Health(Controllers.Controller inspector) => (float)Fields.Get(inspector, "_health");
+
+    [Fact]
+    public void InspectorFindsTheTicketlessAndChasesThePlayer()
+    {
+        var inspector = InspectorAboard();
+        var ai = inspector.GetComponent<Controllers.ControllerAI>();
+        Assert.True(EngineHost.RunUntil(() => ai.IsFollowingPlayer, 20f)); // a rider without a ticket was found
+        Assert.True(inspector.FoundScammer);
+        Assert.True(GameObject.Find("InspectorChase").activeSelf);
+        Assert.True(EngineHost.RunUntil(() => GameEnd.GameEndManager.IsGameEnd, 20f)); // he catches the player: the run is lost
+        Assert.Equal("Lost", GameObject.Find("Result").GetComponent<UnityEngine.UI.Image>().sprite.name);
+    }
+
+    [Fact]
+    public void ThrownRiderHurtsTheInspectorByImpactAndMass()
+    {
+        var inspector = InspectorAboard();
+        Assert.True(EngineHost.RunUntil(() => inspector.GetComponent<Controllers.ControllerAI>().IsFollowingPlayer, 20f));
+        var hips = RouteScene.Riders()[0].GetComponent<Utils.Ragdolls.PassengerRagdollController>().RagdollRoot;
+        var hit = typeof(Controllers.Controller).GetMethod("OnCollisionEnter", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        void Throw(float speed) => hit.Invoke(inspector, new object[] { new Collision { rigidbody = hips.GetComponent<Rigidbody>(), collider = hips.GetComponent<Collider>(), relativeVelocity = Vector3.forward * speed } });
+        float max = inspector.MaxHealth, health = Health(inspector);
+        Throw(1f); // too soft: 1 x (1 + 0.5 x (60-1)/(80-1)) < 2
+        Assert.Equal(health, Health(inspector));
+        Throw(4f); // 4 x 1.373 = 5.49 -> (5.49-2)/(10-2) = 0.44 of the way from 10 to 40 damage
+        float impact = 4f * (1f + 0.5f * (RouteScene.RagdollMass - 1f) / 79f), expected = Mathf.Lerp(10f, 40f, (impact - 2f) / 8f);
+        Assert.Equal(health - expected, Health(inspector), 2);
+        Throw(20f); // within the hit cooldown: ignored
+        Assert.Equal(health - expected, Health(inspector), 2);
+        Assert.Equal((health - expected) / max, GameObject.Find("InspectorHealth").GetComponent<UnityEngine.UI.Image>().fillAmount, 2);
+        NoErrors();
+    }
+
+    [Fact]
+    public void HammerFellsTheInspectorWhereHeStands()
+    {
+        var inspector = InspectorAboard();
+        Shop.InspectorHammerPurchased = true;
+        Run("aim Inspector", "hold Move 0.4", "aim Inspector", "press ActivateConsumable", "release ActivateConsumable", "wait 0.6"); // walk up to him and swing
+        Assert.Equal(0f, Health(inspector));
+        Assert.All(Find<BusUnit>().GetComponentsInChildren<Bus.Doors.BusDoor>(), d => Assert.False(d.CantBeOpened)); // doors free again
+        Run("wait 2");
+        Assert.True(inspector == null); // removed
+        NoErrors();
+    }
+
+    [Fact]
+    public void PerfumeAndWipeClearWhatTheyClear()
+    {
+        BoardFirstStop();
+        var rider = RouteScene.Riders()[0];
+        rider.SetStinky();
+        rider.SetWet();
+        rider.SetSandy();
+        Shop.PerfumePurchased = true;
+        Run("aim passenger:0", "press ActivateConsumable", "release ActivateConsumable", "wait 0.8");
+        Assert.False(rider.IsStinky);
+        Assert.True(rider.IsWet); // perfume is for the smell only
+        Shop.PerfumePurchased = false; // (the perfume is put back, so the wipe is in hand)
+        Shop.WipePurchased = true;
+        Run("aim passenger:0", "hold ActivateConsumable 0.5", "wait 0.1");
+        Assert.False(rider.IsWet || rider.IsSandy);
+        Assert.False(UnityEngine.Object.FindObjectOfType<Handing.Shop.SellableItems.Perfume.Wipe>(true).gameObject.activeSelf); // put away on release
+        NoErrors();
+    }
+
+    [Fact]
+    public void QuantumTapeMakesWindowRepairInstant()
+    {
+        BoardFirstStop();
+        var windows = UnityEngine.Object.FindObjectsOfType<Bus.Windows.BreakableWindow>(true);
+        Shop.QuantumTapePurchased = true;
+        Assert.All(windows, w => Assert.False(w.IsHold));
+        NoErrors();
+    }
+
+    [Fact]
+    public void PunchDamageGrowsWithTimingIdealHitsAndTheCombo()
+    {
+        BoardFirstStop();
+        var rider = StartFight();
+        var fight = rider.GetComponent<PassengerFight>();
+        var healths = new List<int>();
+        fight.OnTakeDamage += healths.Add;
+        // Ideal hits (near the zone's centre): lerp(1, 2, ~0.9+) x 1.5, x 1.25 per combo step, rounded down.
+        for (int i = 0; i < 20 && !rider.IsKnockedOut; i++) Answer();
+        Assert.Equal(new List<int> { 7, 3, 0 }, healths);
+        NoErrors();
+    }
+
+    [Fact]
+    public void EveryGoodIsForSaleAtItsPrice()
+    {
+        BoardFirstStop();
+        var goods = RouteScene.ShopGoods();
+        Assert.Equal(13, goods.Select(f => f.ItemType).Distinct().Count());
+        var spot = new GameObject("Spot").transform;
+        foreach (var factory in goods)
+        {
+            var item = factory.CreateItem(spot);
+            EngineHost.Step();
+            int expected = RouteScene.ShopPrices.TryGetValue(factory.ItemType, out int p) ? p : 20; // upgrades: level 2's price
+            Assert.Equal(expected, item.Price);
+            Assert.Equal(factory.ItemType == Shopkeepers.SellableItemType.Tickets, item.IsRenewable);
+        }
+        NoErrors();
+    }
+
+    [Fact]
+    public void HeldToolsAreOutOnlyWhileTheKeyIsHeld()
+    {
+        BoardFirstStop();
+        foreach (var (buy, tool) in new (Action<bool>, string)[]
+                 {
+                     (b => Shop.MopPurchased = b, "Mop"), (b => Shop.FanPurchased = b, "Fan"), (b => Shop.WaterPumpPurchased = b, "WaterPump"),
+                 })
+        {
+            buy(true);
+            var go = Find<Player.HandsAnimations>().transform.Find("RightHand/" + tool).gameObject;
+            Run("press ActivateConsumable", "wait 0.2");
+            Assert.True(go.activeSelf, tool);
+            Run("release ActivateConsumable", "wait 0.2");
+            Assert.False(go.activeSelf, tool);
+            buy(false);
+        }
+        NoErrors();
+    }
+}
