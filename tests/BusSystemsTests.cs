@@ -558,4 +558,35 @@ public class BusSystemsTests : IDisposable
         Assert.True(Named("WaterSurface").transform.localPosition.y < 0.1f); // 1 m without the pump
         NoErrors();
     }
+
+    // 50: the upgrades that act on riders passing by: the passenger wiper cleans the sandy ones, the safe
+    // field makes those inside it immune (and not once they leave).
+    [Fact]
+    public void WiperCleansSandyRidersAndTheSafeFieldGuardsThoseInside()
+    {
+        RouteScene.Options.MaxPassengers = 3;
+        RouteScene.BusOptions.SandyChance = 1f;
+        SaveWithPuttables(("beach-day-D", new Vector3(1.2f, 1.5f, 2.5f)), ("beach-night-B", new Vector3(-1.2f, 1.5f, -1.5f)));
+        Host.Start(3);
+        var field = Find<Hub.Puttables.Items.PuttableSafeFieldGenerator>().transform.Find("Area").GetComponent<Collider>();
+        var sandy = new HashSet<Passenger>();
+        bool cleaned = false, guarded = true, someoneInside = false;
+        Until(() =>
+        {
+            foreach (var p in Riders.PassengersInBus)
+            {
+                if (p.IsSandy) sandy.Add(p);
+                else cleaned |= sandy.Contains(p);
+                bool inside = field.bounds.Contains(p.GetComponent<CapsuleCollider>().bounds.center);
+                someoneInside |= inside;
+                if (inside && !p.IsKnockedOut) guarded &= p.IsImmuned;
+            }
+            return Find<RouteController>().CurrentStopIndex == 3;
+        }, 60f);
+        Assert.NotEmpty(sandy);
+        Assert.True(cleaned);
+        Assert.True(someoneInside);
+        Assert.True(guarded);
+        NoErrors();
+    }
 }
