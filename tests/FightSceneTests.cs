@@ -16,40 +16,9 @@ using Xunit;
 /// The route scene's fights, kick, carried passengers, inspector, shopkeeper and consumables, run
 /// through the host's route set-up (scene 3) with typed commands, and the rules they rest on.
 /// </summary>
-public class FightSceneTests : IDisposable
+public class FightSceneTests : SceneTest
 {
-    private readonly string _dir = Path.Combine(Path.GetTempPath(), "fight-" + Guid.NewGuid().ToString("N"));
-    private readonly List<string> _log = new List<string>();
-
-    public FightSceneTests()
-    {
-        EngineHost.Reset();
-        typeof(UnityEngine.Localization.Settings.LocalizationSettings).GetField("SelectedLocaleChanged",
-            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-        EngineHost.DataDir = _dir;
-        EngineHost.Log = _log.Add;
-        RouteScene.Options.Intros = false;
-    }
-
-    public void Dispose()
-    {
-        if (EngineHost.ActiveScene >= 0) Host.Quit();
-        EngineHost.Log = Console.WriteLine;
-        EngineHost.Reset();
-        if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
-    }
-
-    private static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>(true);
-    private static PassengersManager Riders => Find<PassengersManager>();
     private static MoneyManager Money => Find<MoneyManager>();
-
-    private void Run(params string[] lines)
-    {
-        foreach (var line in lines) Commands.Run(line);
-    }
-
-    private IEnumerable<string> Errors => _log.Where(l => l.StartsWith("[Exception]") || l.StartsWith("[Error]"));
-    private void NoErrors() => Assert.True(!Errors.Any(), string.Join("\n", Errors));
 
     private void BoardFirstStop()
     {

@@ -27,6 +27,9 @@ public class TutorialEndlessTests : IDisposable
         EngineHost.DataDir = _dir;
         EngineHost.Log = _log.Add;
         RouteScene.Options.Intros = false;
+        // Statics the game clears in OnDestroy, which EngineHost.Reset (unlike Host.Quit) does not run.
+        GameEndManager.IsGameEnd = false;
+        SteamManager.Leaderboards.Clear();
     }
 
     public void Dispose()
@@ -185,7 +188,7 @@ public class TutorialEndlessTests : IDisposable
         NoErrors();
     }
 
-    /// <summary>57: the example command file plays the ten sequences in order, up to the last step (kicking the inspector out).</summary>
+    /// <summary>57/60: the example command file plays the ten sequences in order to the end: riders kicked into the inspector beat him, he leaves, the end panel and the achievement (read back from Steam) follow.</summary>
     [Fact]
     public void TutorialPlaysItsSequencesInOrder()
     {
@@ -215,20 +218,10 @@ public class TutorialEndlessTests : IDisposable
             if (at < expected.Length && text.Contains(expected[at])) at++;
         Assert.True(at == expected.Length, "reached " + at + ": " + string.Join(" / ", shown));
         Assert.True(Find<Passengers.PassengersManager>().PassengersServedOnRoute >= 5);
-        Assert.True(Find<Controllers.ControllerManager>().ControllerInBus.FoundScammer);
-        NoErrors();
-    }
-
-    /// <summary>57/60: the tutorial's end (what sequence 10 calls when the inspector has left): its panel, and the achievement read back from Steam.</summary>
-    [Fact]
-    public void TutorialEndShowsItsPanelAndAchievement()
-    {
-        Host.Start(1);
-        Assets.Get<GameEndManagerSocket>().Instance.EndTutorial();
-        Run("wait 0.2");
         Assert.True(GameObject.Find("TutorialEndPanel").activeSelf);
         Assert.True(SteamManager.Instance.IsAchievementUnlocked("ACH_COMPLETED_TUTORIAL"));
         Assert.Equal(1, PlayerPrefs.GetInt("notFirstTime"));
+        NoErrors();
         Run("click TutorialEndHub", "wait 2");
         Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
     }

@@ -82,8 +82,9 @@ namespace Controllers
                 followPlayerUI.SetActive(false);
 
             _controllerInBus.GetComponent<ControllerAI>().DestroyShadowAgent();
+            // The reference is kept: destroyed, it compares equal to null for the "no inspector"
+            // checks, while a script still waiting on this inspector (the tutorial) can read it.
             Destroy(_controllerInBus.gameObject);
-            _controllerInBus = null;
 
             OnControllerRemoved?.Invoke();
         }

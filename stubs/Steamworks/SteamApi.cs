@@ -1,4 +1,4 @@
-// Stand-in for Steamworks.NET (Steam client API): a running client with an empty account; achievements, stats and leaderboards live in memory for the run.
+// Stand-in for Steamworks.NET (Steam client API): a running client with an empty account; achievements, stats and leaderboards live in memory for the run (until EngineHost.Reset).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,6 +62,17 @@ namespace Steamworks
         private static readonly List<Board> Boards = new();
         private static readonly List<List<(int Rank, int Score, int[] Details)>> Downloads = new();
         private static long _uploads;
+
+        // A new run (EngineHost.Reset) starts with an empty account again.
+        static SteamUserStats() => UnityEngine.EngineHost.Resetting += () =>
+        {
+            Achievements.Clear();
+            Stats.Clear();
+            Boards.Clear();
+            Downloads.Clear();
+            _uploads = 0;
+            CallResults.Clear();
+        };
 
         public static bool GetAchievement(string pchName, out bool pbAchieved)
         {

@@ -75,6 +75,9 @@ namespace UnityEngine.InputSystem
         /// <summary>Raised with the action (as object) when an action is enabled, disabled, started, performed or canceled.</summary>
         public static event Action<object, InputActionChange> onActionChange;
 
+        // A new run of the program starts with no handlers: those of earlier scenes' objects are gone.
+        static InputSystem() => EngineHost.Resetting += () => onActionChange = null;
+
         public static IReadOnlyList<InputDevice> devices => Devices;
 
         /// <summary>Host: connects a device of type T and makes it current.</summary>

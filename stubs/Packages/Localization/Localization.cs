@@ -99,6 +99,9 @@ namespace UnityEngine.Localization.Settings
 
         public static event Action<Locale> SelectedLocaleChanged;
 
+        // A new run of the program starts with no handlers: those of earlier scenes' objects are gone.
+        static LocalizationSettings() => EngineHost.Resetting += () => SelectedLocaleChanged = null;
+
         public static Locale SelectedLocale
         {
             get => _selected;
