@@ -18,45 +18,12 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>The route scene's jobs, run through the host's route set-up (scene 3, Suburbs by day) with typed commands.</summary>
-public class RouteSceneTests : IDisposable
+public class RouteSceneTests : SceneTest
 {
-    private readonly string _dir = Path.Combine(Path.GetTempPath(), "route-" + Guid.NewGuid().ToString("N"));
-    private readonly List<string> _log = new List<string>();
-
-    public RouteSceneTests()
-    {
-        EngineHost.Reset();
-        // The locale-change event is static and EngineHost.Reset leaves it: drop the handlers of earlier tests' scenes.
-        typeof(UnityEngine.Localization.Settings.LocalizationSettings).GetField("SelectedLocaleChanged",
-            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-        EngineHost.DataDir = _dir;
-        EngineHost.Log = _log.Add;
-        RouteScene.Options.Intros = false;
-    }
-
-    public void Dispose()
-    {
-        if (EngineHost.ActiveScene >= 0) Host.Quit(); // ends the scene (clears the game's static flags, as a scene change does)
-        EngineHost.Log = Console.WriteLine;
-        EngineHost.Reset();
-        if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
-    }
-
-    private static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>(true);
-    private static PassengersManager Riders => Find<PassengersManager>();
     private static DialogueController Dialogue => Find<DialogueController>();
     private static MoneyManager Money => Find<MoneyManager>();
 
     private void Start(int scene = 3) => Host.Start(scene);
-
-    private void Run(params string[] lines)
-    {
-        foreach (var line in lines) Commands.Run(line);
-    }
-
-    private void NoErrors() => Assert.True(!Errors.Any(), string.Join("\n", Errors));
-
-    private IEnumerable<string> Errors => _log.Where(l => l.StartsWith("[Exception]") || l.StartsWith("[Error]"));
 
     /// <summary>Runs until the bus has left stop 0 with its riders aboard.</summary>
     private void BoardFirstStop() => Assert.True(EngineHost.RunUntil(() =>

@@ -22,6 +22,9 @@ public abstract class SceneTest : IDisposable
         EngineHost.DataDir = _dir;
         EngineHost.Log = _log.Add;
         RouteScene.Options.Intros = false;
+        // Statics the game clears in OnDestroy, which EngineHost.Reset (unlike Host.Quit) does not run.
+        GameEnd.GameEndManager.IsGameEnd = false;
+        SteamManager.Leaderboards.Clear();
     }
 
     public void Dispose()

@@ -14,43 +14,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>The tutorial (scene 1) and endless (scene 15) jobs, run through the host's set-ups, and the endless rules.</summary>
-public class TutorialEndlessTests : IDisposable
+public class TutorialEndlessTests : SceneTest
 {
-    private readonly string _dir = Path.Combine(Path.GetTempPath(), "tutend-" + Guid.NewGuid().ToString("N"));
-    private readonly List<string> _log = new List<string>();
-
-    public TutorialEndlessTests()
-    {
-        EngineHost.Reset();
-        typeof(UnityEngine.Localization.Settings.LocalizationSettings).GetField("SelectedLocaleChanged",
-            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-        EngineHost.DataDir = _dir;
-        EngineHost.Log = _log.Add;
-        RouteScene.Options.Intros = false;
-        // Statics the game clears in OnDestroy, which EngineHost.Reset (unlike Host.Quit) does not run.
-        GameEndManager.IsGameEnd = false;
-        SteamManager.Leaderboards.Clear();
-    }
-
-    public void Dispose()
-    {
-        if (EngineHost.ActiveScene >= 0) Host.Quit();
-        EngineHost.Log = Console.WriteLine;
-        EngineHost.Reset();
-        if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
-    }
-
-    private static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>(true);
-
-    private void Run(params string[] lines)
-    {
-        foreach (var line in lines) Commands.Run(line);
-    }
-
-    private IEnumerable<string> Errors => _log.Where(l => l.StartsWith("[Exception]") || l.StartsWith("[Error]"));
-
-    private void NoErrors() => Assert.True(!Errors.Any(), string.Join("\n", Errors));
-
     private static EndlessManager Endless => Find<EndlessManager>();
 
     /// <summary>The straight chunks in the scene (live copies under the chunk locations).</summary>
