@@ -393,6 +393,30 @@ public class RouteSceneTests : SceneTest
     }
 
     [Fact]
+    public void AKickedRidersValuableIsStolenIntoThePouchOnce()
+    {
+        RouteScene.Options.ValuableChance = 1f;
+        Start();
+        BoardFirstStop();
+        var rider = RouteScene.Riders()[0];
+        float discontent = rider.Discontent;
+        Run("aim passenger:0", "press Kick", "release Kick");
+        var wallet = Find<Pickupables.ValuablePickupableItem>();
+        Run("wait 1.5");
+        Assert.True(rider.DroppedValuable);
+        Run("aim Wallet", "press Interact", "release Interact", "wait 0.5");
+        Assert.True(wallet.IsTaken);
+        Assert.Equal(wallet.Cost, Find<Bag.KuliokUnit>().GetBillsList().Sum(b => b.Value));
+        Assert.True(rider.ValuableTaken);
+        Assert.True(rider.Discontent > discontent);
+        Assert.Equal(1, Find<StatsManager>().ValuablesStolen);
+        Run("aim Wallet", "press Interact", "release Interact", "wait 0.5"); // taken once only
+        Assert.Equal(wallet.Cost, Find<Bag.KuliokUnit>().GetBillsList().Sum(b => b.Value));
+        Assert.Equal(1, Find<StatsManager>().ValuablesStolen);
+        NoErrors();
+    }
+
+    [Fact]
     public void NamesComeFromTheShippedLists()
     {
         Start();

@@ -80,7 +80,7 @@ namespace Play
         private static GameObject PickupablePrefab<T>(string name) where T : Pickupables.PickupableItem => Assets.Get<GameObject>(name, null, () =>
         {
             var p = EngineHost.NewPrefab(name);
-            p.layer = GameLayers.Interactable;
+            p.layer = DropLayer; // pointed at like the bus's things, but held in by the bus's walls and roof
             var box = RouteSupport.Box(p, Vector3.zero, new Vector3(0.2f, 0.1f, 0.2f));
             var rb = p.AddComponent<Rigidbody>();
             rb.constraints = RigidbodyConstraints.FreezeRotation;
@@ -92,8 +92,11 @@ namespace Play
             Fields.Set(item, ("outline", outline), ("itemRenderer", renderer), ("itemCollider", box), ("enableColliderDelay", 0.5f),
                 ("busMask", (LayerMask)(1 << GameLayers.Bus)), ("collisionSoundMask", (LayerMask)(1 << GameLayers.Ground)), ("rb", rb), ("destroyDelay", 3f));
             if (item is Pickupables.ValuablePickupableItem)
+            {
+                rb.mass = 20f; // a knock-out's blow (force/12) tosses a wallet a step, not over the bus
                 Fields.Set(item, ("minPossibleCost", 10), ("maxPossibleCost", 30), ("takeDiscontentIncrement", 0.2f),
                     ("costTMP", Ui.Text("Cost", p)), ("costLabel", Ui.Node("CostLabel", p)));
+            }
             else Fields.Set(item, ("amountTMP", Ui.Text("Amount", p)));
             RouteSupport.Fill(p);
             return p;
