@@ -123,18 +123,6 @@ namespace Controllers
         /// <summary>
         /// Pops the alert icon in, pulses it for alertAnimationDuration and pops it out.
         /// </summary>
-        public IEnumerator PlayAlertImageAnimation()
-        {
-            alertImage.gameObject.SetActive(true);
-            yield return Utils.StaticUtils.ChangeScale(alertImage.transform, Vector3.one, 0.35f);
-            var endTime = Time.time + alertAnimationDuration;
-            while (Time.time < endTime)
-            {
-                yield return Utils.StaticUtils.ChangeScale(alertImage.transform, Vector3.one * 0.75f, 0.25f);
-                yield return Utils.StaticUtils.ChangeScale(alertImage.transform, Vector3.one, 0.25f);
-            }
-            yield return Utils.StaticUtils.ChangeScale(alertImage.transform, Vector3.zero, 0.25f);
-            alertImage.gameObject.SetActive(false);
-        }
+        public IEnumerator PlayAlertImageAnimation() => Utils.StaticUtils.PulseAlert(alertImage.transform, alertAnimationDuration);
     }
 }

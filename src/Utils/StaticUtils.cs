@@ -105,6 +105,23 @@ namespace Utils
         }
 
         /// <summary>
+        /// Pops an alert icon in, pulses it for the given time and pops it out.
+        /// </summary>
+        public static IEnumerator PulseAlert(Transform alert, float duration)
+        {
+            alert.gameObject.SetActive(true);
+            yield return ChangeScale(alert, Vector3.one, 0.35f);
+            var endTime = Time.time + duration;
+            while (Time.time < endTime)
+            {
+                yield return ChangeScale(alert, Vector3.one * 0.75f, 0.25f);
+                yield return ChangeScale(alert, Vector3.one, 0.25f);
+            }
+            yield return ChangeScale(alert, Vector3.zero, 0.25f);
+            alert.gameObject.SetActive(false);
+        }
+
+        /// <summary>
         /// Smoothly changes the color of a UI TMP text to a target color over a given duration.
         /// </summary>
         /// <param name="text">The text to transition.</param>

@@ -106,9 +106,10 @@ namespace Play
 
         public static GameObject MoneyDropPrefab() => PickupablePrefab<Pickupables.PickupableMoney>("DroppedMoney");
 
-        public static GameObject ControllerPrefab() => Assets.Get<GameObject>("Inspector", null, () =>
+        /// <summary>A person template: an upright capsule with a body that doesn't tip over, an agent and an animator.</summary>
+        private static (GameObject, CapsuleCollider, Rigidbody, NavMeshAgent) NpcBody(string name)
         {
-            var p = EngineHost.NewPrefab("Inspector");
+            var p = EngineHost.NewPrefab(name);
             p.layer = GameLayers.Interactable;
             var body = p.AddComponent<CapsuleCollider>();
             body.center = new Vector3(0f, 0.9f, 0f);
@@ -119,6 +120,12 @@ namespace Play
             var agent = p.AddComponent<NavMeshAgent>();
             agent.speed = 3f;
             p.AddComponent<Animator>();
+            return (p, body, rb, agent);
+        }
+
+        public static GameObject ControllerPrefab() => Assets.Get<GameObject>("Inspector", null, () =>
+        {
+            var (p, body, rb, agent) = NpcBody("Inspector");
             var hips = RouteSupport.Node("Hips", p, new Vector3(0f, 1f, 0f), RouteLayers.Ragdoll);
             var catchTrigger = RouteSupport.Box(RouteSupport.Node("CatchPlayer", p, Vector3.zero, 0), new Vector3(0f, 1f, 0f), new Vector3(1f, 2f, 1f), true);
             var controller = p.AddComponent<Controller>();
@@ -142,17 +149,7 @@ namespace Play
 
         public static GameObject ShopkeeperPrefab() => Assets.Get<GameObject>("Shopkeeper", null, () =>
         {
-            var p = EngineHost.NewPrefab("Shopkeeper");
-            p.layer = GameLayers.Interactable;
-            var body = p.AddComponent<CapsuleCollider>();
-            body.center = new Vector3(0f, 0.9f, 0f);
-            body.radius = 0.3f;
-            body.height = 1.8f;
-            var rb = p.AddComponent<Rigidbody>();
-            rb.constraints = RigidbodyConstraints.FreezeRotation;
-            var agent = p.AddComponent<NavMeshAgent>();
-            agent.speed = 3f;
-            p.AddComponent<Animator>();
+            var (p, body, rb, agent) = NpcBody("Shopkeeper");
             var receive = RouteSupport.Box(RouteSupport.Node("KuliokReceive", p, new Vector3(0f, 1.1f, 0.4f), RouteLayers.Handing), Vector3.zero, new Vector3(0.3f, 0.2f, 0.2f), true);
             var look = RouteSupport.Node("LookAt", p, new Vector3(0f, 1.6f, 0f));
             var shopkeeper = p.AddComponent<Shopkeeper>();
