@@ -17,18 +17,8 @@ namespace Play
 
         public static GameObject PassengerPrefab() => Assets.Get<GameObject>("Passenger", null, () =>
         {
-            var p = EngineHost.NewPrefab("Passenger");
-            p.layer = GameLayers.Interactable;
-            var body = p.AddComponent<CapsuleCollider>();
-            body.center = new Vector3(0f, 0.9f, 0f);
-            body.radius = 0.3f;
-            body.height = 1.8f;
-            var rb = p.AddComponent<Rigidbody>();
-            rb.constraints = RigidbodyConstraints.FreezeRotation;
-            var agent = p.AddComponent<NavMeshAgent>();
-            agent.speed = 3f;
+            var (p, body, rb, agent) = NpcBody("Passenger");
             agent.stoppingDistance = 0.1f;
-            p.AddComponent<Animator>();
             var hips = RouteSupport.Node("Hips", p, new Vector3(0f, 1f, 0f), RouteLayers.Ragdoll);
             var hipsBody = hips.AddComponent<Rigidbody>();
             hipsBody.isKinematic = true;
