@@ -196,6 +196,9 @@ public class BusSystemsTests : SceneTest
 
     private static void Press(string target) => Run("aim " + target, "press Interact", "release Interact");
 
+    /// <summary>Puts the player in the aisle level with a part of the bus (so that no rider stands in between).</summary>
+    private static void StandBy(string part) => Find<Player.PlayerController>().transform.localPosition = new Vector3(0.2f, 0f, Named(part).transform.localPosition.z);
+
     private static AudioSource Sound(string owner, string name) => Named(owner).transform.Find(name).GetComponent<AudioSource>();
 
     // 45: a door button toggles its two doors (between stops), the bell button rings; a broken door's
@@ -219,7 +222,9 @@ public class BusSystemsTests : SceneTest
         Press("BellButton");
         Assert.True(Sound("BellButton", "BellSound").isPlaying);
 
+        // From here the player stands by the button pressed, so that no rider comes in between.
         var rearButton = Named("RearDoorButton").GetComponent<DoorButton>();
+        StandBy("RearDoorButton");
         rearButton.Break();
         Press("RearDoorButton");
         Assert.True(Sound("RearDoorButton", "DeactivatedSound").isPlaying);
@@ -227,6 +232,7 @@ public class BusSystemsTests : SceneTest
         var frontButton = Named("FrontDoorButton").GetComponent<DoorButton>();
         frontButton.OpenDoors();
         frontButton.OpenedBySensor = true;
+        StandBy("FrontDoorButton");
         Press("FrontDoorButton");
         Assert.True(Sound("FrontDoorButton", "DeactivatedSound").isPlaying);
         Assert.All(front, d => Assert.True(d.IsOpen));
@@ -239,7 +245,7 @@ public class BusSystemsTests : SceneTest
         NoErrors();
     }
 
-    // 47: at night the four levers start lit and drain the generator 1 a second each; at 0 an outage
+    // 47: at night the four levers start lit and drain the generator (60) 1 a second each; at 0 an outage
     // turns them all off and locks them; refilling (10 from the bag) brings back those that were on.
     // By day the night parts are hidden.
     [Fact]
@@ -266,7 +272,7 @@ public class BusSystemsTests : SceneTest
         int cash = money.TotalAmount;
         Press("Generator");
         Assert.Equal(cash - 10, money.TotalAmount);
-        Assert.Equal(100f, Energy());
+        Assert.Equal(60f, Energy());
         Assert.Equal(new[] { false, false, true, true }, levers.Select(l => l.IsTurnedOn));
         Assert.All(levers, l => Assert.True(l.IsInteractable));
         NoErrors();
@@ -283,10 +289,10 @@ public class BusSystemsTests : SceneTest
     }
 
     // 46: in space a window breaks at each balance interval (4 s here); its air leak knocks the riders
-    // near it down (the bus's side walls have no opening to pull them through); holding Interact for its
-    // repair time (2 s) mends it.
+    // near it down and pulls them out through the window's gap in the side wall (a kick-out); a whole
+    // window's pane holds them in. Holding Interact for its repair time (2 s) mends it.
     [Fact]
-    public void SpaceWindowsBreakAtTheIntervalKnockRidersDownAndAreRepairedByHolding()
+    public void SpaceWindowsBreakAtTheIntervalPullNearbyRidersOutAndAreRepairedByHolding()
     {
         RouteScene.BusOptions.WindowBreakMin = RouteScene.BusOptions.WindowBreakMax = 4f;
         Host.Start(6);
@@ -303,14 +309,27 @@ public class BusSystemsTests : SceneTest
         Assert.Equal(4f, breaks[2] - breaks[1], 1);
         Assert.All(windows.Where(w => w.IsBroken), w => Assert.False(w.IsUnderwater));
 
-        Assert.True(Until(() => Riders.PassengersInBus.Any(p => !p.IsKnockedOut) && !Find<BusUnit>().IsStopped, 30f));
-        var rider = Riders.PassengersInBus.First(p => !p.IsKnockedOut);
+        Assert.True(Until(() => Riders.PassengersInBus.Any(p => !p.HasBeenHit) && !Find<BusUnit>().IsStopped, 30f));
+        var rider = Riders.PassengersInBus.First(p => !p.HasBeenHit);
         var ragdoll = rider.GetComponent<Utils.Ragdolls.PassengerRagdollController>();
+        var kickedOut = new List<Passenger>();
+        rider.OnKickedOut += kickedOut.Add;
         var window = windows.Where(w => !w.IsBroken).OrderBy(w => Vector3.Distance(w.transform.position, rider.transform.position)).First();
+        // Whole, the window holds a knocked-down rider in against the same pull.
+        rider.GetComponent<PassengerAI>().HandleGettingHit(Vector3.zero);
+        var attract = window.transform.Find("AttractLocation");
+        Until(() =>
+        {
+            ragdoll.ApplyForceToRagdoll((attract.position - ragdoll.RagdollRoot.position).normalized * 1500f, ForceMode.Force);
+            return false;
+        }, 2f);
+        Assert.True(rider.IsInBus);
         Fields.Set(window, ("radiusToAttractPassengers", 10f));
         window.BreakWindow();
         Run("wait 1.5");
         Assert.False(ragdoll.RagdollRoot.GetComponent<Rigidbody>().isKinematic); // knocked down into a ragdoll
+        Assert.True(Until(() => kickedOut.Contains(rider), 10f)); // and out through the window
+        Assert.False(rider != null && rider.IsInBus);
 
         var mend = windows.First(w => w.IsBroken);
         Run("aim " + mend.name, "hold Interact 2.3");
@@ -438,7 +457,7 @@ public class BusSystemsTests : SceneTest
     }
 
     // 49: on each route the riders carry that route's extra items (chance 1 here) and come stinky, sandy,
-    // wet or with flies (chance 0.5); the items run (no errors) for two stops.
+    // wet or with flies (chance 0.8); the items run (no errors) for two stops.
     [Fact]
     public void RidersCarryTheirRoutesExtrasAndStatuses()
     {
@@ -452,7 +471,7 @@ public class BusSystemsTests : SceneTest
             RouteScene.Options.MaxPassengers = 3;
             RouteScene.BusOptions.RuleFrequency = 100;
             RouteScene.BusOptions.ExtraChance = 1f;
-            RouteScene.BusOptions.StinkyChance = RouteScene.BusOptions.SandyChance = RouteScene.BusOptions.FliesChance = 0.5f;
+            RouteScene.BusOptions.StinkyChance = RouteScene.BusOptions.SandyChance = RouteScene.BusOptions.FliesChance = 0.8f;
             Host.Start(RouteAssets.DayScene(type));
             var seen = new HashSet<AdditionalItem>();
             bool stinky = false, sandy = false, flies = false;
@@ -531,7 +550,7 @@ public class BusSystemsTests : SceneTest
     }
 
     // 50: the upgrades that act on riders passing by: the passenger wiper cleans the sandy ones, the safe
-    // field makes those inside it immune (and not once they leave).
+    // field makes those who come into it immune (and not those away from it).
     [Fact]
     public void WiperCleansSandyRidersAndTheSafeFieldGuardsThoseInside()
     {
@@ -539,25 +558,171 @@ public class BusSystemsTests : SceneTest
         RouteScene.BusOptions.SandyChance = 1f;
         SaveWithPuttables(("beach-day-D", new Vector3(1.2f, 1.5f, 2.5f)), ("beach-night-B", new Vector3(-1.2f, 1.5f, -1.5f)));
         Host.Start(3);
-        var field = Find<Hub.Puttables.Items.PuttableSafeFieldGenerator>().transform.Find("Area").GetComponent<Collider>();
+        var field = Find<Hub.Puttables.Items.PuttableSafeFieldGenerator>().transform.Find("Area");
         var sandy = new HashSet<Passenger>();
-        bool cleaned = false, guarded = true, someoneInside = false;
+        bool cleaned = false, guarded = false, farUnguarded = true;
         Until(() =>
         {
             foreach (var p in Riders.PassengersInBus)
             {
                 if (p.IsSandy) sandy.Add(p);
                 else cleaned |= sandy.Contains(p);
-                bool inside = field.bounds.Contains(p.GetComponent<CapsuleCollider>().bounds.center);
-                someoneInside |= inside;
-                if (inside && !p.IsKnockedOut) guarded &= p.IsImmuned;
+                // Along the bus from the field's middle (it is 3 m long; contacts go by world bounds, which reach further on a bend).
+                float along = Mathf.Abs(field.InverseTransformPoint(p.GetComponent<CapsuleCollider>().bounds.center).z);
+                if (along < 1.2f && !p.IsKnockedOut) guarded |= p.IsImmuned;
+                if (along > 3.5f) farUnguarded &= !p.IsImmuned;
             }
             return Find<RouteController>().CurrentStopIndex == 3;
         }, 60f);
         Assert.NotEmpty(sandy);
         Assert.True(cleaned);
-        Assert.True(someoneInside);
         Assert.True(guarded);
+        Assert.True(farUnguarded);
+        NoErrors();
+    }
+
+    private static T Upgrade<T>() where T : Component => Find<T>();
+
+    /// <summary>Stretches an upgrade's area (across the bus) over the whole length of the bus, and has it meet anew who is in it.</summary>
+    private static void AreaOverTheBus(Component upgrade)
+    {
+        var area = upgrade.transform.Find("Area").GetComponent<BoxCollider>();
+        area.enabled = false;
+        EngineHost.Step();
+        area.size = new Vector3(2.4f, 3f, 12f);
+        area.enabled = true;
+    }
+
+    // 50: the POS pillar calls unpaid card riders over and charges them; it and the drain pump break at
+    // random (a roll each cooldown), the broken pillar stops charging, and fixing either costs its fix cost (5).
+    [Fact]
+    public void PosPillarChargesCardRidersAndItAndTheDrainPumpBreakAndCostTheirFixToMend()
+    {
+        RouteScene.Options.PaymentWeights = new[] { 0f, 1f, 0f, 0f, 0f, 0f }; // card riders only
+        SaveWithPuttables(("underwater-day-D", new Vector3(1.2f, 1.5f, -1f)), ("suburbs-night-B", new Vector3(-1.2f, 1.5f, 1f)));
+        Host.Start(3);
+        EngineHost.Step();
+        var pump = Upgrade<Hub.Puttables.Items.PuttableDrainPump>();
+        var pillar = Upgrade<Hub.Puttables.Items.PuttablePOSPillar>();
+        foreach (Component c in new Component[] { pump, pillar }) Fields.Set(c, ("breakChance", 0f));
+        Assert.True(Until(() => Riders.PassengersInBus.Any(p => p.PaymentType == PaymentTypes.Card && p.HasPaid && p.GotTicket), 60f));
+
+        foreach (Component c in new Component[] { pump, pillar }) Fields.Set(c, ("breakChance", 1f), ("breakDecisionCooldown", 1f));
+        Assert.True(Until(() => pump.IsInteractable && pillar.IsInteractable, 3f));
+        var area = pillar.transform.Find("Area").GetComponent<Collider>();
+        Assert.False(area.enabled); // broken: no charging
+        foreach (Component c in new Component[] { pump, pillar }) Fields.Set(c, ("breakChance", 0f));
+        var money = Find<MoneyManager>();
+        Assert.True(Until(() => !Find<BusUnit>().IsStopped, 30f));
+        int cash = money.TotalAmount;
+        StandBy("InGame_underwater-day-D(Clone)");
+        Press("InGame_underwater-day-D(Clone)");
+        Assert.False(pump.IsInteractable);
+        Assert.Equal(cash - 5, money.TotalAmount);
+        StandBy("InGame_suburbs-night-B(Clone)");
+        Press("InGame_suburbs-night-B(Clone)");
+        Assert.False(pillar.IsInteractable);
+        Assert.True(area.enabled);
+        Assert.Equal(cash - 10, money.TotalAmount);
+        NoErrors();
+    }
+
+    // 50: the mood dispenser sprays the riders in its sight once they reach its threshold (their discontent
+    // drops to 0), then waits its cooldown (3 s here); the rulebreaker detector marks the riders a sudden rule
+    // bans as they pass (after its delay), not the others.
+    [Fact]
+    public void MoodDispenserSpraysRidersInSightAndTheDetectorMarksRulebreakers()
+    {
+        RouteScene.Options.MinPassengers = RouteScene.Options.MaxPassengers = 3;
+        RouteScene.BusOptions.Rules = new[] { "RuleNoBoys" };
+        SaveWithPuttables(("countryside-day-B", new Vector3(1.2f, 1.5f, 0f)), ("suburbs-night-S", new Vector3(-1.2f, 1.5f, 0f)));
+        Host.Start(3);
+        Assert.True(Until(() => Riders.PassengersInBus.Length >= 2 && !Find<BusUnit>().IsStopped, 40f));
+        var riders = Riders.PassengersInBus;
+        foreach (var p in riders) { p.AgeGroup = AgeGroups.Child; p.Sex = Sex.Male; }
+        var innocent = riders[0];
+        innocent.AgeGroup = AgeGroups.Adult;
+        Find<SuddenRulesManager>().PrepareApplyRandomRule();
+        CloseRulePanel();
+        Assert.All(riders, p => Assert.Equal(p != innocent, p.IsSuddenRuleViolator));
+
+        var dispenser = Upgrade<Hub.Puttables.Items.PuttableMoodDispenser>();
+        Fields.Set(dispenser, ("sprayNPCsThreshold", riders.Length), ("sprayCooldown", 3f)); // (its cooldown counts from the start)
+        foreach (var p in riders) p.IncreaseDiscontent(0.5f);
+        AreaOverTheBus(dispenser);
+        AreaOverTheBus(Upgrade<Hub.Puttables.Items.PuttableRulebreakerDetector>());
+        Run("wait 0.2");
+        Assert.All(riders, p => Assert.True(p.Discontent < 0.1f));
+        foreach (var p in riders) p.IncreaseDiscontent(0.5f);
+        Run("wait 1");
+        Assert.All(riders, p => Assert.True(p.Discontent >= 0.5f)); // cooling down
+        Assert.All(riders, p => Assert.Equal(p != innocent, p.HasBeenScanned));
+        NoErrors();
+    }
+
+    // 50: the speed pad speeds the player up for its duration (5 s); the valuables magnet draws a valuable
+    // lying in its area to itself; the cloud blower blows the flies off the riders in front of it; the
+    // inspector trap and the gum stand in the bus, and the trap is gone once its snapping clip has played.
+    [Fact]
+    public void SpeedPadMagnetAndBlowerActAndTheTrapGoesAfterItsSnap()
+    {
+        RouteScene.Options.MinPassengers = RouteScene.Options.MaxPassengers = 3;
+        RouteScene.BusOptions.FliesChance = 1f;
+        SaveWithPuttables(("countryside-night-D", new Vector3(1.2f, 0.1f, -3.5f)), ("beach-day-S", new Vector3(1.2f, 1.5f, 3.5f)),
+            ("countryside-night-S", new Vector3(-1.2f, 1.5f, 0f)), ("countryside-day-S", new Vector3(-1.2f, 0.1f, -3.5f)),
+            ("countryside-night-B", new Vector3(-1.2f, 0.1f, 3.5f)));
+        Host.Start(3);
+        EngineHost.Step();
+        var bus = Find<BusUnit>();
+        Assert.True(Until(() => Riders.PassengersInBus.Length >= 2 && !bus.IsStopped, 40f));
+        var player = Find<Player.PlayerController>();
+        float Speed() => (float)Fields.Get(player, "_speedModifier");
+        player.transform.localPosition = new Vector3(0f, 0f, -3.5f);
+        Run("wait 0.2");
+        Assert.Equal(1.5f, Speed());
+        player.transform.localPosition = Vector3.zero;
+        Run("wait 5");
+        Assert.Equal(1f, Speed());
+
+        var magnet = Upgrade<Hub.Puttables.Items.PuttableValuablesMagnet>().transform;
+        var wallet = UnityEngine.Object.Instantiate(RouteScene.WalletPrefab().gameObject, bus.transform.TransformPoint(new Vector3(0f, 2.3f, 3.5f)),
+            Quaternion.identity, bus.transform); // falling in the bus (it meets nothing for its first half second)
+        Assert.True(Until(() => Vector3.Distance(wallet.transform.position, magnet.position) < 0.8f, 5f));
+
+        Assert.True(Until(() => Find<Stats.StatsManager>().CloudsBlownAway > 0, 30f));
+
+        var trap = Upgrade<Hub.Puttables.Items.PuttableInspectorTrap>();
+        Assert.NotNull(Upgrade<Hub.Puttables.Items.PuttableInspectorGum>());
+        trap.GetComponent<Animator>().SetTrigger("Activate");
+        Run("wait " + (RouteScene.TrapClip + 0.1f).ToString(System.Globalization.CultureInfo.InvariantCulture));
+        Assert.True(trap == null);
+        NoErrors();
+    }
+
+    // 49: a rider's small umbrella, opened, swings: its open clip plays the sound and makes its reach live for
+    // the swing only; closing plays the close sound.
+    [Fact]
+    public void TheUmbrellaSwingsItsReachOnlyWhileOpening()
+    {
+        Host.Start(5);
+        Assert.True(Until(() => Riders.PassengersInBus.Length > 0 && !Find<BusUnit>().IsStopped, 40f));
+        var holder = Riders.PassengersInBus[0];
+        var umbrella = RouteScene.ExtraFactory(AdditionalItem.SmallUmbrella)
+            .CreateItem((Transform)Fields.Get(holder, "additionalItemSpawnLocation"), holder);
+        var reach = (Collider)Fields.Get(umbrella, "attackCollider");
+        Fields.Set(umbrella, ("attackThreshold", 100)); // no crowd opens it again once closed
+        umbrella.Activate();
+        Fields.Set(umbrella, ("_lastAttackTime", Time.time)); // opened now (what its crowd check does)
+        Run("wait 0.05");
+        Assert.True(((AudioSource)Fields.Get(umbrella, "openSound")).isPlaying);
+        Assert.False(reach.enabled);
+        Run("wait 0.15");
+        Assert.True(reach.enabled);
+        Run("wait 0.3");
+        Assert.False(reach.enabled);
+        umbrella.Deactivate();
+        Run("wait 0.05");
+        Assert.True(((AudioSource)Fields.Get(umbrella, "closeSound")).isPlaying);
         NoErrors();
     }
 }

@@ -70,6 +70,22 @@ public class FightSceneTests : SceneTest
     }
 
     [Fact]
+    public void FakeCashRiderStaysInTheBusThroughTheFight()
+    {
+        RouteScene.Options.PaymentWeights = new[] { 0f, 0f, 0f, 1f, 0f, 0f };
+        BoardFirstStop();
+        var rider = StartFight();
+        Assert.Equal(PaymentTypes.CashFake, rider.PaymentType);
+        for (int i = 0; i < 20 && !rider.IsKnockedOut; i++)
+        {
+            Answer();
+            Assert.True(rider.IsInBus, "out of the bus at cue " + i);
+        }
+        Assert.True(rider.IsKnockedOut && rider.IsInBus);
+        NoErrors();
+    }
+
+    [Fact]
     public void UnblockedPunchesCostHealthAndLosingEndsTheFightStunned()
     {
         BoardFirstStop();
@@ -224,10 +240,7 @@ public class FightSceneTests : SceneTest
     private Controllers.Controller InspectorAboard()
     {
         BoardFirstStop();
-        var bus = Find<BusUnit>();
-        var inspector = Find<Controllers.ControllerManager>().SpawnController(bus.transform.position + bus.transform.forward * 3f, null, false, false)
-            .GetComponent<Controllers.Controller>();
-        Assert.True(EngineHost.RunUntil(() => inspector.IsInBus, 2f));
+        var inspector = SpawnInspector();
         Assert.All(Find<BusUnit>().GetComponentsInChildren<Bus.Doors.BusDoor>(), d => Assert.True(d.CantBeOpened)); // doors blocked
         Assert.True(GameObject.Find("InspectorAlert") != null || true);
         return inspector;
@@ -359,6 +372,138 @@ public class FightSceneTests : SceneTest
             Assert.False(go.activeSelf, tool);
             buy(false);
         }
+        NoErrors();
+    }
+
+    // 42, 44: the inspector's leaving and the bus waiting for him, the trap and gum puttables against him,
+    // and what the mop, fan and water pump do to what they are held at.
+
+    /// <summary>The player: its place and heading in the bus (what walking up to something does).</summary>
+    private static void StandBefore(Vector3 target, float distance)
+    {
+        var player = Camera.main.transform.parent;
+        var to = target - player.position;
+        to.y = 0f;
+        player.position = new Vector3(target.x, player.position.y, target.z) - to.normalized * distance;
+        player.rotation = Quaternion.LookRotation(to);
+    }
+
+    private Controllers.Controller SpawnInspector()
+    {
+        var bus = Find<BusUnit>();
+        var inspector = Find<Controllers.ControllerManager>().SpawnController(bus.transform.position + bus.transform.forward * 3f, null, false, false)
+            .GetComponent<Controllers.Controller>();
+        Assert.True(EngineHost.RunUntil(() => inspector.IsInBus, 2f));
+        return inspector;
+    }
+
+    [Fact]
+    public void InspectorWithNobodyToFineGetsOffAtTheNextStopAndTheBusWaitsForHim()
+    {
+        BoardFirstStop();
+        foreach (var rider in Riders.PassengersInBus)
+        {
+            rider.HasPaid = true; // served: paid and ticketed
+            rider.GotTicket = true;
+        }
+        var inspector = SpawnInspector();
+        var bus = Find<BusUnit>();
+        Assert.True(EngineHost.RunUntil(() => inspector.LeavingBus, 30f)); // checked everyone, found nobody
+        Assert.False(inspector.FoundScammer);
+        Assert.True(EngineHost.RunUntil(() => bus.IsStopped, 60f)); // he waits at a door for the next stop
+        Assert.All(bus.Doors, d => Assert.False(d.CantBeOpened)); // unblocked, open for him
+        Assert.True(EngineHost.RunUntil(() => Find<Controllers.ControllerManager>().ControllerInBus == null, 20f));
+        float gone = Time.time;
+        Assert.True(bus.IsStopped); // the bus waited for him...
+        Assert.True(EngineHost.RunUntil(() => !bus.IsStopped, RouteScene.Options.StopTime + 3f));
+        Assert.True(Time.time - gone >= RouteScene.Options.StopTime); // ...then counted its stop time
+        NoErrors();
+    }
+
+    /// <summary>A save with these upgrades placed in the bus (bus-local places).</summary>
+    private void SaveWithPuttables(params (string id, Vector3 at)[] placed)
+    {
+        string Keys() => string.Join(",", placed.Select(p => "\"" + p.id + "\""));
+        string V(Vector3 v) => FormattableString.Invariant($"{{\"x\":{v.x},\"y\":{v.y},\"z\":{v.z}}}");
+        Directory.CreateDirectory(_dir);
+        File.WriteAllText(Path.Combine(_dir, Common.SaveFileName), "{" +
+            "\"PuttablesUnlocked\":{\"keys\":[" + Keys() + "],\"values\":[" + string.Join(",", placed.Select(_ => "true")) + "]}," +
+            "\"PuttablesPositions\":{\"keys\":[" + Keys() + "],\"values\":[" + string.Join(",", placed.Select(p => V(p.at))) + "]}," +
+            "\"PuttablesRotations\":{\"keys\":[" + Keys() + "],\"values\":[" + string.Join(",", placed.Select(_ => "{\"x\":0,\"y\":0,\"z\":0,\"w\":1}")) + "]}}");
+    }
+
+    [Fact]
+    public void GumSlowsTheInspectorOnItAndTheTrapHurtsHimChasing()
+    {
+        // The gum across the middle of the bus, the trap towards the front, where the player runs to.
+        SaveWithPuttables(("countryside-night-B", new Vector3(1.2f, 1f, 0.5f)), ("countryside-day-S", new Vector3(-1.2f, 1f, 3f)));
+        var inspector = InspectorAboard();
+        var ai = inspector.GetComponent<Controllers.ControllerAI>();
+        Vector3 was = Vector3.zero;
+        bool on = false;
+        var speeds = new List<float>(); // his pace on the gum (from his second step on it)
+        Assert.True(EngineHost.RunUntil(() =>
+        {
+            if (ai.IsSlowedDown && on && !ai.IsFollowingPlayer) speeds.Add(Vector3.Distance(was, inspector.transform.localPosition) / Time.deltaTime);
+            on = ai.IsSlowedDown;
+            was = inspector.transform.localPosition;
+            return ai.IsFollowingPlayer;
+        }, 20f));
+        Assert.True(speeds.Count > 0, "never on the gum");
+        Assert.True(speeds.Max() < 2f * 0.9f, "walked at " + string.Join(",", speeds)); // slower than his 2 m/s
+        float health = Health(inspector);
+        Run("set Move 0 1");
+        Assert.True(EngineHost.RunUntil(() => Health(inspector) < health, 5f)); // he followed the player onto the trap
+        Run("set Move 0 0");
+        Assert.Equal(health - inspector.MaxHealth / 2f, Health(inspector));
+        Assert.False(Find<Hub.Puttables.Items.PuttableInspectorTrap>().transform.Find("Area").GetComponent<Collider>().enabled); // used up
+        NoErrors();
+    }
+
+    [Fact]
+    public void MopHeldOnASandyRidersSpillCleansIt()
+    {
+        Host.Start(3);
+        Assert.True(EngineHost.RunUntil(() => Riders.PassengersInBus.Length > 0, 20f));
+        foreach (var rider in Riders.PassengersInBus) rider.SetSandy(); // as they walk in
+        Utils.CleanableDecal spill = null;
+        Assert.True(EngineHost.RunUntil(() => (spill = UnityEngine.Object.FindObjectOfType<Utils.CleanableDecal>()) != null, 40f));
+        Shop.MopPurchased = true;
+        StandBefore(spill.transform.position, 1.2f);
+        Run("hold ActivateConsumable " + (RouteScene.SpillCleanTime + 0.3f).ToString(System.Globalization.CultureInfo.InvariantCulture), "wait 0.5");
+        Assert.Equal(1, Find<StatsManager>().SpillsCleaned);
+        Assert.True(spill == null); // gone
+        NoErrors();
+    }
+
+    [Fact]
+    public void FanHeldAtARiderBlowsHisFliesAway()
+    {
+        BoardFirstStop();
+        var rider = RouteScene.Riders()[0];
+        rider.StartCoroutine(rider.SetFliesCloud(true));
+        Run("wait 0.2");
+        var cloud = rider.GetComponentInChildren<Utils.FlyingCloud>();
+        Assert.True(rider.IsFliesCloud && cloud != null);
+        Shop.FanPurchased = true;
+        Run("aim passenger:0", "hold ActivateConsumable 0.5");
+        Assert.False(rider.IsFliesCloud);
+        Assert.False(cloud.transform.IsChildOf(rider.transform)); // blown off him
+        Assert.Equal(1, Find<StatsManager>().CloudsBlownAway);
+        NoErrors();
+    }
+
+    [Fact]
+    public void WaterPumpHeldInTheFloodDrawsTheWaterDown()
+    {
+        RouteScene.BusOptions.WindowBreakMin = RouteScene.BusOptions.WindowBreakMax = 2f;
+        Host.Start(8); // underwater: broken windows let the water in
+        var water = Find<BusUnit>().transform.Find("WaterSurface");
+        Assert.True(EngineHost.RunUntil(() => water.localPosition.y > 0.8f, 40f));
+        Shop.WaterPumpPurchased = true;
+        float level = water.localPosition.y;
+        Run("hold ActivateConsumable 1");
+        Assert.True(water.localPosition.y < level - 0.3f, level + " -> " + water.localPosition.y);
         NoErrors();
     }
 }

@@ -17,7 +17,7 @@ using Tickets;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The route scene's jobs, run through the host's route set-up (scene 3, Suburbs by day) with typed commands.</summary>
+/// <summary>The route scene's jobs, run through the host's route set-up (scene 3, Suburbs by day, unless noted) with typed commands.</summary>
 public class RouteSceneTests : SceneTest
 {
     private static DialogueController Dialogue => Find<DialogueController>();
@@ -157,6 +157,25 @@ public class RouteSceneTests : SceneTest
         Run("wait 0.3");
         Assert.True(rider.HasPaid);
         Assert.True(rider.WasServed);
+        NoErrors();
+    }
+
+    [Fact]
+    public void TheMagnifyingGlassFindsFakeCash()
+    {
+        RouteScene.Options.PaymentWeights = new[] { 0f, 0f, 0f, 1f, 0f, 0f };
+        Start();
+        BoardFirstStop();
+        StartHanding("Cash");
+        var rider = Dialogue.ActivePassenger;
+        Assert.Equal(PaymentTypes.CashFake, rider.PaymentType);
+        Assert.True(GameObject.Find("MagnifyingGlass").activeInHierarchy); // offered for cash not yet accepted
+        Run("aim MagnifyingGlass", "press Interact");
+        Assert.True(Find<HandController>().HoldingMagnifyingGlass);
+        Assert.True(GameObject.Find("FakeBillMark").activeInHierarchy); // the fake bill's mark
+        Run("release Interact", "press Cancel", "release Cancel", "wait 0.3"); // refused: walk away
+        Assert.False(Dialogue.enabled);
+        Assert.False(rider.HasPaidFake || rider.WasServed);
         NoErrors();
     }
 
@@ -404,7 +423,8 @@ public class RouteSceneTests : SceneTest
         var wallet = Find<Pickupables.ValuablePickupableItem>();
         Run("wait 1.5");
         Assert.True(rider.DroppedValuable);
-        Run("aim Wallet", "press Interact", "release Interact", "wait 0.5");
+        Run("aim Wallet", "set Move 0 1", "wait 0.5", "set Move 0 0", "aim Wallet"); // a step towards it, past anyone in the way
+        Run("press Interact", "release Interact", "wait 0.5");
         Assert.True(wallet.IsTaken);
         Assert.Equal(wallet.Cost, Find<Bag.KuliokUnit>().GetBillsList().Sum(b => b.Value));
         Assert.True(rider.ValuableTaken);
@@ -413,6 +433,34 @@ public class RouteSceneTests : SceneTest
         Run("aim Wallet", "press Interact", "release Interact", "wait 0.5"); // taken once only
         Assert.Equal(wallet.Cost, Find<Bag.KuliokUnit>().GetBillsList().Sum(b => b.Value));
         Assert.Equal(1, Find<StatsManager>().ValuablesStolen);
+        NoErrors();
+    }
+
+    [Fact]
+    public void MoneyStolenInTheDarkDropsWhenTheThiefIsKickedAndIsPickedUpIntoTheBag()
+    {
+        RouteScene.Options.StopsWithoutNpcs = RouteScene.Options.Stops;
+        RouteScene.Options.StealInDarkChance = 1f;
+        Start(9); // Suburbs by night
+        foreach (var lever in new[] { "LightLever1", "LightLever2", "LightLever3" })
+            Run("aim " + lever, "press Interact", "release Interact"); // lights off (the fourth lamp, by the generator, stays on)
+        int before = Money.TotalAmount;
+        BoardFirstStop();
+        var thief = RouteScene.Riders()[0];
+        Run("aim passenger:0", "wait 5.5"); // next to the conductor, both unlit
+        Assert.True(thief.MoneyStolen > 0);
+        Assert.Equal(before - Riders.AllPassengers.Sum(p => p.MoneyStolen), Money.TotalAmount); // whoever stood near enough took some
+        int stolen = thief.MoneyStolen;
+        Run("aim passenger:0", "press Kick", "release Kick", "wait 0.5");
+        var drop = Find<Pickupables.PickupableMoney>(); // what the thief took falls out
+        Assert.Equal(stolen, drop.MoneyAmount);
+        Assert.Equal(0, thief.MoneyStolen);
+        Fields.Set(Riders, ("stealInDarkChance", 0f)); // no more thefts from here on
+        Run("wait 4"); // the thief gets up off the money
+        int held = Money.TotalAmount;
+        Run("aim DroppedMoney", "press Interact", "release Interact", "wait 0.3");
+        Assert.Equal(held + stolen, Money.TotalAmount);
+        Assert.Null(Find<Pickupables.PickupableMoney>()); // taken once
         NoErrors();
     }
 

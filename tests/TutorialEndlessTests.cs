@@ -168,7 +168,7 @@ public class TutorialEndlessTests : SceneTest
         var expected = new[]
         {
             "Welcome aboard", "The route bar", "Walk with [W]", "Hold [LEFTSHIFT] to run",                       // 1
-            "talk to the passenger", "ask for the fare", "Take the cash", "Give the change", "Tear off a ticket", // 2
+            "[LEFTBUTTON]: talk to the passenger", "ask for the fare", "Take the cash", "Give the change", "Tear off a ticket", // 2
             "talk to the card payer", "Take the card reader", "Now the ticket",                                 // 3
             "talk to the pass holder", "Take the pass", "A valid pass still needs a ticket",                     // 4
             "check this pass", "A forged pass! [ESCAPE] to leave, then [Q] to kick", "[Q]: kick the fare dodger", "grab the body", "Throw the dodger out", // 5
@@ -189,5 +189,19 @@ public class TutorialEndlessTests : SceneTest
         NoErrors();
         Run("click TutorialEndHub", "wait 2");
         Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+    }
+
+    /// <summary>57: felled by the hammer where he stands (not walking off), the caught inspector still counts as leaving and gone: the tutorial ends.</summary>
+    [Fact]
+    public void TutorialEndsWhenTheHammerFellsTheInspector()
+    {
+        Host.Start(0);
+        var lines = Example("tutorial.txt").ToList();
+        Run(lines.Take(lines.IndexOf("wait 10", lines.FindIndex(l => l.StartsWith("# he searches the riders"))) + 1).ToArray());
+        Assert.Contains("to kick him out", TutorialText());
+        Find<Shopkeepers.ShopkeeperManager>().InspectorHammerPurchased = true;
+        Run("aim Inspector", "hold Move 0.4", "aim Inspector", "press ActivateConsumable", "release ActivateConsumable", "wait 3");
+        Assert.True(GameObject.Find("TutorialEndPanel").activeSelf);
+        NoErrors();
     }
 }

@@ -36,6 +36,7 @@ namespace Play
         {
             RouteSupport.UseRepositoryResources();
             RouteSupport.FetchSockets();
+            Inputs.Action("Interact", "<Mouse>/leftButton"); // bound before the name-only Inputs.Ref("Interact") calls below
             GameLayers.Name();
             RouteLayers.Name();
             (Route, IsNight) = RouteOf(Index);
@@ -84,6 +85,8 @@ namespace Play
         public int Tickets = 20;
         /// <summary>Chance that a rider carries a valuable (a wallet).</summary>
         public float ValuableChance = 0f;
+        /// <summary>Night routes: chance, every few seconds, that a rider next to the conductor in the dark takes money from the bag.</summary>
+        public float StealInDarkChance = 0.5f;
         /// <summary>Route payment weights for waiting payers: cash, card, pass, fake cash, invalid card, forged pass.</summary>
         public float[] PaymentWeights = { 3f, 2f, 1f, 0f, 0f, 0f };
         public float ControllerThreshold = 0.8f, ShopkeeperThreshold = 0.05f;

@@ -295,6 +295,7 @@ namespace Controllers
             yield return StartCoroutine(StaticUtils.ChangeScale(ragdollController.RagdollRoot, Vector3.zero, 0.75f));
 
             aiController.DestroyShadowAgent();
+            _isInBus = false;
             controllerManagerSocket.Instance.RemoveController();
         }
 
@@ -342,6 +343,7 @@ namespace Controllers
             aiController.TurnOffTieToShadowAgent();
 
             _health = 0;
+            _leavingBus = true;
             controllerManagerSocket.Instance.UpdateControllerHealthbar(_health);
             soundsController.PlayGetHitSound();
 

@@ -241,12 +241,12 @@ namespace Controllers
         }
 
         /// <summary>
-        /// Chasing uses followPlayerSpeed, otherwise the default speed; a slowdown scales either.
+        /// Chasing uses followPlayerSpeed, otherwise the default speed; a slowdown divides either by its factor (2: half speed), as the bus's speed decrease does.
         /// </summary>
         private void ApplySpeed()
         {
             float speed = _isFollowingPlayer && followPlayerSpeed > 0f ? followPlayerSpeed : shadowAgentSpeed;
-            ChangeCurrentShadowAgentSpeed(speed * (_isSlowedDown ? _slowDownFactor : 1f));
+            ChangeCurrentShadowAgentSpeed(speed / (_isSlowedDown ? _slowDownFactor : 1f));
         }
 
         /// <summary>

@@ -3,7 +3,9 @@
 // triangles, SamplePosition finds the asked point itself (so scenes without a baked mesh work). A
 // NavMeshAgent walks in a straight line to its destination at its speed, once per frame before the
 // scripts' Update (hooked in PhysicsWorld.Install), until it is nearer than stoppingDistance;
-// remainingDistance is the straight distance left. There are no paths, obstacles or avoidance.
+// remainingDistance is the straight distance left. An agent placed (Warp) off the mesh lands on its
+// nearest point within a few metres, as the engine places agents; it then walks in straight lines
+// (the host's walkable areas are convex). There are no paths, obstacles or avoidance.
 using System.Collections.Generic;
 
 namespace UnityEngine.AI
@@ -90,6 +92,7 @@ namespace UnityEngine.AI
     public class NavMeshAgent : Behaviour
     {
         private static readonly List<NavMeshAgent> s_agents = new List<NavMeshAgent>();
+        private const float SnapDistance = 5f;
 
         [System.NonSerialized] private Vector3 _nextPosition;
         [System.NonSerialized] private bool _updatePosition = true;
@@ -146,8 +149,12 @@ namespace UnityEngine.AI
 
         public void ResetPath() { hasPath = false; velocity = desiredVelocity = Vector3.zero; }
 
+        /// <summary>The nearest point of the mesh (the point itself when none is near).</summary>
+        private static Vector3 OnMesh(Vector3 p) => NavMesh.SamplePosition(p, out var hit, SnapDistance, NavMesh.AllAreas) ? hit.position : p;
+
         public bool Warp(Vector3 newPosition)
         {
+            newPosition = OnMesh(newPosition);
             transform.position = newPosition;
             _nextPosition = newPosition;
             ResetPath();

@@ -3,7 +3,8 @@
 // of the clips: states with a length and the state that follows, triggers that enter a state, and
 // animation events (a message sent to the Animator's GameObject's scripts a set time into a state).
 // Animators advance after LateUpdate (hooked in PhysicsWorld.Install) by Time.deltaTime x speed while
-// enabled and active. Bools, floats and integers are only kept: they drive no transitions.
+// enabled and active. Floats and integers are only kept; a bool drives a state only through a
+// registered bool transition.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -32,6 +33,7 @@ namespace UnityEngine
 
         internal readonly Dictionary<string, State> m_states = new Dictionary<string, State>();
         internal readonly Dictionary<string, string> m_transitions = new Dictionary<string, string>();
+        internal readonly Dictionary<(int, bool), string> m_boolTransitions = new Dictionary<(int, bool), string>();
 
         /// <summary>The state an animator starts in (and returns to on Rebind); null for none.</summary>
         public string defaultState { get; set; }
@@ -52,6 +54,9 @@ namespace UnityEngine
 
         /// <summary>Setting this trigger enters state. A trigger with no transition enters the state of its own name if that is registered.</summary>
         public void AddTransition(string trigger, string state) => m_transitions[trigger] = state;
+
+        /// <summary>Setting the bool parameter to value (from the other value) enters state.</summary>
+        public void AddBoolTransition(string parameter, bool value, string state) => m_boolTransitions[(Animator.StringToHash(parameter), value)] = state;
 
         /// <summary>When state has run atSeconds, message (with arg when not null) goes to the animator's GameObject's scripts.</summary>
         public void AddEvent(string state, float atSeconds, string message, object arg = null)
@@ -105,6 +110,13 @@ namespace UnityEngine
             Controller.AddState(state, length, next);
         }
 
+        /// <summary>Setting the bool parameter to value enters state, which lasts length seconds and then goes to next (null: stays).</summary>
+        public void RegisterBoolTransition(string parameter, bool value, string state, float length = 1f, string next = null)
+        {
+            Controller.AddBoolTransition(parameter, value, state);
+            Controller.AddState(state, length, next);
+        }
+
         /// <summary>
         /// An animation event at atSeconds into the state stateOrTrigger (a trigger name with no
         /// transition of its own names the state it enters).
@@ -114,8 +126,18 @@ namespace UnityEngine
 
         // --- parameters ---------------------------------------------------------------------------
 
-        public void SetBool(string name, bool value) => _bools[StringToHash(name)] = value;
-        public void SetBool(int id, bool value) => _bools[id] = value;
+        public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
+
+        public void SetBool(int id, bool value)
+        {
+            if (GetBool(id) != value && runtimeAnimatorController != null && runtimeAnimatorController.m_boolTransitions.TryGetValue((id, value), out var state))
+            {
+                Enter(0, state, 0f);
+                _fresh.Add(0);
+            }
+            _bools[id] = value;
+        }
+
         public bool GetBool(string name) => GetBool(StringToHash(name));
         public bool GetBool(int id) => _bools.TryGetValue(id, out var v) && v;
         public void SetFloat(string name, float value) => _floats[StringToHash(name)] = value;

@@ -173,8 +173,9 @@ namespace Play
                 ("lowEnergySound", Sound(g, "LowEnergySound", 1f, 60f)));
         }
 
-        // 46: eight windows along the sides; the water surface (hidden at the floor) rises up to 2 m;
-        // under 1.5 m of water the underwater profile and the drowning countdown start.
+        // 46: eight windows in the gaps of the side walls (a broken one's gap is open: the air leak pulls riders
+        // and pickups out through it); the water surface (hidden at the floor) rises up to 2 m; under 1.5 m of
+        // water the underwater profile and the drowning countdown start.
         private void BuildWindows()
         {
             var t = Route.RouteType;
@@ -182,18 +183,24 @@ namespace Play
             for (int i = 0; i < 8; i++)
             {
                 float side = i < 4 ? -1.3f : 1.3f;
-                var w = BusPart("Window" + (i + 1), new Vector3(side, 1.6f, -3.6f + 2.4f * (i % 4)), new Vector3(0.1f, 0.8f, 1.2f));
-                w.GetComponent<BoxCollider>().isTrigger = true; // the pane is pointed at; the bus has no walls that hold bodies in
-                var attract = RouteSupport.Node("AttractLocation", w, new Vector3(side * 2f, 0f, 0f));
+                var w = BusPart("Window" + (i + 1), new Vector3(side, (WindowBottom + WindowTop) / 2f, WindowZ[i % 4]),
+                    new Vector3(0.1f, WindowTop - WindowBottom, WindowLength));
+                w.GetComponent<BoxCollider>().isTrigger = true; // what is pointed at; the pane below holds bodies in
+                // The glass closes the window's gap in the side wall (as thick as the wall) while the window is whole.
+                var pane = RouteSupport.Node("Pane", w, Vector3.zero, RouteLayers.BusBody);
+                var paneBox = RouteSupport.Box(pane, new Vector3(Mathf.Sign(side) * 0.3f, 0f, 0f), new Vector3(0.6f, WindowTop - WindowBottom, WindowLength));
+                // The leak pulls outwards and up a little, so a body lying on the floor by the wall is lifted to the gap.
+                var attract = RouteSupport.Node("AttractLocation", w, new Vector3(side * 2f, 0.6f, 0f));
                 var window = w.AddComponent<BreakableWindow>();
                 Fields.Set(window, ("meshRenderer", w.AddComponent<MeshRenderer>()), ("defaultMaterial", Assets.Material("WindowGlass")),
                     ("brokenMaterial", Assets.Material("WindowBroken")), ("timeToRepair", 2), ("col", w.GetComponent<Collider>()),
                     ("breakSound", Sound(w, "BreakSound")), ("repairSound", Sound(w, "RepairSound")),
                     ("airHissSound", Loop(Sound(w, "AirHissSound", 1f, 60f))), ("waterPouringSound", Loop(Sound(w, "WaterPouringSound", 1f, 60f))),
                     ("isUnderwater", t == RouteType.Underwater), ("attractLocation", attract.transform), ("radiusToAttractPassengers", 2f),
-                    ("radiusToAttractPickupables", 2f), ("attractForce", 600f), ("checkForThingsInterval", 0.5f),
-                    ("passengersMask", (LayerMask)GameLayers.Mask(GameLayers.Interactable)),
+                    ("radiusToAttractPickupables", 2f), ("attractForce", 1500f), ("checkForThingsInterval", 0.5f),
+                    ("passengersMask", (LayerMask)GameLayers.Mask(GameLayers.Interactable, RouteLayers.Ragdoll)), // standing, or down (their bones)
                     ("pickupablesMask", (LayerMask)GameLayers.Mask(GameLayers.Interactable)));
+                Fields.Set(w.AddComponent<WindowPane>(), ("window", window), ("pane", paneBox));
                 windows.Add(window);
             }
             _windows = windows.ToArray();
@@ -233,5 +240,17 @@ namespace Play
             Fields.Set(radio.AddComponent<Radio>(), ("music", calm), ("calmPart", calm), ("tensePart", tense), ("initiallyPlaying", true),
                 ("switchSound", Sound(radio, "SwitchSound")), ("fadeMode", true), ("fadeTime", 1f));
         }
+    }
+
+    /// <summary>
+    /// A window's glass (the scene's part of a breakable window): its collider fills the window's gap in
+    /// the bus's side wall while the window is whole and leaves it open while it is broken.
+    /// </summary>
+    public class WindowPane : MonoBehaviour
+    {
+        [SerializeField] private BreakableWindow window;
+        [SerializeField] private Collider pane;
+
+        private void Update() => pane.enabled = !window.IsBroken;
     }
 }

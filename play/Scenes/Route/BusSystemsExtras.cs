@@ -85,7 +85,21 @@ namespace Play
             var prefab = EngineHost.NewPrefab("Extra" + item);
             prefab.layer = ExtraItemLayer;
             prefab.AddComponent<MeshRenderer>().sharedMaterials = new[] { Assets.Material("Extra" + item) };
-            Tune(prefab.AddComponent(itemType), prefab);
+            if (item == AdditionalItem.SmallUmbrella)
+            {
+                // The umbrella's clips: opening swings it (its reach is live during the swing), closing folds it.
+                var animator = prefab.AddComponent<Animator>();
+                animator.RegisterBoolTransition("IsOpen", true, "Open", 0.5f);
+                animator.RegisterEvent("Open", 0f, "PlayOpenSound");
+                animator.RegisterEvent("Open", 0.1f, "TurnOnAttackCollider");
+                animator.RegisterEvent("Open", 0.4f, "TurnOffAttackCollider");
+                animator.RegisterBoolTransition("IsOpen", false, "Close", 0.3f);
+                animator.RegisterEvent("Close", 0f, "PlayCloseSound");
+            }
+            var script = prefab.AddComponent(itemType);
+            if (item == AdditionalItem.SmallUmbrella)
+                Fields.Set(script, ("openSound", Sound(prefab, "OpenSound")), ("closeSound", Sound(prefab, "CloseSound")));
+            Tune(script, prefab);
             RouteSupport.Fill(prefab);
             Fields.Set(factory, ("additionalItemPrefab", prefab), ("additionalItemType", item));
             RouteSupport.FillAsset(factory);

@@ -36,6 +36,9 @@ namespace Play
             ["underwater-night-D"] = typeof(PuttableDrainPump), ["underwater-night-B"] = typeof(PuttablePassengerWiper), ["underwater-night-S"] = typeof(PuttableSlowdownButton),
         };
 
+        /// <summary>The length of the inspector trap's snapping clip.</summary>
+        public const float TrapClip = 0.8f;
+
         private static readonly Type[] InteractableUpgrades =
             { typeof(PuttableTipJar), typeof(PuttableSlotMachine), typeof(PuttableTicketPrinter), typeof(PuttableSlowdownButton), typeof(PuttableDrainPump), typeof(PuttablePOSPillar) };
 
@@ -65,7 +68,9 @@ namespace Play
             // Its own (kinematic) body: colliders of the bus's body do not meet the player, who rides in the bus.
             area.AddComponent<Rigidbody>().isKinematic = true;
             int people = GameLayers.Mask(GameLayers.Interactable), player = GameLayers.Mask(GameLayers.Player);
-            Fields.Set(area.AddComponent<PuttableTriggers>(), ("mask", (LayerMask)(kind == typeof(PuttableDoorSensor) || kind == typeof(PuttableSpeedPad) ? player : people)));
+            int mask = kind == typeof(PuttableDoorSensor) || kind == typeof(PuttableSpeedPad) ? player
+                : kind == typeof(PuttableValuablesMagnet) ? GameLayers.Mask(DropLayer) : people; // valuables lie about on the drops' layer
+            Fields.Set(area.AddComponent<PuttableTriggers>(), ("mask", (LayerMask)mask));
             switch (upgrade)
             {
                 case PuttableTipJar jar:
@@ -96,7 +101,11 @@ namespace Play
                         ("breakChance", 0.2f), ("fixCost", 5));
                     break;
                 case PuttableInspectorTrap trap:
-                    Fields.Set(trap, ("triggerCollider", areaBox));
+                    // Its clip snaps the trap shut and ends by taking it away (one use).
+                    var snap = prefab.AddComponent<Animator>();
+                    snap.RegisterTransition("Activate", "Activate", TrapClip);
+                    snap.RegisterEvent("Activate", TrapClip, "Destroy");
+                    Fields.Set(trap, ("triggerCollider", areaBox), ("animator", snap));
                     break;
                 case PuttableInspectorGum gum:
                     Fields.Set(gum, ("slowDownFactor", 2f));
@@ -114,7 +123,7 @@ namespace Play
                     Fields.Set(pad, ("playerSpeedModifier", 1.5f), ("duration", 5f));
                     break;
                 case PuttableValuablesMagnet magnet:
-                    Fields.Set(magnet, ("magnetForce", 5f));
+                    Fields.Set(magnet, ("magnetForce", 300f)); // lifts a valuable (20 kg) off the floor
                     break;
                 case PuttableCloudBlower blower:
                     // It blows what stays in its own trigger.

@@ -46,7 +46,8 @@ namespace Play
                 Vector2 point = default;
                 for (int i = 0; i < 3; i++)
                 {
-                    point = RouteSupport.ScreenPoint(Camera.main, Centre(go));
+                    // Things on the overlay canvas (the idle magnifying glass) sit at their screen pixel.
+                    point = go.transform.IsChildOf(_canvas.transform) ? (Vector2)go.transform.position : RouteSupport.ScreenPoint(Camera.main, Centre(go));
                     Fields.Set(_hand, ("_position", point));
                     EngineHost.Step();
                 }

@@ -71,7 +71,7 @@ namespace Play
                 ("route", Route), ("routeController", _routeController), ("shadowBus", _shadowBus), ("generator", _generator),
                 ("busStandOnYPos", 0f), ("someoneKickedOutDiscontentIncrease", 0.1f), ("greenPassengersAmountTMP", _greenCount),
                 ("redPassengersAmountTMP", _redCount), ("cashFactory", CashFactory()), ("travelPassFactory", TravelPassFactory()),
-                ("cardFactory", CardFactory()), ("resetBusBehaviourOccasionally", false), ("stealInDarkChance", 0f), ("isHub", false), ("isEndless", false));
+                ("cardFactory", CardFactory()), ("resetBusBehaviourOccasionally", false), ("stealInDarkChance", IsNight ? o.StealInDarkChance : 0f), ("isHub", false), ("isEndless", false));
 
             var initial = new[] { (1, 5), (2, 5), (5, 4), (10, 2), (20, 1) };
             var description = EngineHost.NewPrefab("MoneyActionDescription");
@@ -81,11 +81,13 @@ namespace Play
             Fields.Set(description.AddComponent<MoneyActionDescription>(), ("descriptionTMP", descriptionText),
                 ("descriptionLocalizeEvent", LocalizedTextBinding.Add(descriptionText)), ("disappearTime", 3f));
             RouteSupport.Fill(description);
+            var stealImage = Ui.Image("StealImage", _moneyText.transform.parent.gameObject); // by the money: shown while a rider steals from the bag
+            stealImage.gameObject.SetActive(false);
             Fields.Set(_money, ("pauseMenu", _pauseMenu), ("proceedAction", Inputs.Ref("Proceed", "<Keyboard>/space")),
                 ("initialAmounts", initial.Select(b => new BillsAmount { Bill = Bill(b.Item1), Amount = b.Item2 }).ToList()),
                 ("route", Route), ("isHub", false), ("isTutorial", false), ("ticketCost", o.TicketCost), ("bagUnit", _bag), ("kuliokUnit", _kuliok),
                 ("moneyAmountTMP", _moneyText), ("moneyGoalPanel", _moneyGoalPanel), ("moneyAmountGoalTMP", _moneyGoalText),
-                ("moneyGoalAchievedColor", Color.green), ("stealAnimationDuration", 0.5f),
+                ("moneyGoalAchievedColor", Color.green), ("stealImage", stealImage), ("stealAnimationDuration", 0.5f),
                 ("wasServedReward", 5), ("wasServedKey", "wasServed"), ("scammerServedFine", 5), ("scammerServedKey", "scammerServed"),
                 ("arriveAtDestinationReward", 2), ("arriveAtDestinationKey", "arriveAtDestination"),
                 ("rulebreakerKickedOutReward", 10), ("rulebreakerKickedOutKey", "rulebreakerKickedOut"),

@@ -188,7 +188,7 @@ namespace Play
             Fields.Set(_dialogue, handing);
             Fields.Set(_shop, handing);
             Fields.Set(_dialogue, ("skipFightPrice", 10), ("ticketRoll", _ticketRoll), ("pos", _pos), ("kuliok", _kuliok), ("playerInput", playerInput),
-                ("fightController", _fight), ("showMagnifyingGlass", false), ("cancelInteractionAction", Inputs.Ref("Cancel", "<Keyboard>/escape")));
+                ("fightController", _fight), ("showMagnifyingGlass", true), ("cancelInteractionAction", Inputs.Ref("Cancel", "<Keyboard>/escape")));
             Fields.Set(_shop, ("ticketRoll", _ticketRoll), ("pos", _pos), ("kuliok", _kuliok), ("cancelInteractionAction", Inputs.Ref("Cancel", "<Keyboard>/escape")));
             Fields.Set(_fight, ("cancelInteractionAction", Inputs.Ref("Cancel", "<Keyboard>/escape")),
                 ("leftPunchControl", Inputs.Ref("LeftPunch", "<Mouse>/leftButton")), ("rightPunchControl", Inputs.Ref("RightPunch", "<Mouse>/rightButton")),
@@ -203,11 +203,12 @@ namespace Play
             Inputs.Action("SkipFight", "<Keyboard>/b");
             Inputs.Action("Sprint", "<Keyboard>/leftShift");
             Inputs.Action("Kick", "<Keyboard>/q");
-            // The scene's PlayerInput "Invoke Unity Events" (the handlers no script subscribes itself).
+            // The scene's PlayerInput "Invoke Unity Events" (the handlers no script subscribes itself); the idle
+            // magnifying glass is taken with the left button, as the other handed things are.
             var events = _player.AddComponent<PlayerInputEvents>();
             events.On("Proceed", _dialogue.Proceed).On("Proceed", _shop.Proceed).On("Fight", _dialogue.Fight).On("StopAnnoyance", _dialogue.StopAnnoyance)
                 .On("SkipFight", _dialogue.SkipFight).On("TakeIdleTravelPass", _dialogue.TakeIdleTravelPass)
-                .On("TakeIdleMagnifyingGlass", _dialogue.TakeIdleMagnifyingGlass).On("Sprint", controller.Sprint).On("Kick", legAttack.Attack);
+                .On("Interact", _dialogue.TakeIdleMagnifyingGlass).On("Sprint", controller.Sprint).On("Kick", legAttack.Attack);
         }
     }
 }

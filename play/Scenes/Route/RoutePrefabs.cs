@@ -74,6 +74,7 @@ namespace Play
             var box = RouteSupport.Box(p, Vector3.zero, new Vector3(0.2f, 0.1f, 0.2f));
             var rb = p.AddComponent<Rigidbody>();
             rb.constraints = RigidbodyConstraints.FreezeRotation;
+            rb.mass = 20f; // a knock-out's blow (force/12 for a wallet, /15 for stolen money) tosses it a step, not over the bus
             var renderer = p.AddComponent<MeshRenderer>();
             renderer.sharedMaterial = Assets.Material(name);
             var outline = p.AddComponent<Outline>();
@@ -83,7 +84,6 @@ namespace Play
                 ("busMask", (LayerMask)(1 << GameLayers.Bus)), ("collisionSoundMask", (LayerMask)(1 << GameLayers.Ground)), ("rb", rb), ("destroyDelay", 3f));
             if (item is Pickupables.ValuablePickupableItem)
             {
-                rb.mass = 20f; // a knock-out's blow (force/12) tosses a wallet a step, not over the bus
                 Fields.Set(item, ("minPossibleCost", 10), ("maxPossibleCost", 30), ("takeDiscontentIncrement", 0.2f),
                     ("costTMP", Ui.Text("Cost", p)), ("costLabel", Ui.Node("CostLabel", p)));
             }

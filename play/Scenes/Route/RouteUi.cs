@@ -136,9 +136,17 @@ namespace Play
                 ("travelPassExtendedAgeGroupLocalizeEvent", LocalizedText("AgeGroup", handingUi.transform.Find("TravelPassExtended").gameObject)),
                 ("travelPassSpacePassengerTypeLocalizeEvent", LocalizedText("Species", handingUi.transform.Find("TravelPassSpace").gameObject)),
                 ("magnifyingGlassObj", Ui.Node("MagnifyingGlass", handingUi, false)));
+            // The magnifying glass and a shown pass wait at the left of the screen (pixels on the overlay canvas); over fake cash the glass shows a mark on the bill.
+            var glass = handingUi.transform.Find("MagnifyingGlass").gameObject;
+            var glassIdle = Ui.Node("GlassIdle", handingUi);
+            glass.transform.localPosition = glassIdle.transform.localPosition = new Vector3(200f, 400f, 0f);
+            var passIdle = Ui.Node("TravelPassIdle", handingUi);
+            passIdle.transform.localPosition = new Vector3(200f, 700f, 0f);
+            var billToCheck = Ui.Node("BillToCheck", glass);
+            Fields.Set(_hand, ("billToCheckRectTransform", billToCheck.transform), ("fakeBillIconRectTransform", Ui.Node("FakeBillMark", billToCheck, false).transform));
             Fields.Set(_dialogue, ("handController", _hand), ("handObj", handGo),
-                ("travelPassIdleLocation", Ui.Node("TravelPassIdle", handingUi).transform), ("travelPassHandLocation", Ui.Node("TravelPassInHand", handGo).transform),
-                ("magnifyingGlassIdleLocation", Ui.Node("GlassIdle", handingUi).transform), ("magnifyingGlassHandLocation", Ui.Node("GlassInHand", handGo).transform));
+                ("travelPassIdleLocation", passIdle.transform), ("travelPassHandLocation", Ui.Node("TravelPassInHand", handGo).transform),
+                ("magnifyingGlassIdleLocation", glassIdle.transform), ("magnifyingGlassHandLocation", Ui.Node("GlassInHand", handGo).transform));
             Fields.Set(_shop, ("handController", _hand));
 
             // Info overlay (held key): score bar, counters, tickets left, rules.

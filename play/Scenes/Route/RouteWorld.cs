@@ -3,6 +3,7 @@
 // to the doors), the shadow bus with its seats and walkable floor, and the bus itself: trigger on
 // the Bus layer, four door leaves, two entrances, night levers and generator, sounds.
 using System.Collections.Generic;
+using System.Linq;
 using Bus;
 using Bus.Doors;
 using Bus.Night;
@@ -119,6 +120,26 @@ namespace Play
             return (float3)_track.EvaluatePosition(t);
         }
 
+        /// <summary>Where the side windows are along the bus (centres), their length and height.</summary>
+        public static readonly float[] WindowZ = { -3.6f, -1.2f, 1.2f, 3.6f };
+        public const float WindowLength = 1.2f, WindowBottom = 1.2f, WindowTop = 2f;
+
+        /// <summary>The solid stretches of a side wall (along the bus, -5.5..5.5) between the gaps.</summary>
+        private static IEnumerable<(float, float)> Spans(IEnumerable<(float from, float to)> gaps)
+        {
+            float at = -5.5f;
+            foreach (var (from, to) in gaps.OrderBy(g => g.from))
+            {
+                if (from > at) yield return (at, from);
+                at = Mathf.Max(at, to);
+            }
+            if (at < 5.5f) yield return (at, 5.5f);
+        }
+
+        /// <summary>A piece of side wall (thick, so a fast body does not pass through within one physics step).</summary>
+        private static void Wall(GameObject body, float side, float from, float to, float bottom, float top) =>
+            RouteSupport.Box(body, new Vector3(1.6f * side, (bottom + top) / 2f, (from + to) / 2f), new Vector3(0.6f, top - bottom, to - from));
+
         private void BuildBus()
         {
             _bus = Root("Bus");
@@ -128,12 +149,22 @@ namespace Play
             var trigger = RouteSupport.Node("BusTrigger", _bus, Vector3.zero, GameLayers.Bus);
             RouteSupport.Box(trigger, new Vector3(0f, 1.25f, 0f), new Vector3(2.6f, 2.5f, 10f), true);
             var bottom = RouteSupport.Node("BottomPoint", _bus, Vector3.zero);
-            // The body: walls (the right one open at the doors) and roof keep knocked-out riders inside.
+            // The body: walls and roof keep knocked-out riders inside. The side walls are open at the
+            // windows (each window's pane closes its gap while it is whole, BuildWindows), the right one
+            // at the doors too: a strip below and one above the windows, pillars between them.
             var body = RouteSupport.Node("Body", _bus, Vector3.zero, RouteLayers.BusBody);
-            // (thick, so a fast body does not pass through within one physics step)
-            RouteSupport.Box(body, new Vector3(-1.6f, 1.25f, 0f), new Vector3(0.6f, 2.5f, 11f));
-            foreach (var (z, length) in new[] { (-4.05f, 1.9f), (0f, 3.8f), (4.05f, 1.9f) })
-                RouteSupport.Box(body, new Vector3(1.6f, 1.25f, z), new Vector3(0.6f, 2.5f, length));
+            var windowGaps = WindowZ.Select(z => (z - WindowLength / 2f, z + WindowLength / 2f)).ToArray();
+            foreach (var side in new[] { -1f, 1f })
+            {
+                var doorGaps = side > 0f ? new[] { (-3.1f, -1.9f), (1.9f, 3.1f) } : new (float, float)[0];
+                foreach (var (from, to) in Spans(doorGaps))
+                {
+                    Wall(body, side, from, to, 0f, WindowBottom);
+                    Wall(body, side, from, to, WindowTop, 2.5f);
+                }
+                foreach (var (from, to) in Spans(doorGaps.Concat(windowGaps)))
+                    Wall(body, side, from, to, WindowBottom, WindowTop);
+            }
             RouteSupport.Box(body, new Vector3(0f, 1.25f, 5.3f), new Vector3(3.8f, 2.5f, 0.6f));
             RouteSupport.Box(body, new Vector3(0f, 1.25f, -5.3f), new Vector3(3.8f, 2.5f, 0.6f));
             RouteSupport.Box(body, new Vector3(0f, 2.8f, 0f), new Vector3(3.8f, 0.6f, 11.2f));
@@ -159,7 +190,7 @@ namespace Play
             }
             var generator = RouteSupport.Node("Generator", _bus, new Vector3(-1f, 0.5f, 4.5f), GameLayers.Interactable);
             generator.AddComponent<Animator>();
-            _generator = Fields.Set(generator.AddComponent<Generator>(), ("interactCost", 10), ("maxEnergy", 100f), ("lightLevers", levers),
+            _generator = Fields.Set(generator.AddComponent<Generator>(), ("interactCost", 10), ("maxEnergy", 60f), ("lightLevers", levers),
                 ("energyIcons", new Renderer[0]));
             var sounds = RouteSupport.Node("BusSounds", _bus, Vector3.zero).AddComponent<BusSounds>();
 

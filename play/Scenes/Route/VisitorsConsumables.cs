@@ -3,7 +3,9 @@
 // XrayScammer), and the player's two hands with the tools their clips bring out: the left throws
 // the tickets grenade; the right swings the inspector hammer, sprays perfume, or holds the mop,
 // wipe, fan or water pump while the use key is held. Use: ActivateConsumable (f, hold for the
-// held tools), ConsumablesScroll to switch.
+// held tools), ConsumablesScroll to switch. What they act on: the spills a sandy or wet rider
+// leaves (SandDecal, WaterDecal: the mop held on one cleans it), the flies cloud round a rider's
+// head (the fan blows it away) and the water in the bus (the pump draws it down).
 using Handing.Shop.SellableItems.Fan;
 using Handing.Shop.SellableItems.InspectorHammer;
 using Handing.Shop.SellableItems.Mop;
@@ -19,7 +21,9 @@ namespace Play
 {
     public sealed partial class RouteScene
     {
-        public const float GrenadeRadius = 3f, GrenadeThrowClip = 0.5f, HammerClip = 0.4f, PerfumeClip = 0.6f;
+        public const float GrenadeRadius = 3f, GrenadeThrowClip = 0.5f, HammerClip = 0.4f, PerfumeClip = 0.6f, SpillCleanTime = 1f;
+        /// <summary>The mop's layer: the one spills answer to.</summary>
+        public const int MopLayer = 19;
 
         partial void BuildConsumables()
         {
@@ -31,6 +35,23 @@ namespace Play
                 body.sharedMaterial = Assets.Material("PassengerBody");
                 Fields.Set(prefab.GetComponent<PassengerMaterial>(), ("bodyRenderers", new Renderer[] { body }),
                     ("xrayLegalMaterial", Assets.Material("XrayLegal")), ("xrayScammerMaterial", Assets.Material("XrayScammer")));
+                // Flies buzz round the head, where the fan held out meets them.
+                ((Transform)Fields.Get(prefab.GetComponent<Passenger>(), "fliesCloudLocation")).localPosition = new Vector3(0f, 1.6f, 0f);
+                // The spills a sandy or wet rider leaves on the floor: they go once mopped for a moment.
+                foreach (var field in new[] { "sandDecalPrefab", "waterDecalPrefab" })
+                {
+                    var spill = (GameObject)Fields.Get(prefab.GetComponent<PassengerAI>(), field);
+                    RouteSupport.Box(spill, Vector3.zero, new Vector3(1f, 0.1f, 1f), true);
+                    var animator = spill.AddComponent<Animator>();
+                    animator.RegisterBoolTransition("Disappear", true, "Disappear", 0.3f);
+                    animator.RegisterEvent("Disappear", 0.3f, "Disappear");
+                    var appear = RouteSupport.Node("AppearSound", spill, Vector3.zero).AddComponent<AudioSource>();
+                    appear.clip = Assets.Clip("SpillAppear", 0.5f);
+                    Fields.Set(spill.AddComponent<Utils.CleanableDecal>(), ("animator", animator), ("appearSound", appear),
+                        ("npcsMask", (LayerMask)(1 << GameLayers.Interactable)), ("playerMask", (LayerMask)(1 << GameLayers.Player)),
+                        ("mopMask", (LayerMask)(1 << MopLayer)), ("timeToClean", SpillCleanTime), ("walkSoundCooldown", 1f));
+                    RouteSupport.Fill(spill);
+                }
             }
 
             var hud = _canvas.transform.Find("Hud").gameObject;
@@ -103,12 +124,13 @@ namespace Play
             right.RegisterEvent("Perfume", PerfumeClip, "HideTool", "Perfume");
 
             // The held tools: out while their bool is set.
-            var mop = Tool(right, "Mop", new Vector3(0f, -1.2f, 0.8f), new Vector3(0.6f, 0.3f, 0.8f));
+            var mop = Tool(right, "Mop", new Vector3(0f, -1.35f, 0.8f), new Vector3(0.6f, 0.3f, 0.8f)); // on the floor
+            mop.layer = MopLayer;
             mop.AddComponent<Mop>();
             var wipe = Tool(right, "Wipe", new Vector3(0f, 0f, 0.6f), new Vector3(0.6f, 1.5f, 0.8f));
             Fields.Set(wipe.AddComponent<Wipe>(), ("passengersMask", (LayerMask)passengers));
             var fan = Tool(right, "Fan", new Vector3(0f, 0f, 1f), new Vector3(1f, 1f, 2f));
-            Fields.Set(fan.AddComponent<Fan>(), ("blowForce", 5f), ("cloudMask", (LayerMask)passengers));
+            Fields.Set(fan.AddComponent<Fan>(), ("blowForce", 5f), ("cloudMask", (LayerMask)~0)); // (it blows what is a flying cloud)
             var pump = Tool(right, "WaterPump", new Vector3(0f, -1.2f, 0.6f), new Vector3(0.6f, 0.6f, 0.6f));
             Fields.Set(pump.AddComponent<WaterPump>(), ("triggerMask", (LayerMask)~0), ("pumpForce", 1f));
             foreach (var held in new[] { mop, wipe, fan, pump }) held.AddComponent<Rigidbody>().isKinematic = true;

@@ -54,7 +54,7 @@ namespace UnityEngine
             {
                 for (var t = m_transform; !(t is null); t = t.m_parent)
                     if (!t.m_gameObject.m_activeSelf) return false;
-                return !m_destroyed;
+                return !m_destroyed && !(m_dying && !m_live); // torn down: inactive once its OnDisable pass has run
             }
         }
 
