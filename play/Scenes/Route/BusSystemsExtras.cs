@@ -157,7 +157,7 @@ namespace Play
                     object value = f.FieldType == typeof(float) ? (object)ExtraValue(f.Name)
                         : f.FieldType == typeof(int) ? (object)(int)Math.Max(1f, ExtraValue(f.Name))
                         : f.FieldType == typeof(LayerMask) ? (LayerMask)(f.Name.StartsWith("stuck") || f.Name.StartsWith("collision") ? GameLayers.Mask(GameLayers.Ground, GameLayers.Interactable)
-                            : f.Name.StartsWith("mop") ? ~0 : f.Name.StartsWith("player") ? GameLayers.Mask(GameLayers.Player)
+                            : f.Name.StartsWith("mop") ? 1 << MopLayer : f.Name.StartsWith("player") ? GameLayers.Mask(GameLayers.Player)
                             // What a swing hits: the riders' bones (only people have them; bus parts share the people's layer).
                             : f.Name.StartsWith("attackable") ? GameLayers.Mask(RouteLayers.Ragdoll)
                             : f.Name.StartsWith("pickupables") ? GameLayers.Mask(GameLayers.Interactable, DropLayer) : GameLayers.Mask(GameLayers.Interactable))
