@@ -167,9 +167,9 @@ namespace Play
                     if (s_parts == null) s_parts = new GameObject("Parts");
                     var part = new GameObject(owner.name + "." + char.ToUpperInvariant(name[0]) + name.Substring(1));
                     part.transform.SetParent(s_parts.transform, false);
-                    return part.AddComponent(concrete);
+                    return WithClip(part.AddComponent(concrete), name);
                 }
-                return Child(owner, name, visual || owner.transform is RectTransform).AddComponent(concrete);
+                return WithClip(Child(owner, name, visual || owner.transform is RectTransform).AddComponent(concrete), name);
             }
             if (typeof(Object).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface || type.IsValueType) return null;
             if (type.GetCustomAttribute<SerializableAttribute>() == null) return null;
@@ -233,6 +233,12 @@ namespace Play
             box.size = size;
             box.isTrigger = trigger;
             return box;
+        }
+        /// <summary>A sound gets a blank clip named after its field (a source without a clip plays nothing).</summary>
+        private static Component WithClip(Component c, string name)
+        {
+            if (c is AudioSource source && source.clip == null) source.clip = Assets.Clip(name, 1f);
+            return c;
         }
     }
 }
