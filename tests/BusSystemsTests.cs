@@ -384,17 +384,25 @@ public class BusSystemsTests : SceneTest
         NoErrors();
     }
 
-    /// <summary>A save with these puttables placed in the bus (unlocked, at local positions, no rotation).</summary>
+    /// <summary>
+    /// The local rotation the hub gives an item placed there: on a side wall (inner faces at x = +-1.3, items
+    /// 0.05 off them) its forward points into the bus; low down (y 0.1) it stands on the floor, turned 30 degrees.
+    /// </summary>
+    private static Quaternion HubRotation(Vector3 at) => at.y < 0.2f ? Quaternion.Euler(0f, 30f, 0f)
+        : Quaternion.FromToRotation(Vector3.forward, at.x > 0f ? Vector3.left : Vector3.right);
+
+    /// <summary>A save with these puttables placed in the bus (unlocked, at local positions, rotated as the hub does).</summary>
     private void SaveWithPuttables(params (string id, Vector3 at)[] placed)
     {
         string Keys(IEnumerable<string> k) => string.Join(",", k.Select(x => "\"" + x + "\""));
         string V(Vector3 v) => FormattableString.Invariant($"{{\"x\":{v.x},\"y\":{v.y},\"z\":{v.z}}}");
+        string Q(Quaternion q) => FormattableString.Invariant($"{{\"x\":{q.x:0.######},\"y\":{q.y:0.######},\"z\":{q.z:0.######},\"w\":{q.w:0.######}}}");
         var ids = placed.Select(p => p.id).ToList();
         Directory.CreateDirectory(_dir);
         File.WriteAllText(Path.Combine(_dir, Common.SaveFileName), "{" +
             "\"PuttablesUnlocked\":{\"keys\":[" + Keys(ids) + "],\"values\":[" + string.Join(",", ids.Select(_ => "true")) + "]}," +
             "\"PuttablesPositions\":{\"keys\":[" + Keys(ids) + "],\"values\":[" + string.Join(",", placed.Select(p => V(p.at))) + "]}," +
-            "\"PuttablesRotations\":{\"keys\":[" + Keys(ids) + "],\"values\":[" + string.Join(",", ids.Select(_ => "{\"x\":0,\"y\":0,\"z\":0,\"w\":1}")) + "]}}");
+            "\"PuttablesRotations\":{\"keys\":[" + Keys(ids) + "],\"values\":[" + string.Join(",", placed.Select(p => Q(HubRotation(p.at)))) + "]}}");
     }
 
     // 50: every upgrade kind placed in the hub is put in the bus at its place; the interactable ones work
@@ -404,13 +412,15 @@ public class BusSystemsTests : SceneTest
     public void PlacedUpgradesAppearInTheBusAndWork()
     {
         var kinds = RouteScene.UpgradeKinds.GroupBy(p => p.Value).Select(g => g.First().Key).ToList();
-        var placed = kinds.Select((id, i) => (id, new Vector3(i % 2 == 0 ? 1.2f : -1.2f, 1.5f, -3.5f + 0.45f * i))).ToList();
+        // On alternate walls (the right one has no wall at the doors, z 1.9..3.1 either way), 0.05 m off them.
+        var placed = kinds.Select((id, i) => (id, new Vector3(i % 2 == 0 && Mathf.Abs(Mathf.Abs(-3.5f + 0.45f * i) - 2.5f) > 0.8f ? 1.25f : -1.25f,
+            1.5f, -3.5f + 0.45f * i))).ToList();
         // The ones used below: within reach of the player (standing at the middle of the bus).
-        placed[kinds.IndexOf("suburbs-day-D")] = ("suburbs-day-D", new Vector3(1.2f, 1.5f, -1f));
-        placed[kinds.IndexOf("suburbs-day-B")] = ("suburbs-day-B", new Vector3(-1.2f, 1.5f, -1f));
-        placed[kinds.IndexOf("suburbs-day-S")] = ("suburbs-day-S", new Vector3(1.2f, 1.5f, 1f));
-        placed[kinds.IndexOf("suburbs-night-D")] = ("suburbs-night-D", new Vector3(-1.2f, 1.5f, 1f));
-        placed[kinds.IndexOf("countryside-day-D")] = ("countryside-day-D", new Vector3(1.2f, 1f, 4.5f));
+        placed[kinds.IndexOf("suburbs-day-D")] = ("suburbs-day-D", new Vector3(1.25f, 1.5f, -1f));
+        placed[kinds.IndexOf("suburbs-day-B")] = ("suburbs-day-B", new Vector3(-1.25f, 1.5f, -1f));
+        placed[kinds.IndexOf("suburbs-day-S")] = ("suburbs-day-S", new Vector3(1.25f, 1.5f, 1f));
+        placed[kinds.IndexOf("suburbs-night-D")] = ("suburbs-night-D", new Vector3(-1.25f, 1.5f, 1f));
+        placed[kinds.IndexOf("countryside-day-D")] = ("countryside-day-D", new Vector3(1.25f, 1f, 4.5f));
         SaveWithPuttables(placed.ToArray());
         Host.Start(3);
         EngineHost.Step();
@@ -422,7 +432,12 @@ public class BusSystemsTests : SceneTest
             Assert.True(upgrade != null, id);
             Assert.Equal(bus.transform, upgrade.transform.parent);
             Assert.Equal(at, upgrade.transform.localPosition);
+            Assert.True(Quaternion.Angle(HubRotation(at), upgrade.transform.localRotation) < 0.1f, id);
+            Assert.True(OverTheAisle(bus.transform, upgrade.transform.Find("Area").GetComponent<BoxCollider>()), id);
         }
+        // The slot machine's prize comes out in front of it, into the bus.
+        var prize = (Transform)Fields.Get(Find<Hub.Puttables.Items.PuttableSlotMachine>(), "spawnPrizeLocation");
+        Assert.True(bus.transform.InverseTransformPoint(prize.position).x < 1.2f && bus.transform.InverseTransformDirection(prize.forward).x < -0.99f);
         Assert.True(Until(() => Find<RouteController>().CurrentStopIndex == 0 && !bus.IsStopped, 30f));
         Run("wait 0.5");
 
@@ -532,7 +547,7 @@ public class BusSystemsTests : SceneTest
     public void SealantMendsNearbyWindowsAndThePumpDrainsTheWater()
     {
         RouteScene.BusOptions.WindowBreakMin = 1000f;
-        SaveWithPuttables(("underwater-day-S", new Vector3(-1.2f, 1.5f, -2.5f)), ("underwater-day-D", new Vector3(1.2f, 1f, 0f)));
+        SaveWithPuttables(("underwater-day-S", new Vector3(-1.25f, 1.5f, -2.5f)), ("underwater-day-D", new Vector3(1.25f, 1f, 0f)));
         Host.Start(8);
         EngineHost.Step();
         Fields.Set(Find<BalanceManager>(), ("waterSpeedPerWindow", 0.2f));
@@ -556,7 +571,7 @@ public class BusSystemsTests : SceneTest
     {
         RouteScene.Options.MaxPassengers = 3;
         RouteScene.BusOptions.SandyChance = 1f;
-        SaveWithPuttables(("beach-day-D", new Vector3(1.2f, 1.5f, 2.5f)), ("beach-night-B", new Vector3(-1.2f, 1.5f, -1.5f)));
+        SaveWithPuttables(("beach-day-D", new Vector3(-1.25f, 1.5f, 2.5f)), ("beach-night-B", new Vector3(-1.25f, 1.5f, -1.5f)));
         Host.Start(3);
         var field = Find<Hub.Puttables.Items.PuttableSafeFieldGenerator>().transform.Find("Area");
         var sandy = new HashSet<Passenger>();
@@ -583,6 +598,18 @@ public class BusSystemsTests : SceneTest
 
     private static T Upgrade<T>() where T : Component => Find<T>();
 
+    /// <summary>Whether the box lies across the aisle of the bus: its corners within the side walls' inner faces (x +-1.3), one near each.</summary>
+    public static bool OverTheAisle(Transform bus, BoxCollider box)
+    {
+        var xs = new List<float>();
+        for (int i = 0; i < 8; i++)
+        {
+            var corner = box.center + Vector3.Scale(box.size / 2f, new Vector3(i % 2 * 2 - 1, i / 2 % 2 * 2 - 1, i / 4 * 2 - 1));
+            xs.Add(bus.InverseTransformPoint(box.transform.TransformPoint(corner)).x);
+        }
+        return xs.Min() >= -1.31f && xs.Max() <= 1.31f && xs.Max() - xs.Min() > 2.3f;
+    }
+
     /// <summary>Stretches an upgrade's area (across the bus) over the whole length of the bus, and has it meet anew who is in it.</summary>
     private static void AreaOverTheBus(Component upgrade)
     {
@@ -599,7 +626,7 @@ public class BusSystemsTests : SceneTest
     public void PosPillarChargesCardRidersAndItAndTheDrainPumpBreakAndCostTheirFixToMend()
     {
         RouteScene.Options.PaymentWeights = new[] { 0f, 1f, 0f, 0f, 0f, 0f }; // card riders only
-        SaveWithPuttables(("underwater-day-D", new Vector3(1.2f, 1.5f, -1f)), ("suburbs-night-B", new Vector3(-1.2f, 1.5f, 1f)));
+        SaveWithPuttables(("underwater-day-D", new Vector3(1.25f, 1.5f, -1f)), ("suburbs-night-B", new Vector3(-1.25f, 1.5f, 1f)));
         Host.Start(3);
         EngineHost.Step();
         var pump = Upgrade<Hub.Puttables.Items.PuttableDrainPump>();
@@ -635,7 +662,7 @@ public class BusSystemsTests : SceneTest
     {
         RouteScene.Options.MinPassengers = RouteScene.Options.MaxPassengers = 3;
         RouteScene.BusOptions.Rules = new[] { "RuleNoBoys" };
-        SaveWithPuttables(("countryside-day-B", new Vector3(1.2f, 1.5f, 0f)), ("suburbs-night-S", new Vector3(-1.2f, 1.5f, 0f)));
+        SaveWithPuttables(("countryside-day-B", new Vector3(1.25f, 1.5f, 0f)), ("suburbs-night-S", new Vector3(-1.25f, 1.5f, 0f)));
         Host.Start(3);
         Assert.True(Until(() => Riders.PassengersInBus.Length >= 2 && !Find<BusUnit>().IsStopped, 40f));
         var riders = Riders.PassengersInBus;
@@ -668,12 +695,13 @@ public class BusSystemsTests : SceneTest
     {
         RouteScene.Options.MinPassengers = RouteScene.Options.MaxPassengers = 3;
         RouteScene.BusOptions.FliesChance = 1f;
-        SaveWithPuttables(("countryside-night-D", new Vector3(1.2f, 0.1f, -3.5f)), ("beach-day-S", new Vector3(1.2f, 1.5f, 3.5f)),
-            ("countryside-night-S", new Vector3(-1.2f, 1.5f, 0f)), ("countryside-day-S", new Vector3(-1.2f, 0.1f, -3.5f)),
-            ("countryside-night-B", new Vector3(-1.2f, 0.1f, 3.5f)));
+        SaveWithPuttables(("countryside-night-D", new Vector3(0.8f, 0.1f, -3.5f)), ("beach-day-S", new Vector3(1.25f, 1.5f, 3.5f)),
+            ("countryside-night-S", new Vector3(-1.25f, 1.5f, 0f)), ("countryside-day-S", new Vector3(-0.8f, 0.1f, -3.5f)),
+            ("countryside-night-B", new Vector3(-0.8f, 0.1f, 3.5f)));
         Host.Start(3);
         EngineHost.Step();
         var bus = Find<BusUnit>();
+        Assert.True(OverTheAisle(bus.transform, Upgrade<Hub.Puttables.Items.PuttableSpeedPad>().transform.Find("Area").GetComponent<BoxCollider>())); // a floor item's
         Assert.True(Until(() => Riders.PassengersInBus.Length >= 2 && !bus.IsStopped, 40f));
         var player = Find<Player.PlayerController>();
         float Speed() => (float)Fields.Get(player, "_speedModifier");

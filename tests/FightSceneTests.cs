@@ -131,6 +131,23 @@ public class FightSceneTests : SceneTest
         NoErrors();
     }
 
+    [Fact]
+    public void KickedRiderStandsBackUpAndWalksOn()
+    {
+        BoardFirstStop();
+        var rider = RouteScene.Riders()[0];
+        var ai = rider.GetComponent<PassengerAI>();
+        var hips = rider.GetComponent<Utils.Ragdolls.PassengerRagdollController>().RagdollRoot.GetComponent<Rigidbody>();
+        Run("aim passenger:0", "press Kick", "release Kick", "wait 4.75");
+        Assert.True(ai.IsStandingUp); // 3 s knocked out once on the floor, then the stand-up clip
+        var getUpSpot = rider.transform.localPosition;
+        Run("wait 1.25");
+        Assert.False(ai.IsStandingUp); // the stand-up clip has ended
+        Assert.True(hips.isKinematic && rider.GetComponent<CapsuleCollider>().enabled); // the body is the animator's again
+        Assert.True(Vector3.Distance(getUpSpot, rider.transform.localPosition) > 0.5f); // and walks on in the bus
+        NoErrors();
+    }
+
     /// <summary>Runs until the shopkeeper is aboard and opens his shop.</summary>
     private Shopkeepers.ShopkeeperManager OpenShop()
     {

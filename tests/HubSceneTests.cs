@@ -234,6 +234,22 @@ public class HubSceneTests : IDisposable
         Assert.True(Saved().PuttablesPositions.ContainsKey("suburbs-day-E"));
         Run("click Resume", "aim Puttable_suburbs-day-E(Clone)", "press Interact", "release Interact", "wait 0.1");
         Assert.Null(GameObject.Find("Puttable_suburbs-day-E(Clone)"));
+
+        // Taking a saved upgrade off makes room for one on the left wall; the route's bus has it at the same
+        // place, 0.05 off its wall (inner face at x = -1.3), facing into the bus, its area over the aisle.
+        Run("aim Puttable_suburbs-day-D(Clone)", "press Interact", "release Interact", "wait 0.1", "aim BusLeftWall", "press Decorate", "release Decorate",
+            "wait 0.2", "click Puttable_suburbs-night-D", "wait 0.2", "press Interact", "release Interact", "wait 0.6");
+        File.Delete(Path.Combine(_dir, Common.SaveFileName));
+        Run("press Pause", "release Pause");
+        var at = Saved().PuttablesPositions["suburbs-night-D"];
+        Assert.False(Saved().PuttablesPositions.ContainsKey("suburbs-day-D"));
+        Host.Start(3);
+        EngineHost.Step();
+        var button = GameObject.Find("InGame_suburbs-night-D(Clone)").transform;
+        Assert.Equal(at, button.localPosition);
+        Assert.InRange(at.x, -1.26f, -1.24f);
+        Assert.True(Vector3.Dot(button.localRotation * Vector3.forward, Vector3.right) > 0.99f);
+        Assert.True(BusSystemsTests.OverTheAisle(button.parent, button.Find("Area").GetComponent<BoxCollider>()));
     }
 
     [Fact]

@@ -456,7 +456,7 @@ public class RouteSceneTests : SceneTest
         Assert.Equal(stolen, drop.MoneyAmount);
         Assert.Equal(0, thief.MoneyStolen);
         Fields.Set(Riders, ("stealInDarkChance", 0f)); // no more thefts from here on
-        Run("wait 4"); // the thief gets up off the money
+        Run("wait 7"); // the thief gets up off the money and walks on
         int held = Money.TotalAmount;
         Run("aim DroppedMoney", "press Interact", "release Interact", "wait 0.3");
         Assert.Equal(held + stolen, Money.TotalAmount);

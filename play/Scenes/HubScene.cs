@@ -175,25 +175,28 @@ namespace Play
             // --- trolleybus ------------------------------------------------------------------------
             var busObject = new GameObject("Trolleybus");
             busObject.transform.position = new Vector3(0f, 0f, 12f);
-            Placeholders.Box("BusInside", busObject, new Vector3(0f, 1.5f, 0f), new Vector3(3f, 3f, 10f), GameLayers.Bus, trigger: true);
-            Placeholders.Box("BusFloor", busObject, new Vector3(0f, -0.05f, 0f), new Vector3(3f, 0.1f, 10f), GameLayers.PuttableSurface);
-            Placeholders.Box("BusLeftWall", busObject, new Vector3(-1.55f, 1.5f, 0f), new Vector3(0.1f, 3f, 10f), GameLayers.PuttableSurface);
-            Placeholders.Box("BusRightWall", busObject, new Vector3(1.55f, 1.5f, 0f), new Vector3(0.1f, 3f, 10f), GameLayers.PuttableSurface);
+            // The same inside as the route's bus: inner faces at x = +-1.3 (walls 0.6 thick), 2.5 high, the two
+            // doors on the right at z = +-2.5 (gaps 1.9..3.1, no wall to decorate there), open ends to walk in.
+            Placeholders.Box("BusInside", busObject, new Vector3(0f, 1.25f, 0f), new Vector3(2.6f, 2.5f, 10f), GameLayers.Bus, trigger: true);
+            Placeholders.Box("BusFloor", busObject, new Vector3(0f, -0.05f, 0f), new Vector3(2.6f, 0.1f, 10f), GameLayers.PuttableSurface);
+            Placeholders.Box("BusLeftWall", busObject, new Vector3(-1.6f, 1.25f, 0f), new Vector3(0.6f, 2.5f, 10f), GameLayers.PuttableSurface);
+            foreach (var (name, from, to) in new[] { ("BusRightWallRear", -5f, -3.1f), ("BusRightWall", -1.9f, 1.9f), ("BusRightWallFront", 3.1f, 5f) })
+                Placeholders.Box(name, busObject, new Vector3(1.6f, 1.25f, (from + to) / 2f), new Vector3(0.6f, 2.5f, to - from), GameLayers.PuttableSurface);
             var doors = new List<BusDoor>();
-            for (int i = 0; i < 2; i++)
+            foreach (var z in new[] { 2.5f, -2.5f })
             {
-                var doorObject = Placeholders.Box("Door" + (i + 1), busObject, new Vector3(-1.55f, 1.2f, -3f + 5f * i), new Vector3(0.1f, 2.4f, 1.2f), 0);
+                var doorObject = Placeholders.Box(z > 0f ? "DoorFront" : "DoorRear", busObject, new Vector3(1.6f, 1.25f, z), new Vector3(0.6f, 2.5f, 1.2f), 0);
                 var door = Placeholders.Fill(doorObject.AddComponent<BusDoor>());
                 Fields.Set(door, ("colliders", new Collider[] { doorObject.GetComponent<Collider>() }), ("initialIsOpen", true));
                 doors.Add(door);
             }
-            var generatorObject = Placeholders.Box("Generator", busObject, new Vector3(1.2f, 0.5f, 4.5f), Vector3.one * 0.6f, GameLayers.Interactable);
+            var generatorObject = Placeholders.Box("Generator", busObject, new Vector3(-1f, 0.5f, 4.5f), Vector3.one * 0.6f, GameLayers.Interactable);
             var generator = Placeholders.Fill(generatorObject.AddComponent<Generator>());
             Fields.Set(generator, ("interactCost", 10), ("maxEnergy", 100f));
             var bus = Placeholders.Fill(busObject.AddComponent<BusUnit>(), menu);
             Fields.Set(bus, ("isHub", true), ("doors", doors.ToArray()), ("speedMultiplier", 1f), ("minWaterSlowdownModifier", 1f),
                 ("busShakeCameraEventArgs", new Player.CameraShakeEventArgs(0.3f, 1f, 1f)));
-            var busButton = Placeholders.Box("DoorButton", busObject, new Vector3(-1.2f, 1.2f, -4.5f), Vector3.one * 0.3f, GameLayers.Interactable);
+            var busButton = Placeholders.Box("DoorButton", busObject, new Vector3(1.1f, 1.2f, -4.5f), Vector3.one * 0.3f, GameLayers.Interactable);
             Fields.Set(Placeholders.Fill(busButton.AddComponent<DoorButton>()), ("doors", doors.ToArray()), ("openTime", 0f));
             Fields.Set(passengers, ("route", routes[0]), ("isHub", true), ("stateController", state), ("generator", generator),
                 ("currentDay", 1), ("currentMonth", 1), ("currentYear", 2000));

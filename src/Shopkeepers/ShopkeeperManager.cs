@@ -57,6 +57,10 @@ namespace Shopkeepers
 
         private Shopkeeper _shopkeeperInBus;
         private Shopkeeper _shopkeeperInShop;
+        /// <summary>
+        /// Shopkeepers still aboard when a newer one was spawned (stops in a row), oldest first.
+        /// </summary>
+        private readonly Queue<Shopkeeper> _earlierShopkeepers = new Queue<Shopkeeper>();
 
         private bool _xrayGlassesPurchased;
         private bool _inspectorHammerPurchased;
@@ -165,6 +169,8 @@ namespace Shopkeepers
             shopkeeper.SellableItemsFactories = ChooseFactories();
             shopkeeper.SpawnSellableItems();
 
+            if (_shopkeeperInBus != null)
+                _earlierShopkeepers.Enqueue(_shopkeeperInBus);
             _shopkeeperInBus = shopkeeper;
             return shopkeeperObject;
         }
@@ -201,16 +207,25 @@ namespace Shopkeepers
             stateController.ChangeState(States.RegularState);
         }
 
+        /// <summary>
+        /// Removes the shopkeeper whose stay ran out: every stay is as long, so that is the earliest
+        /// one aboard. The stay timer and the routebar alert belong to the latest one.
+        /// </summary>
         public void RemoveShopkeeper()
         {
-            if (_shopkeeperInBus == null)
+            var leaving = _earlierShopkeepers.Count > 0 ? _earlierShopkeepers.Dequeue() : _shopkeeperInBus;
+            if (leaving == null)
                 return;
 
-            ActivateRegularState();
-            HideUI();
+            if (_shopkeeperInShop == leaving)
+                ActivateRegularState();
 
-            _shopkeeperInBus.GetComponent<ShopkeeperAI>().DestroyShadowAgent();
-            Destroy(_shopkeeperInBus.gameObject);
+            leaving.GetComponent<ShopkeeperAI>().DestroyShadowAgent();
+            Destroy(leaving.gameObject);
+            if (leaving != _shopkeeperInBus)
+                return;
+
+            HideUI();
             _shopkeeperInBus = null;
 
             OnShopkeeperRemoved?.Invoke();

@@ -3,6 +3,8 @@
 // (RouteAssets.InGamePrefab, empty) get their parts here, once: a body to point at (interactable
 // kinds), an "Area" trigger in front of them and a PuttableTriggers component that passes what
 // enters and leaves the area to the upgrade (the scene's trigger-event wiring), sounds, renderers.
+// They follow the hub's placing: a wall item's forward (local +z) points out of the wall into the bus,
+// its up stays up; a floor item's up is up, turned about it as the player chose.
 // Which upgrade each puttable id is (grades D, B, S of each route, day and night): UpgradeKinds.
 using System;
 using System.Collections.Generic;
@@ -62,9 +64,10 @@ namespace Play
             var renderer = prefab.AddComponent<MeshRenderer>();
             renderer.sharedMaterials = new[] { Assets.Material("Upgrade") };
             var upgrade = prefab.AddComponent(kind);
-            // The area in front of it (across the bus, 3 m along it), on a layer the interaction ray ignores.
-            var area = RouteSupport.Node("Area", prefab, Vector3.zero, 0);
-            var areaBox = RouteSupport.Box(area, new Vector3(0f, -0.25f, 0f), new Vector3(2.4f, 3f, 3f), true);
+            // The area in front of it (2.4 m along its forward: across the bus from the wall, the hub puts wall
+            // items 0.05 m off it; 3 m along the bus), on a layer the interaction ray ignores.
+            var area = RouteSupport.Node("Area", prefab, new Vector3(0f, 0f, 1.25f), 0);
+            var areaBox = RouteSupport.Box(area, new Vector3(0f, -0.25f, 0f), new Vector3(3f, 3f, 2.4f), true);
             // Its own (kinematic) body: colliders of the bus's body do not meet the player, who rides in the bus.
             area.AddComponent<Rigidbody>().isKinematic = true;
             int people = GameLayers.Mask(GameLayers.Interactable), player = GameLayers.Mask(GameLayers.Player);
@@ -79,8 +82,7 @@ namespace Play
                     Fields.Set(jar, ("leaveTipChance", 0.5f), ("minTipAmount", 1), ("maxTipAmount", 5), ("moneyObjects", new List<GameObject> { money }), ("moneyObjectStep", 50));
                     break;
                 case PuttableSlotMachine slot:
-                    var prize = RouteSupport.Node("PrizeSpawn", prefab, new Vector3(-0.3f, 0f, 0f));
-                    prize.transform.localRotation = Quaternion.Euler(0f, -90f, 0f);
+                    var prize = RouteSupport.Node("PrizeSpawn", prefab, new Vector3(0f, 0f, 0.3f)); // in front, thrown forward
                     Fields.Set(slot, ("winChance", 0.3f), ("prizes", new PickupableItem[] { MoneyDropPrefab().GetComponent<PickupableMoney>(), WalletPrefab() }),
                         ("spawnPrizeLocation", prize.transform), ("prizeAppearForce", 2f), ("moneyAmountMinPrize", 5), ("moneyAmountMaxPrize", 20),
                         ("valuablesCostMultiplier", 2), ("minSpinSpeed", 720f), ("maxSpinSpeed", 1080f), ("interactCost", 5));
@@ -126,8 +128,8 @@ namespace Play
                     Fields.Set(magnet, ("magnetForce", 300f)); // lifts a valuable (20 kg) off the floor
                     break;
                 case PuttableCloudBlower blower:
-                    // It blows what stays in its own trigger.
-                    RouteSupport.Box(prefab, new Vector3(0f, -0.25f, 0f), new Vector3(6f, 3f, 3f), true);
+                    // It blows (along its right) what stays in its own trigger, in front of it.
+                    RouteSupport.Box(prefab, new Vector3(0f, -0.25f, 1.25f), new Vector3(6f, 3f, 2.4f), true);
                     Fields.Set(blower, ("cloudMask", (LayerMask)~0), ("blowForce", 5f));
                     break;
                 case PuttableFoamSealant sealant:
@@ -147,7 +149,10 @@ namespace Play
     {
         [SerializeField] private LayerMask mask;
 
-        /// <summary>The area lies across the inside of the bus, level with the upgrade (wherever on the wall it was put).</summary>
+        /// <summary>
+        /// The area lies across the inside of the bus, level with the upgrade, its forward from the upgrade's
+        /// side to the other (as a wall item's already is; a floor item's is squared with the bus).
+        /// </summary>
         private void Start()
         {
             var item = transform.parent;
@@ -155,6 +160,7 @@ namespace Play
             if (bus == null) return;
             var at = bus.InverseTransformPoint(item.position);
             transform.position = bus.TransformPoint(new Vector3(0f, at.y, at.z));
+            transform.rotation = bus.rotation * Quaternion.LookRotation(at.x > 0f ? Vector3.left : Vector3.right);
         }
 
         private void OnTriggerEnter(Collider other) => Relay(other, true);

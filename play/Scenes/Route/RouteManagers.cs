@@ -76,7 +76,10 @@ namespace Play
             var initial = new[] { (1, 5), (2, 5), (5, 4), (10, 2), (20, 1) };
             var description = EngineHost.NewPrefab("MoneyActionDescription");
             description.AddComponent<RectTransform>();
-            description.AddComponent<Animator>();
+            // Its disappear clip (entered by the Disappear bool) ends by removing the note.
+            var fade = description.AddComponent<Animator>();
+            fade.RegisterBoolTransition("Disappear", true, "Disappear", 0.3f);
+            fade.RegisterEvent("Disappear", 0.3f, "Disappear");
             var descriptionText = Ui.Text("Description", description);
             Fields.Set(description.AddComponent<MoneyActionDescription>(), ("descriptionTMP", descriptionText),
                 ("descriptionLocalizeEvent", LocalizedTextBinding.Add(descriptionText)), ("disappearTime", 3f));

@@ -14,6 +14,7 @@ namespace Play
     public sealed partial class RouteScene
     {
         public const int BusFloorArea = 3, BusStopArea = 4;
+        private const float StandUpClip = 1f;
 
         public static GameObject PassengerPrefab() => Assets.Get<GameObject>("Passenger", null, () =>
         {
@@ -62,6 +63,15 @@ namespace Play
                 ("sandDecalPrefab", EngineHost.NewPrefab("SandDecal")), ("waterDecalPrefab", EngineHost.NewPrefab("WaterDecal")),
                 ("moneyDropPrefab", MoneyDropPrefab()), ("busFloorHeight", 0f),
                 ("mouthwashedPassOutTime", 10f), ("borschedPassOutTime", 10f), ("toxicCloudPassOutTime", 10f));
+            // The stand-up clips (lying on the back or the front): their first frame hands the body back
+            // to the main collider and rigidbody, their last lets the rider walk on.
+            var animator = p.GetComponent<Animator>();
+            foreach (var standUp in new[] { "StandUpFromBack", "StandUpFromFront" })
+            {
+                animator.RegisterTransition(standUp, standUp, StandUpClip);
+                animator.RegisterEvent(standUp, 0f, "SwitchCollidersAndRigidbodies", 1);
+                animator.RegisterEvent(standUp, StandUpClip, "BehaveAfterFlying");
+            }
             RouteSupport.Fill(p);
             return p;
         });
