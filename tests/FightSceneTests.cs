@@ -198,6 +198,23 @@ public class FightSceneTests : SceneTest
         NoErrors();
     }
 
+    // 43: shopkeepers at stops in a row: the one whose stay runs out leaves (ending the shopping with him);
+    // the later one stays aboard.
+    [Fact]
+    public void AnEarlierShopkeeperLeavesWhenHisStayRunsOutAndTheLaterOneStays()
+    {
+        var manager = OpenShop();
+        var first = manager.ShopkeeperInBus;
+        var later = manager.SpawnShopkeeper().GetComponent<Shopkeepers.Shopkeeper>();
+        first.RemoveShopkeeperWithDelayWrapper(0f);
+        Run("wait 1");
+        Assert.True(first == null);
+        Assert.True(later != null);
+        Assert.Same(later, manager.ShopkeeperInBus);
+        Assert.Equal(StateControl.States.RegularState, Find<StateControl.StateController>().CurrentState);
+        NoErrors();
+    }
+
     [Fact]
     public void ShopkeeperBuysThePouchContentIntoTheBag()
     {
