@@ -304,6 +304,8 @@ public class HubSceneTests : IDisposable
         Assert.False(Achieved("ACH_LOCKED_OUT_OF_TROLLEYBUS_HUB"));
         Run("aim DoorButton", "press Interact", "release Interact", "wait 0.1");
         Assert.True(Achieved("ACH_LOCKED_OUT_OF_TROLLEYBUS_HUB"));
+        Run("wait 0.5"); // the close clip ends: the doors are solid again
+        Assert.All(UnityEngine.Object.FindObjectsOfType<Bus.Doors.BusDoor>(), d => Assert.True(d.GetComponent<Collider>().enabled));
     }
 
     [Fact]

@@ -186,7 +186,11 @@ namespace Play
             foreach (var z in new[] { 2.5f, -2.5f })
             {
                 var doorObject = Placeholders.Box(z > 0f ? "DoorFront" : "DoorRear", busObject, new Vector3(1.6f, 1.25f, z), new Vector3(0.6f, 2.5f, 1.2f), 0);
-                var door = Placeholders.Fill(doorObject.AddComponent<BusDoor>());
+                // Its close clip ends by turning the door's collider back on.
+                var animator = doorObject.AddComponent<Animator>();
+                animator.RegisterBoolTransition("IsOpen", false, "Close", 0.5f);
+                animator.RegisterEvent("Close", 0.5f, "EnableColliders");
+                var door = Placeholders.Fill(Fields.Set(doorObject.AddComponent<BusDoor>(), ("animator", animator)));
                 Fields.Set(door, ("colliders", new Collider[] { doorObject.GetComponent<Collider>() }), ("initialIsOpen", true));
                 doors.Add(door);
             }
