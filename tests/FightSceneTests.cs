@@ -198,19 +198,22 @@ public class FightSceneTests : SceneTest
         NoErrors();
     }
 
-    // 43: shopkeepers at stops in a row: the one whose stay runs out leaves (ending the shopping with him);
-    // the later one stays aboard.
+    // 43: shopkeepers at stops in a row: the one whose stay runs out leaves (the one the player shops
+    // with stays the shopkeeper of the visit), then the last one's leaving ends the shopping.
     [Fact]
-    public void AnEarlierShopkeeperLeavesWhenHisStayRunsOutAndTheLaterOneStays()
+    public void TheShopkeeperWhoseStayRunsOutLeavesAndAnotherAboardStays()
     {
         var manager = OpenShop();
         var first = manager.ShopkeeperInBus;
         var later = manager.SpawnShopkeeper().GetComponent<Shopkeepers.Shopkeeper>();
+        later.RemoveShopkeeperWithDelayWrapper(0f);
+        Run("wait 1");
+        Assert.True(later == null);
+        Assert.Same(first, manager.ShopkeeperInBus);
+        Assert.Equal(StateControl.States.ShopState, Find<StateControl.StateController>().CurrentState);
         first.RemoveShopkeeperWithDelayWrapper(0f);
         Run("wait 1");
-        Assert.True(first == null);
-        Assert.True(later != null);
-        Assert.Same(later, manager.ShopkeeperInBus);
+        Assert.True(first == null && manager.ShopkeeperInBus == null);
         Assert.Equal(StateControl.States.RegularState, Find<StateControl.StateController>().CurrentState);
         NoErrors();
     }

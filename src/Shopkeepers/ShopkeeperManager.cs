@@ -60,7 +60,7 @@ namespace Shopkeepers
         /// <summary>
         /// Shopkeepers still aboard when a newer one was spawned (stops in a row), oldest first.
         /// </summary>
-        private readonly Queue<Shopkeeper> _earlierShopkeepers = new Queue<Shopkeeper>();
+        private readonly List<Shopkeeper> _earlierShopkeepers = new List<Shopkeeper>();
 
         private bool _xrayGlassesPurchased;
         private bool _inspectorHammerPurchased;
@@ -170,7 +170,7 @@ namespace Shopkeepers
             shopkeeper.SpawnSellableItems();
 
             if (_shopkeeperInBus != null)
-                _earlierShopkeepers.Enqueue(_shopkeeperInBus);
+                _earlierShopkeepers.Add(_shopkeeperInBus);
             _shopkeeperInBus = shopkeeper;
             return shopkeeperObject;
         }
@@ -208,14 +208,16 @@ namespace Shopkeepers
         }
 
         /// <summary>
-        /// Removes the shopkeeper whose stay ran out: every stay is as long, so that is the earliest
-        /// one aboard. The stay timer and the routebar alert belong to the latest one.
+        /// Removes the shopkeeper whose stay ran out: he has shrunk away before asking (otherwise the
+        /// earliest one aboard goes). The stay timer and the routebar alert belong to the latest one.
         /// </summary>
         public void RemoveShopkeeper()
         {
-            var leaving = _earlierShopkeepers.Count > 0 ? _earlierShopkeepers.Dequeue() : _shopkeeperInBus;
+            var aboard = _earlierShopkeepers.Append(_shopkeeperInBus).Where(k => k != null).ToList();
+            var leaving = aboard.FirstOrDefault(k => k.transform.localScale == Vector3.zero) ?? aboard.FirstOrDefault();
             if (leaving == null)
                 return;
+            _earlierShopkeepers.Remove(leaving);
 
             if (_shopkeeperInShop == leaving)
                 ActivateRegularState();
@@ -225,8 +227,12 @@ namespace Shopkeepers
             if (leaving != _shopkeeperInBus)
                 return;
 
+            // An earlier one still aboard is the shopkeeper of the visit again.
+            _shopkeeperInBus = _earlierShopkeepers.LastOrDefault(k => k != null);
+            _earlierShopkeepers.Remove(_shopkeeperInBus);
+            if (_shopkeeperInBus != null)
+                return;
             HideUI();
-            _shopkeeperInBus = null;
 
             OnShopkeeperRemoved?.Invoke();
         }
