@@ -218,6 +218,22 @@ public class FightSceneTests : SceneTest
         NoErrors();
     }
 
+    // 43/34/36: after the shop closes, the terminal and the ticket roll serve the riders again.
+    [Fact]
+    public void AfterTheShopACardRiderPaysAtThePosAndGetsATicket()
+    {
+        RouteScene.Options.PaymentWeights = new[] { 0f, 1f, 0f, 0f, 0f, 0f }; // valid cards only
+        OpenShop();
+        Run("press Proceed", "release Proceed", "wait 0.5");
+        var rider = RouteScene.Riders().First(p => !p.WasServed);
+        Run("aim passenger:" + RouteScene.Riders().IndexOf(rider), "press Interact", "release Interact", "wait 0.3", "press Proceed", "release Proceed", "wait 0.3");
+        Drag("POS", "Card");
+        Assert.True(rider.HasPaid);
+        Drag("TicketRoll", "Hand");
+        Assert.True(rider.WasServed);
+        NoErrors();
+    }
+
     [Fact]
     public void ShopkeeperBuysThePouchContentIntoTheBag()
     {

@@ -281,11 +281,15 @@ namespace Handing.Shop {
                 item.OutlineOnMouseOver.enabled = false);
 
             // The base runs after shopkeeper cleanup and before the bag colliders and outline are
-            // turned off.
+            // set again.
             base.OnDisable();
             ticketRoll.ForbidInteraction = false;
+            // The roll, the terminal and the bag's outline that OnEnable and the purchases turned off
+            // are back for the passengers' handing.
+            ticketRoll.TurnOnCollider();
+            pos.TurnOnCollider();
             bag.TurnOffPocketsColliders();
-            bag.TurnOffOulineOnMouseOver();
+            bag.TurnOnOulineOnMouseOver();
             kuliok.HideKuliok();
         }
 
