@@ -198,14 +198,15 @@ public class FightSceneTests : SceneTest
         NoErrors();
     }
 
-    // 43: shopkeepers at stops in a row: the one whose stay runs out leaves (the one the player shops
-    // with stays the shopkeeper of the visit), then the last one's leaving ends the shopping.
+    // 43: shopkeepers at stops in a row: the one the player shops with stays the shopkeeper of the visit
+    // when a later one boards; the one whose stay runs out leaves, and the last one's leaving ends the shopping.
     [Fact]
     public void TheShopkeeperWhoseStayRunsOutLeavesAndAnotherAboardStays()
     {
         var manager = OpenShop();
         var first = manager.ShopkeeperInBus;
         var later = manager.SpawnShopkeeper().GetComponent<Shopkeepers.Shopkeeper>();
+        Assert.Same(first, manager.ShopkeeperInBus); // the one the player shops with
         later.RemoveShopkeeperWithDelayWrapper(0f);
         Run("wait 1");
         Assert.True(later == null);

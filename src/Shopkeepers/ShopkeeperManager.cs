@@ -76,9 +76,10 @@ namespace Shopkeepers
         public event EventHandler<SellableEventArgs> OnSellableItemTake;
 
         /// <summary>
-        /// The shopkeeper of the current visit, from its spawn at the stop until it is removed.
+        /// The shopkeeper of the current visit, from its spawn at the stop until it is removed; while
+        /// the player shops, the one he shops with (a later one may board meanwhile).
         /// </summary>
-        public Shopkeeper ShopkeeperInBus => _shopkeeperInBus;
+        public Shopkeeper ShopkeeperInBus => _shopkeeperInShop != null ? _shopkeeperInShop : _shopkeeperInBus;
         public float BusStopTime => busStopTime;
         public float ShopkeeperStayTime => shopkeeperStayTime;
         public Transform[] ShopkeeperTargetLocations => shopkeeperTargetLocations;
@@ -243,7 +244,7 @@ namespace Shopkeepers
         /// </summary>
         public SellableItemsFactory GetAvailableOptionalFactory()
         {
-            return GetAvailableOptionalFactory(_shopkeeperInBus != null ? _shopkeeperInBus.SellableItemsFactories : null);
+            return GetAvailableOptionalFactory(ShopkeeperInBus != null ? ShopkeeperInBus.SellableItemsFactories : null);
         }
 
         private SellableItemsFactory GetAvailableOptionalFactory(List<SellableItemsFactory> taken)
