@@ -76,10 +76,7 @@ namespace Play
             var initial = new[] { (1, 5), (2, 5), (5, 4), (10, 2), (20, 1) };
             var description = EngineHost.NewPrefab("MoneyActionDescription");
             description.AddComponent<RectTransform>();
-            // Its disappear clip (entered by the Disappear bool) ends by removing the note.
-            var fade = description.AddComponent<Animator>();
-            fade.RegisterBoolTransition("Disappear", true, "Disappear", 0.3f);
-            fade.RegisterEvent("Disappear", 0.3f, "Disappear");
+            DisappearClip(description); // its clip ends by removing the note
             var descriptionText = Ui.Text("Description", description);
             Fields.Set(description.AddComponent<MoneyActionDescription>(), ("descriptionTMP", descriptionText),
                 ("descriptionLocalizeEvent", LocalizedTextBinding.Add(descriptionText)), ("disappearTime", 3f));

@@ -25,6 +25,15 @@ namespace Play
         /// <summary>The mop's layer: the one spills answer to.</summary>
         public const int MopLayer = 19;
 
+        /// <summary>An animator whose disappear clip (entered by the Disappear bool) ends by calling Disappear.</summary>
+        private static Animator DisappearClip(GameObject owner)
+        {
+            var animator = owner.AddComponent<Animator>();
+            animator.RegisterBoolTransition("Disappear", true, "Disappear", 0.3f);
+            animator.RegisterEvent("Disappear", 0.3f, "Disappear");
+            return animator;
+        }
+
         partial void BuildConsumables()
         {
             // The riders' bodies, drawn with the x-ray materials while the glasses are on.
@@ -42,9 +51,7 @@ namespace Play
                 {
                     var spill = (GameObject)Fields.Get(prefab.GetComponent<PassengerAI>(), field);
                     RouteSupport.Box(spill, Vector3.zero, new Vector3(1f, 0.1f, 1f), true);
-                    var animator = spill.AddComponent<Animator>();
-                    animator.RegisterBoolTransition("Disappear", true, "Disappear", 0.3f);
-                    animator.RegisterEvent("Disappear", 0.3f, "Disappear");
+                    var animator = DisappearClip(spill);
                     var appear = RouteSupport.Node("AppearSound", spill, Vector3.zero).AddComponent<AudioSource>();
                     appear.clip = Assets.Clip("SpillAppear", 0.5f);
                     Fields.Set(spill.AddComponent<Utils.CleanableDecal>(), ("animator", animator), ("appearSound", appear),
