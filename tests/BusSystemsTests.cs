@@ -194,6 +194,22 @@ public class BusSystemsTests : SceneTest
         NoErrors();
     }
 
+    // 52: the dinosaur catching the bus while it stands at a stop ends the run without replaying the stop.
+    [Fact]
+    public void DinosaurAtAStopDoesNotReplayTheStop()
+    {
+        RouteScene.Options.StopsWithoutNpcs = 1;
+        Host.Start(7);
+        var bus = Find<BusUnit>();
+        Assert.True(Until(() => Find<RouteController>().CurrentStopIndex >= 1 && bus.IsStopped && Riders.PassengersInBus.Length > 1, 60f));
+        int stops = 0;
+        bus.OnStop += () => stops++;
+        foreach (var p in Riders.PassengersInBus) p.IncreaseDiscontent(1f);
+        Assert.True(Until(() => GameEndManager.IsGameEnd, 10f));
+        Assert.Equal(0, stops);
+        NoErrors();
+    }
+
     private static void Press(string target) => Run("aim " + target, "press Interact", "release Interact");
 
     /// <summary>Puts the player in the aisle level with a part of the bus (so that no rider stands in between).</summary>

@@ -432,7 +432,7 @@ namespace Bus
                 // routebar offset. It returns before the wrap check, so it never wraps twice.
                 if (_madeLoop && _distancePercentage >= routebar.RouteOffset)
                 {
-                    busController.Stop();
+                    busController.InitialStop();
                     StartCoroutine(SetGameEnd());
                     return;
                 }
@@ -856,7 +856,7 @@ namespace Bus
             dinosaurAnimator.applyRootMotion = false;
             // The bus is stopped for good here. _dinosaurAnimationPlaying is never cleared in this
             // class, so the sequence runs once and then blocks Update and dinosaur moves.
-            busController.Stop();
+            busController.InitialStop();
             _dinosaurAnimationPlaying = true;
 
             // Ground shake sound here
