@@ -119,6 +119,25 @@ public class FightSceneTests : SceneTest
         NoErrors();
     }
 
+    /// <summary>40: a body held outside the wall of the turned bus is out, though within the bus trigger's world-aligned box.</summary>
+    [Fact]
+    public void KnockedOutRiderOutsideTheTurnedBusIsOut()
+    {
+        BoardFirstStop();
+        var rider = StartFight();
+        for (int i = 0; i < 20 && !rider.IsKnockedOut; i++) Answer();
+        var bus = Find<BusUnit>().transform;
+        Assert.True(EngineHost.RunUntil(() => Mathf.Abs(Mathf.Sin(2f * bus.eulerAngles.y * Mathf.Deg2Rad)) > 0.9f, 10f)); // turned 32..58 degrees
+        var outside = bus.TransformPoint(new Vector3(1.3f + 2.6f, 1.25f, 0f));
+        Assert.True(bus.Find("BusTrigger").GetComponent<Collider>().bounds.Contains(outside));
+        var hips = rider.GetComponent<Utils.Ragdolls.PassengerRagdollController>().RagdollRoot;
+        hips.GetComponent<Rigidbody>().isKinematic = true; // held there, as a carried body is
+        hips.position = outside;
+        Run("wait 0.1");
+        Assert.False(rider.IsInBus);
+        NoErrors();
+    }
+
     [Fact]
     public void KickKnocksTheRiderInFrontOver()
     {
@@ -344,6 +363,8 @@ public class FightSceneTests : SceneTest
         Assert.All(Find<BusUnit>().GetComponentsInChildren<Bus.Doors.BusDoor>(), d => Assert.False(d.CantBeOpened)); // doors free again
         Run("wait 2");
         Assert.True(inspector == null); // removed
+        var stats = Find<StatsManager>();
+        Assert.Equal((1, 1), (stats.TicketInspectorsMet, stats.TicketInspectorsSentAway)); // 59: the whiteboard's counters
         NoErrors();
     }
 

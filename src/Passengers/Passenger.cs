@@ -474,7 +474,7 @@ namespace Passengers
             // A ragdoll (thrown or knocked out) is out of the bus once its hips leave the bus
             // trigger; the root may stay where it fell, so its own trigger exit is not enough.
             if ((IsKnockedOut || aiController.IsFlying) && _busTrigger && ragdollController &&
-                !_busTrigger.bounds.Contains(ragdollController.RagdollRoot.position))
+                _busTrigger.ClosestPoint(ragdollController.RagdollRoot.position) != ragdollController.RagdollRoot.position)
             {
                 LeaveBus();
                 return;

@@ -200,7 +200,8 @@ namespace UnityEngine
         public override Vector3 ClosestPoint(Vector3 position)
         {
             var local = transform.InverseTransformPoint(position);
-            return transform.TransformPoint(Vector3.Min(Vector3.Max(local, center - Half), center + Half));
+            var clamped = Vector3.Min(Vector3.Max(local, center - Half), center + Half);
+            return clamped == local ? position : transform.TransformPoint(clamped);
         }
 
         // In the box's own space the ray keeps its length scale, so the slab distance is the world distance.
