@@ -7,6 +7,7 @@ using Utils;
 using Utils.Ragdolls;
 using UnityEngine;
 using Bus;
+using Stats;
 
 namespace Controllers
 {
@@ -18,6 +19,7 @@ namespace Controllers
     public class Controller : MonoBehaviour
     {
         [SerializeField] private ControllerManagerSocket controllerManagerSocket;
+        [SerializeField] private StatsManagerSocket statsManagerSocket;
         [SerializeField] private ControllerAI aiController;
         [SerializeField] private ControllerAnimations animationsController;
         [SerializeField] private ControllerSounds soundsController;
@@ -272,6 +274,7 @@ namespace Controllers
                     SteamManager.Instance.UnlockAchievement("ACH_BEAT_INSPECTOR_WITH_ONE_PASSENGER");
                 }
                 _leavingBus = true;
+                if (statsManagerSocket?.Instance != null) statsManagerSocket.Instance.TicketInspectorsSentAway++;
                 StartCoroutine(aiController.LeaveBus());
             }
             else
@@ -309,6 +312,7 @@ namespace Controllers
                 return;
 
             SteamManager.Instance.IncreaseStat("INSPECTOR_DEFEATED", 1);
+            if (statsManagerSocket?.Instance != null) statsManagerSocket.Instance.TicketInspectorsSentAway++;
 
             ragdollController.EnableRagdoll(true);
             // The outward impulse uses the bus's right axis, so it is applied only while the
@@ -333,6 +337,7 @@ namespace Controllers
         /// </summary>
         public void GetDestroyedAtPlace() {
             SteamManager.Instance.IncreaseStat("INSPECTOR_DEFEATED", 1);
+            if (statsManagerSocket?.Instance != null) statsManagerSocket.Instance.TicketInspectorsSentAway++;
             
             if (_passengerBeingChecked != null)
             {

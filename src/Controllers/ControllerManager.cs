@@ -3,6 +3,7 @@ using System.Collections;
 using Bus;
 using Bus.Stops;
 using GameEnd;
+using Stats;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -16,6 +17,7 @@ namespace Controllers
     {
         [SerializeField] private ControllerManagerSocket controllerManagerSocket;
         [SerializeField] private GameEndManagerSocket gameEndManagerSocket;
+        [SerializeField] private StatsManagerSocket statsManagerSocket;
         [SerializeField] private RouteController routeController;
 
         [SerializeField] private GameObject controllerPrefab;
@@ -69,6 +71,7 @@ namespace Controllers
                 controller.SetLevelStrategy(maxLevelStrategy);
 
             controller.OnEnteredBus += () => OnControllerEnteredBus?.Invoke();
+            controller.OnEnteredBus += () => { if (statsManagerSocket?.Instance != null) statsManagerSocket.Instance.TicketInspectorsMet++; };
             _controllerInBus = controller;
             return controllerObject;
         }
