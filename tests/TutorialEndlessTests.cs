@@ -82,8 +82,11 @@ public class TutorialEndlessTests : SceneTest
         Assert.Equal(RouteAssets.EndlessScene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
         Assert.Equal(stops, Endless.HighscoreStopsSurvived);
         Assert.True(EngineHost.RunUntil(() => GameEndManager.IsGameEnd, 60f));
-        Run("click EndlessHub", "wait 2");
+        // The bus drives on past the end; the save keeps the run as the end panel showed it.
+        var (shownStops, shownScore) = (GameObject.Find("StopsSurvived").GetComponent<TMPro.TMP_Text>().text, Find<AssessmentManager>().ScorePercentage);
+        Run("wait 30", "click EndlessHub", "wait 2");
         var save = JsonUtility.FromJson<DataPersistance.GameData>(File.ReadAllText(Path.Combine(_dir, Common.SaveFileName)));
+        Assert.Equal((shownStops, shownScore), (save.LastEndlessData.StopsAmount.ToString(), save.LastEndlessData.Score));
         Assert.Equal(Math.Max(stops, save.LastEndlessData.StopsAmount), save.HighscoreEndlessData.StopsAmount);
         Assert.True(save.LastEndlessData.TimeSpent > 0f);
         NoErrors();
@@ -171,7 +174,9 @@ public class TutorialEndlessTests : SceneTest
             "[LEFTBUTTON]: talk to the passenger", "ask for the fare", "Take the cash", "Give the change", "Tear off a ticket", // 2
             "talk to the card payer", "Take the card reader", "Now the ticket",                                 // 3
             "talk to the pass holder", "Take the pass", "A valid pass still needs a ticket",                     // 4
-            "check this pass", "A forged pass! [ESCAPE] to leave, then [Q] to kick", "[Q]: kick the fare dodger", "grab the body", "Throw the dodger out", // 5
+            // The example grabs the body by the right wall: held past the wall's inner face it is out at once, and
+            // the tutorial passes the door steps in the same frame.
+            "check this pass", "A forged pass! [ESCAPE] to leave, then [Q] to kick", "[Q]: kick the fare dodger", "grab the body", // 5
             "Serve everyone", "Unserved riders grow discontent",                                               // 5, 6
             "Someone plays music", "[R]: tell them to stop",                                                    // 7
             "talk to the angry passenger", "Punch with [LEFTBUTTON] and [RIGHTBUTTON]", "pick up what they dropped", // 8

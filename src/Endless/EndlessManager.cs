@@ -39,6 +39,7 @@ namespace Endless
         private float _timeSpent;
         private int _highscoreStopsSurvived;
         private float _highscoreScorePercentage;
+        private bool _runSaved;
 
         [SerializeField] private TMPro.TMP_Text stopsSurvivedTMP;
         [SerializeField] private TMPro.TMP_Text highscoreStopsSurvivedTMP;
@@ -229,8 +230,10 @@ namespace Endless
         public void SaveData(ref GameData data)
         {
             // Nothing is saved before assessment, so a run left early leaves last and best data
-            // untouched.
-            if(!assessmentManagerSocket.Instance.IsAssessed) return;
+            // untouched. The run is saved once, when assessed, as the end panel shows it: the bus
+            // drives on after the end, so the stops and the score would drift in later saves.
+            if(!assessmentManagerSocket.Instance.IsAssessed || _runSaved) return;
+            _runSaved = true;
 
             data.LastEndlessData.Note = assessmentManagerSocket.Instance.Note;
             data.LastEndlessData.Score = assessmentManagerSocket.Instance.ScorePercentage;
