@@ -35,7 +35,7 @@ namespace Hub.Puttables.Items
                 return;
             }
             _nearestDoorButton.OpenDoors();
-            // Flag is set after opening and cleared after closing, marking doors as controlled by
+            // Flag is set after opening and cleared before closing, marking doors as controlled by
             // the sensor.
             _nearestDoorButton.OpenedBySensor = true;
         }
