@@ -23,8 +23,6 @@ public class BusSystemsTests : SceneTest
     public BusSystemsTests()
     {
         RouteScene.Options.StopsWithoutNpcs = RouteScene.Options.Stops; // no inspector or shopkeeper unless a test wants one
-        RouteScene.BusOptions.RuleFrequency = 100; // no sudden rules or extras unless a test wants them
-        RouteScene.BusOptions.ExtraChance = 0f;
     }
 
     private static GameObject Named(string name) => EngineHost.RootObjects().SelectMany(r => r.GetComponentsInChildren<Transform>(true))

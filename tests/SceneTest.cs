@@ -22,6 +22,11 @@ public abstract class SceneTest : IDisposable
         EngineHost.DataDir = _dir;
         EngineHost.Log = _log.Add;
         RouteScene.Options.Intros = false;
+        // A quiet route: no scammers, wallets, sudden rules or extras unless a test wants them.
+        RouteScene.Options.PaymentWeights = new[] { 3f, 2f, 1f, 0f, 0f, 0f };
+        RouteScene.Options.ValuableChance = 0f;
+        RouteScene.BusOptions.RuleFrequency = 100;
+        RouteScene.BusOptions.ExtraChance = 0f;
         // Statics the game clears in OnDestroy, which EngineHost.Reset (unlike Host.Quit) does not run.
         GameEnd.GameEndManager.IsGameEnd = false;
         SteamManager.Leaderboards.Clear();

@@ -25,6 +25,7 @@ public class TutorialEndlessTests : SceneTest
     [Fact]
     public void EndlessRunStreamsChunksAndCountsStopsPastTheLap()
     {
+        RouteScene.BusOptions.RuleFrequency = 2;
         Host.Start(RouteAssets.EndlessScene);
         Fields.Set(Find<AssessmentManager>(), ("eThresholdFractionValue", 0f)); // never below E: the run goes on
         var balance = Find<Balance.BalanceManager>();

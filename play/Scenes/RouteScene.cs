@@ -84,11 +84,11 @@ namespace Play
         public int TicketCost = 5;
         public int Tickets = 20;
         /// <summary>Chance that a rider carries a valuable (a wallet).</summary>
-        public float ValuableChance = 0f;
+        public float ValuableChance = 0.1f;
         /// <summary>Night routes: chance, every few seconds, that a rider next to the conductor in the dark takes money from the bag.</summary>
         public float StealInDarkChance = 0.5f;
         /// <summary>Route payment weights for waiting payers: cash, card, pass, fake cash, invalid card, forged pass.</summary>
-        public float[] PaymentWeights = { 3f, 2f, 1f, 0f, 0f, 0f };
+        public float[] PaymentWeights = { 3f, 2f, 1f, 0.5f, 0.5f, 0.5f };
         public float ControllerThreshold = 0.8f, ShopkeeperThreshold = 0.05f;
         /// <summary>false: the first-time intros count as seen (their PlayerPrefs flags are set at load).</summary>
         public bool Intros = true;

@@ -68,6 +68,8 @@ namespace Play
             Fields.Set(Find<ShopkeeperManager>(), ("isTutorial", true));
             Fields.Set(Find<PuttablesManager>(), ("isTutorial", true));
             Fields.Set(Find<SuddenRulesManager>(), ("enableSuddenRules", false));
+            // The tutorial's riders carry only what its stops give them.
+            Fields.Set(Find<Balance.BalanceManager>(), ("additionalItemChance", 0f), ("valuablePickupableItemChance", 0f));
 
             var route = (Routes.Route)Fields.Get(routeController, "route");
             var adult = route.PassengerTypes.First(t => t.AgeGroup == AgeGroups.Adult);

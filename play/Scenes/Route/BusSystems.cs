@@ -28,12 +28,12 @@ namespace Play
     /// <summary>
     /// Tunable values of the bus systems, sudden rules and passenger extras; tests change them before
     /// loading. The defaults come from the settings GAME_SUDDEN_RULES_EVERY (a rule every N stops; unset:
-    /// none on the routes, every 2 stops in endless mode) and GAME_EXTRAS_CHANCE (each rider's chance of an extra item and of the route's statuses:
-    /// stinky in the countryside, sandy or wet at the beach, flies in prehistory; unset: 0).
+    /// the route's own, every 2 stops) and GAME_EXTRAS_CHANCE (each rider's chance of an extra item and of the route's statuses:
+    /// stinky in the countryside, sandy or wet at the beach, flies in prehistory; unset: 0.2).
     /// </summary>
     public class BusSystemsOptions
     {
-        /// <summary>A sudden rule every that many stops (never at stop 0, the last stop, or with the inspector aboard; 0: the default).</summary>
+        /// <summary>A sudden rule every that many stops (never at stop 0, the last stop, or with the inspector aboard; 0: the route's).</summary>
         public int RuleFrequency = int.TryParse(Environment.GetEnvironmentVariable("GAME_SUDDEN_RULES_EVERY"), out int n) && n > 0 ? n : 0;
         /// <summary>Rule asset names the draw is limited to (null: the route's pool).</summary>
         public string[] Rules;
@@ -41,7 +41,7 @@ namespace Play
         public float? WindowBreakMin, WindowBreakMax;
         /// <summary>Chance of an extra item per rider.</summary>
         public float ExtraChance = float.TryParse(Environment.GetEnvironmentVariable("GAME_EXTRAS_CHANCE"), System.Globalization.NumberStyles.Float,
-            System.Globalization.CultureInfo.InvariantCulture, out float c) ? c : 0f;
+            System.Globalization.CultureInfo.InvariantCulture, out float c) ? c : 0.2f;
         /// <summary>The statuses' chances (negative: ExtraChance where the route has the status, else 0).</summary>
         public float StinkyChance = -1f, SandyChance = -1f, WetChance = -1f, FliesChance = -1f;
     }
@@ -224,9 +224,9 @@ namespace Play
                 ("drowningImage", drowning), ("minDrowningImageScale", 0.2f), ("drowningSound", Sound(_bus, "DrowningSound")),
                 ("globalVolume", volume), ("underwaterProfile", Assets.Get<VolumeProfile>("UnderwaterProfile")), ("regularProfile", regular),
                 ("busShakeCameraEventArgs", new Player.CameraShakeEventArgs(1f, 1f, 1f)));
-            // Where windows break (Space, Underwater), one goes every 10..20 s.
-            float min = BusOptions.WindowBreakMin ?? 10f;
-            Fields.Set(_balance, ("busWindowBreakMinInterval", min), ("busWindowBreakMaxInterval", BusOptions.WindowBreakMax ?? Math.Max(min, 20f)));
+            // Where windows break (Space, Underwater), the balance's interval holds unless the options set one.
+            if (BusOptions.WindowBreakMin is float min)
+                Fields.Set(_balance, ("busWindowBreakMinInterval", min), ("busWindowBreakMaxInterval", BusOptions.WindowBreakMax ?? Math.Max(min, _balance.BusWindowBreakMaxInterval)));
         }
 
         // 48: the radio above the driver's seat, in fade mode: the calm part plays, the tense part comes in while an inspector is due.

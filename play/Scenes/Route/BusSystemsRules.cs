@@ -93,8 +93,7 @@ namespace Play
 
         private void BuildSuddenRules()
         {
-            int every = BusOptions.RuleFrequency > 0 ? BusOptions.RuleFrequency : Index == RouteAssets.EndlessScene ? 2 : 100;
-            Fields.Set(Route, ("suddenRulesFrequency", every));
+            if (BusOptions.RuleFrequency > 0) Fields.Set(Route, ("suddenRulesFrequency", BusOptions.RuleFrequency));
             var types = BusOptions.Rules != null ? RuleTypes.Where(t => BusOptions.Rules.Contains(t.Name)) : RulePool(Route.RouteType);
             var pool = types.Select(RuleAsset).ToList();
             var ticketRule = (SuddenRule)Fields.Get(_rules, "ruleTicketPriceChange");

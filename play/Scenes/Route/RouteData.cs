@@ -50,7 +50,7 @@ namespace Play
                 ("busStopsNames", Enumerable.Range(1, n).Select(i => t + " stop " + i).ToArray()),
                 ("busStopsPercentages", Enumerable.Range(0, n).Select(i => 0.05f + 0.9f * i / n).ToArray()),
                 ("busStopsAudios", Enumerable.Range(0, n).Select(i => Assets.Clip("StopAudio" + i, 1f)).ToArray()),
-                ("suddenRulesFrequency", 100), ("spawnByAgeGroup", ByAgeGroup(t)),
+                ("suddenRulesFrequency", 2), ("spawnByAgeGroup", ByAgeGroup(t)),
                 ("isTravelPassExtended", t == RouteType.Countryside || t == RouteType.Beach),
                 ("isTravelPassSpace", t == RouteType.Space || t == RouteType.Underwater),
                 ("isTravelPassPrehistoric", t == RouteType.Prehistoric),
