@@ -29,7 +29,7 @@ namespace Play
     /// Tunable values of the bus systems, sudden rules and passenger extras; tests change them before
     /// loading. The defaults come from the settings GAME_SUDDEN_RULES_EVERY (a rule every N stops; unset:
     /// the route's own, every 2 stops) and GAME_EXTRAS_CHANCE (each rider's chance of an extra item and of the route's statuses:
-    /// stinky in the countryside, sandy or wet at the beach, flies in prehistory; unset: 0.2).
+    /// stinky in the countryside, sandy or wet at the beach, flies in prehistory; unset: 0.3).
     /// </summary>
     public class BusSystemsOptions
     {
@@ -41,7 +41,7 @@ namespace Play
         public float? WindowBreakMin, WindowBreakMax;
         /// <summary>Chance of an extra item per rider.</summary>
         public float ExtraChance = float.TryParse(Environment.GetEnvironmentVariable("GAME_EXTRAS_CHANCE"), System.Globalization.NumberStyles.Float,
-            System.Globalization.CultureInfo.InvariantCulture, out float c) ? c : 0.2f;
+            System.Globalization.CultureInfo.InvariantCulture, out float c) ? c : 0.3f;
         /// <summary>The statuses' chances (negative: ExtraChance where the route has the status, else 0).</summary>
         public float StinkyChance = -1f, SandyChance = -1f, WetChance = -1f, FliesChance = -1f;
     }
