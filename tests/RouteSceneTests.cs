@@ -328,7 +328,7 @@ public class RouteSceneTests : SceneTest
         Run("wait 2", "press Cancel", "release Cancel", "wait 0.2");
         Assert.True(GameObject.Find("PausePanel").activeInHierarchy);
         Assert.Equal(0f, Time.timeScale);
-        Run("click Restart", "wait 1");
+        Run("click Restart", "click RestartYes", "wait 1"); // exit warnings are on by default: the game asks first
         Assert.Equal(3, EngineHost.ActiveScene);
         Assert.True(Time.time < 1.5f || Find<RouteController>().CurrentStopIndex <= 0);
         Assert.True(EngineHost.RunUntil(() => GameEndManager.IsGameEnd, 90f));

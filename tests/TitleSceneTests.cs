@@ -170,6 +170,16 @@ public class TitleSceneTests : IDisposable
         Assert.False(UiOf<Toggle>("InvertX").isOn);
         Assert.False(UiOf<Toggle>("ExitWarnings").isOn);
         Assert.True(UiOf<Toggle>("Screenshake").isOn);
+
+        // The hub takes them: look and hand sensitivity, field of view.
+        PlayerPrefs.SetInt("notFirstTime", 1);
+        Find<MainMenu>().TryStartGame();
+        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().buildIndex == 2, 1f));
+        EngineHost.Step();
+        var look = Find<Player.CameraController>();
+        Assert.Equal(2.5f, (float)Fields.Get(look, "mouseSensitivity"));
+        Assert.Equal(3f, (float)Fields.Get(Find<Handing.HandController>(), "handSensitivity"));
+        Assert.Equal(90f, ((Cinemachine.CinemachineVirtualCamera)Fields.Get(look, "regularVirtualCamera")).m_Lens.FieldOfView);
     }
 
     [Fact]

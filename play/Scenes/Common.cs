@@ -1,6 +1,8 @@
 // Host: the objects several scenes hold in the same way (managers, event system, loading screen, locales).
+using System.Linq;
 using DataPersistance;
 using Localization;
+using Menus;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Localization;
@@ -53,6 +55,17 @@ namespace Play
                     new LocalizedStringTable { TableReference = table }));
             return manager;
         }
+
+        /// <summary>
+        /// A game scene's options menu, its panel (the title's) kept closed under panel: its Start applies the saved
+        /// options, or these plain defaults, with the frame-rate and language lists it reads.
+        /// </summary>
+        public static OptionsMenu Options(OptionsMenu options, GameObject panel) => Fields.Set(options, ("optionsPanel", panel),
+            ("audioMixer", Assets.Get<UnityEngine.Audio.AudioMixer>("Mixer")), ("defaultMasterVolume", 1f), ("defaultMusicVolume", 1f),
+            ("defaultSFXVolume", 1f), ("defaultLookSensitivity", 1f), ("defaultInteractSensitivity", 1f), ("defaultFov", 60f),
+            ("defaultTargetFramerate", 1), ("defaultDisplayMode", 1),
+            ("targetFramerateDropdown", Ui.Dropdown("FrameRate", panel, new[] { "30", "60", "120", "144", "-" }, options.SetTargetFramerate)),
+            ("localeDropdown", Ui.Dropdown("Language", panel, Languages.Select(l => l.name), options.SetLocale)));
 
         public const string SaveFileName = "save.json";
 

@@ -148,9 +148,9 @@ namespace Play
             // --- pause menu -----------------------------------------------------------------------
             var pausePanel = Ui.Node("PausePanel", menu, false);
             var pauseMenu = canvas.AddComponent<PauseMenu>();
-            var options = new GameObject("Options");
-            options.SetActive(false); // the pause menu reads its panel and sfx setter; the title scene has the full menu
-            var optionsMenu = Placeholders.Fill(options.AddComponent<OptionsMenu>(), Ui.Node("OptionsPanelTexts", menu, false));
+            var optionsPanel = Ui.Node("OptionsPanel", menu, false);
+            var optionsMenu = Placeholders.Fill(Common.Options(canvas.AddComponent<OptionsMenu>(), optionsPanel), optionsPanel);
+            Fields.Set(optionsMenu, ("cameraController", cameraController), ("handController", _hand));
             var resume = Ui.Button("Resume", pausePanel, pauseMenu.ResumeGame);
             Ui.Button("Restart", pausePanel, pauseMenu.TryRestart);
             Ui.Button("MainMenu", pausePanel, pauseMenu.TryMainMenu);

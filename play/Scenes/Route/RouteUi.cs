@@ -2,7 +2,6 @@
 // bar, assessment bars, dialogue panels, the hand cursor and handing UI, info overlay, pause menu
 // (with its options), game-end menu, the loader. Texts that tell the run's state carry names the
 // `screen` command shows (Money, MoneyGoal, Green, Red, Phrase, ExpectedChange, NextStop, Grade...).
-using System.Linq;
 using Fight;
 using Passengers;
 using Handing;
@@ -167,12 +166,7 @@ namespace Play
             _pauseMenu = pauseGo.AddComponent<PauseMenu>();
             var pausePanel = Ui.Node("PausePanel", pauseGo, false);
             var optionsPanel = Ui.Node("OptionsPanel", pausePanel, false);
-            var options = optionsPanel.AddComponent<OptionsMenu>();
-            Fields.Set(options, ("optionsPanel", optionsPanel), ("audioMixer", Assets.Get<AudioMixer>("Mixer")),
-                ("defaultMasterVolume", 1f), ("defaultMusicVolume", 1f), ("defaultSFXVolume", 1f), ("defaultLookSensitivity", 1f),
-                ("defaultInteractSensitivity", 1f), ("defaultFov", 60f), ("defaultTargetFramerate", 1), ("defaultDisplayMode", 1),
-                ("targetFramerateDropdown", Ui.Dropdown("FrameRate", options.gameObject, new[] { "30", "60", "120", "144", "-" }, options.SetTargetFramerate)),
-                ("localeDropdown", Ui.Dropdown("Language", options.gameObject, Common.Languages.Select(l => l.name), options.SetLocale)));
+            var options = Placeholders.Fill(Common.Options(pauseGo.AddComponent<OptionsMenu>(), optionsPanel), optionsPanel);
             var loader = Common.Loader(_canvas, hud);
             _roots.Add(loader.gameObject);
             var resume = Ui.Button("Resume", pausePanel, () => _pauseMenu.ResumeGame());
