@@ -114,7 +114,7 @@ namespace Play
                 ("infoOverlayAssessmentBar", _infoBar), ("periodicShowAssessmentBarHideTime", 2f),
                 ("countersColorsOrder", new[] { Color.red, new Color(1f, 0.5f, 0f), new Color(1f, 1f, 0f), new Color(0.5f, 1f, 0f), Color.green, Color.white }),
                 ("pauseMenu", _pauseMenu), ("proceedAction", Inputs.Ref("Proceed", "<Keyboard>/space")),
-                ("leaderboardName", "route_" + Route.RouteType.ToString().ToLowerInvariant() + (IsNight ? "_night" : "")));
+                ("leaderboardName", "ROUTE_" + Route.RouteType.ToString().ToUpperInvariant() + (IsNight ? "_NIGHT" : "")));
             RouteSupport.Leave(_assessment, "endlessAssessmentBar");
 
             var ticketPrice = Assets.Get<RuleTicketPriceChange>("RuleTicketPriceChange", r =>
