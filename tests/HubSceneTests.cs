@@ -139,6 +139,8 @@ public class HubSceneTests : IDisposable
         StartHub(Grades((3, 'E'), (4, 'F'), (5, 'S')));
         var table = Find<EndlessTable>();
         Assert.False(((Button3D)Fields.Get(table, "startButton")).enabled);
+        Run("aim EndlessTableDesk", "press Interact", "release Interact", "wait 0.5", "aim StartEndless", "press Interact", "wait 0.1", "release Interact", "wait 1");
+        Assert.Equal(2, SceneManager.GetActiveScene().buildIndex); // locked: the start button does nothing
         Host.Quit();
         EngineHost.Reset();
         var save = Grades((3, 'E'), (4, 'F'), (5, 'S'));

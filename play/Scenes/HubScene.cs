@@ -217,6 +217,7 @@ namespace Play
             var endlessCanvas = Ui.Node("EndlessTable", null);
             var endlessTable = Station<EndlessTable>("EndlessTableDesk", new Vector3(3f, 1f, -3f));
             var startEndless = Button3D("StartEndless", endlessTable.gameObject, new Vector3(0f, 0.6f, 0f), interact);
+            startEndless.enabled = false;
             startEndless.OnButtonClicked.AddListener(endlessTable.StartEndless);
             Fields.Set(Placeholders.Fill(endlessTable, endlessCanvas), ("asyncLoader", loader), ("endlessId", RouteAssets.EndlessScene),
                 ("startButton", startEndless), ("buttonCollider", startEndless.GetComponent<Collider>()));
