@@ -257,8 +257,10 @@ public class HubSceneTests : IDisposable
     [Fact]
     public void ArcadeStartsOnAKeyScoresEndsOnAHitAndKeepsTheHighScore()
     {
-        StartHub();
-        Run("aim ArcadeMachine", "press Interact", "release Interact", "wait 0.5", "press Proceed", "release Proceed", "wait 6");
+        StartHub(new GameData { Arcade8bitHighscore = 3 });
+        Run("aim ArcadeMachine", "press Interact", "release Interact", "wait 0.5");
+        Assert.Equal("High score 3", GameObject.Find("StartGameHighscore").GetComponent<TMPro.TMP_Text>().text);
+        Run("press Proceed", "release Proceed", "wait 6");
         var arcade = Find<ArcadeMachine>();
         Assert.True((bool)Fields.Get(arcade, "_gameOver"));
         int score = (int)Fields.Get(arcade, "_score");

@@ -235,8 +235,6 @@ namespace Play
                 label.gameObject.SetActive(true);
 
             var arcadeCanvas = Ui.Node("Arcade", null);
-            var arcade = Station<ArcadeMachine>("ArcadeMachine", new Vector3(-3f, 1f, -3f));
-            Arcade(arcade, arcadeCanvas, radio, move, cancel);
 
             var micCanvas = Ui.Node("FeedbackWindow", menu, false);
             Ui.Button("FeedbackOpenForm", micCanvas, pauseMenu.OpenFeedbackForm);
@@ -254,7 +252,7 @@ namespace Play
             var slot = Placeholders.Fill(slotObject.AddComponent<PuttableSlotMachine>());
             Fields.Set(slot, ("interactCost", SlotMachineCost), ("winChance", 0.5f), ("moneyAmountMinPrize", 1), ("moneyAmountMaxPrize", 20));
 
-            foreach (var station in new MonoBehaviour[] { routesTable, endlessTable, endlessTv, whiteboard, arcade, mic, dummy })
+            foreach (var station in new MonoBehaviour[] { routesTable, endlessTable, endlessTv, whiteboard, mic, dummy })
                 Fields.Set(station, ("hubManagerSocket", hubSocket));
 
             // --- wiring ------------------------------------------------------------------------------
@@ -314,7 +312,11 @@ namespace Play
                 .On("Proceed", hubObjectController.Proceed)
                 .On("DecoratePanel", decorating.ChoosePuttablePanelAction);
             new GameObject("Keyboard").AddComponent<HubKeys>();
-            Common.DataPersistanceManager(); // last: its Start loads the save into objects whose Start has run
+            Common.DataPersistanceManager(); // its Start loads the save into the objects above, after their Start
+            // The arcade's Start comes after the load, so its start panel shows the saved high score.
+            var arcade = Station<ArcadeMachine>("ArcadeMachine", new Vector3(-3f, 1f, -3f));
+            Arcade(arcade, arcadeCanvas, radio, move, cancel);
+            Fields.Set(arcade, ("hubManagerSocket", hubSocket));
         }
 
         /// <summary>The string-table entries the hub looks up (route and puttable names); a LocalizedString shows as "Table/Entry".</summary>
