@@ -237,10 +237,10 @@ public class HubSceneTests : IDisposable
         Run("click Resume", "aim Puttable_suburbs-day-E(Clone)", "press Interact", "release Interact", "wait 0.1");
         Assert.Null(GameObject.Find("Puttable_suburbs-day-E(Clone)"));
 
-        // Taking a saved upgrade off makes room for one on the left wall; the route's bus has it at the same
-        // place, 0.05 off its wall (inner face at x = -1.3), facing into the bus, its area over the aisle.
-        Run("aim Puttable_suburbs-day-D(Clone)", "press Interact", "release Interact", "wait 0.1", "aim BusLeftWall", "press Decorate", "release Decorate",
-            "wait 0.2", "click Puttable_suburbs-night-D", "wait 0.2", "press Interact", "release Interact", "wait 0.6");
+        // Taking a saved upgrade off (its slot's remove button) makes room for one on the left wall; the route's bus has it
+        // at the same place, 0.05 off its wall (inner face at x = -1.3), facing into the bus, its area over the aisle.
+        Run("aim BusLeftWall", "press Decorate", "release Decorate", "wait 0.2", "click RemoveUpgrade1", "wait 0.1",
+            "click Puttable_suburbs-night-D", "wait 0.2", "press Interact", "release Interact", "wait 0.6");
         File.Delete(Path.Combine(_dir, Common.SaveFileName));
         Run("press Pause", "release Pause");
         var at = Saved().PuttablesPositions["suburbs-night-D"];

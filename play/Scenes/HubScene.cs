@@ -557,7 +557,11 @@ namespace Play
             }
             var slots = new List<ActivePuttableUpgradeUI>();
             for (int i = 0; i < UpgradesLimit; i++)
-                slots.Add(Placeholders.Fill(Ui.Node("UpgradeSlot" + (i + 1), menu).AddComponent<ActivePuttableUpgradeUI>(), menu));
+            {
+                var slot = Ui.Node("UpgradeSlot" + (i + 1), menu).AddComponent<ActivePuttableUpgradeUI>();
+                Fields.Set(slot, ("removePuttableButton", Ui.Button("RemoveUpgrade" + (i + 1), slot.gameObject, slot.RemovePuttable)));
+                slots.Add(Placeholders.Fill(slot, menu));
+            }
             string Id(RouteType t, string g) => RouteAssets.Of(t).PuttableDatas.First(p => p.Id.EndsWith("-" + g)).Id;
             Fields.Set(Placeholders.Fill(puttables, menu), ("puttablesManagerSocket", socket), ("hubManagerSocket", hubSocket),
                 ("stateController", state), ("interactableRaycast", raycast), ("isHub", true), ("busObject", bus), ("routes", routes),
