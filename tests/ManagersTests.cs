@@ -100,7 +100,7 @@ public class ManagersTests
         EngineHost.Step();
 
         var rows = steam.GetLeaderboardEntries("test_board");
-        Assert.Equal(new[] { (1, 90), (2, 65), (3, 40) }, rows.Select(r => (r.Rank, r.Score)));
+        Assert.Equal(new[] { (1, 90) }, rows.Select(r => (r.Rank, r.Score))); // one account: its best row
         Assert.Equal(new[] { 7 }, rows[0].Details);
         Assert.Equal(1, steam.GetUserRank("test_board"));
     }

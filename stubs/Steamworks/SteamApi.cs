@@ -80,9 +80,13 @@ namespace Steamworks
             return true;
         }
 
+        /// <summary>
+        /// The overlay's pop-up is printed when an achievement first unlocks.
+        /// </summary>
         public static bool SetAchievement(string pchName)
         {
-            Achievements.Add(pchName);
+            if (Achievements.Add(pchName))
+                Console.WriteLine($"Steam achievement unlocked: {pchName}");
             return true;
         }
 
@@ -120,22 +124,25 @@ namespace Steamworks
         }
 
         /// <summary>
-        /// The stand-in plays a single account, so each upload is kept as its own row; rows rank by
-        /// score, highest first, earlier uploads first on ties.
+        /// Keeps the best: the stand-in plays a single account, whose one row a higher score replaces.
         /// </summary>
         public static SteamAPICall_t UploadLeaderboardScore(SteamLeaderboard_t hSteamLeaderboard,
             ELeaderboardUploadScoreMethod eLeaderboardUploadScoreMethod, int nScore, int[] pScoreDetails, int cScoreDetailsCount)
         {
             var board = GetBoard(hSteamLeaderboard);
             var details = (pScoreDetails ?? Array.Empty<int>()).Take(cScoreDetailsCount).ToArray();
-            board?.Scores.Add((nScore, details, ++_uploads));
+            if (board != null && (board.Scores.Count == 0 || nScore > board.Scores[0].Score))
+            {
+                board.Scores.Clear();
+                board.Scores.Add((nScore, details, ++_uploads));
+            }
 
             return CallResults.Post(new LeaderboardScoreUploaded_t
             {
                 m_bSuccess = (byte)(board != null ? 1 : 0),
                 m_hSteamLeaderboard = hSteamLeaderboard,
                 m_nScore = nScore,
-                m_nGlobalRankNew = board == null ? 0 : Ranked(board).FindIndex(s => s.Order == _uploads) + 1
+                m_nGlobalRankNew = board == null ? 0 : 1
             });
         }
 
