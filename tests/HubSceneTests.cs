@@ -139,6 +139,8 @@ public class HubSceneTests : IDisposable
         StartHub(Grades((3, 'E'), (4, 'F'), (5, 'S')));
         var table = Find<EndlessTable>();
         Assert.False(((Button3D)Fields.Get(table, "startButton")).enabled);
+        Run("aim EndlessTableDesk", "press Interact", "release Interact", "wait 0.5", "aim StartEndless", "press Interact", "wait 0.1", "release Interact", "wait 1");
+        Assert.Equal(2, SceneManager.GetActiveScene().buildIndex); // locked: the start button does nothing
         Host.Quit();
         EngineHost.Reset();
         var save = Grades((3, 'E'), (4, 'F'), (5, 'S'));
@@ -235,10 +237,10 @@ public class HubSceneTests : IDisposable
         Run("click Resume", "aim Puttable_suburbs-day-E(Clone)", "press Interact", "release Interact", "wait 0.1");
         Assert.Null(GameObject.Find("Puttable_suburbs-day-E(Clone)"));
 
-        // Taking a saved upgrade off makes room for one on the left wall; the route's bus has it at the same
-        // place, 0.05 off its wall (inner face at x = -1.3), facing into the bus, its area over the aisle.
-        Run("aim Puttable_suburbs-day-D(Clone)", "press Interact", "release Interact", "wait 0.1", "aim BusLeftWall", "press Decorate", "release Decorate",
-            "wait 0.2", "click Puttable_suburbs-night-D", "wait 0.2", "press Interact", "release Interact", "wait 0.6");
+        // Taking a saved upgrade off (its slot's remove button) makes room for one on the left wall; the route's bus has it
+        // at the same place, 0.05 off its wall (inner face at x = -1.3), facing into the bus, its area over the aisle.
+        Run("aim BusLeftWall", "press Decorate", "release Decorate", "wait 0.2", "click RemoveUpgrade1", "wait 0.1",
+            "click Puttable_suburbs-night-D", "wait 0.2", "press Interact", "release Interact", "wait 0.6");
         File.Delete(Path.Combine(_dir, Common.SaveFileName));
         Run("press Pause", "release Pause");
         var at = Saved().PuttablesPositions["suburbs-night-D"];
@@ -255,8 +257,10 @@ public class HubSceneTests : IDisposable
     [Fact]
     public void ArcadeStartsOnAKeyScoresEndsOnAHitAndKeepsTheHighScore()
     {
-        StartHub();
-        Run("aim ArcadeMachine", "press Interact", "release Interact", "wait 0.5", "press Proceed", "release Proceed", "wait 6");
+        StartHub(new GameData { Arcade8bitHighscore = 3 });
+        Run("aim ArcadeMachine", "press Interact", "release Interact", "wait 0.5");
+        Assert.Equal("High score 3", GameObject.Find("StartGameHighscore").GetComponent<TMPro.TMP_Text>().text);
+        Run("press Proceed", "release Proceed", "wait 6");
         var arcade = Find<ArcadeMachine>();
         Assert.True((bool)Fields.Get(arcade, "_gameOver"));
         int score = (int)Fields.Get(arcade, "_score");

@@ -46,6 +46,7 @@ public class RouteSceneTests : SceneTest
         Assert.Equal('F', Find<AssessmentManager>().Note); // nobody served: below the E threshold
         Assert.Equal(1, Find<StatsManager>().RoutesCompleted);
         Assert.Equal(RouteScene.Options.Stops, Find<StatsManager>().StopsVisited);
+        Assert.True(SteamManager.Leaderboards.ContainsKey("ROUTE_SUBURBS")); // the board the hub's route book reads (19)
         NoErrors();
     }
 
@@ -328,7 +329,7 @@ public class RouteSceneTests : SceneTest
         Run("wait 2", "press Cancel", "release Cancel", "wait 0.2");
         Assert.True(GameObject.Find("PausePanel").activeInHierarchy);
         Assert.Equal(0f, Time.timeScale);
-        Run("click Restart", "wait 1");
+        Run("click Restart", "click RestartYes", "wait 1"); // exit warnings are on by default: the game asks first
         Assert.Equal(3, EngineHost.ActiveScene);
         Assert.True(Time.time < 1.5f || Find<RouteController>().CurrentStopIndex <= 0);
         Assert.True(EngineHost.RunUntil(() => GameEndManager.IsGameEnd, 90f));

@@ -148,9 +148,9 @@ namespace Play
             // --- pause menu -----------------------------------------------------------------------
             var pausePanel = Ui.Node("PausePanel", menu, false);
             var pauseMenu = canvas.AddComponent<PauseMenu>();
-            var options = new GameObject("Options");
-            options.SetActive(false); // the pause menu reads its panel and sfx setter; the title scene has the full menu
-            var optionsMenu = Placeholders.Fill(options.AddComponent<OptionsMenu>(), Ui.Node("OptionsPanelTexts", menu, false));
+            var optionsPanel = Ui.Node("OptionsPanel", menu, false);
+            var optionsMenu = Placeholders.Fill(Common.Options(canvas.AddComponent<OptionsMenu>(), optionsPanel), optionsPanel);
+            Fields.Set(optionsMenu, ("cameraController", cameraController), ("handController", _hand));
             var resume = Ui.Button("Resume", pausePanel, pauseMenu.ResumeGame);
             Ui.Button("Restart", pausePanel, pauseMenu.TryRestart);
             Ui.Button("MainMenu", pausePanel, pauseMenu.TryMainMenu);
@@ -217,6 +217,7 @@ namespace Play
             var endlessCanvas = Ui.Node("EndlessTable", null);
             var endlessTable = Station<EndlessTable>("EndlessTableDesk", new Vector3(3f, 1f, -3f));
             var startEndless = Button3D("StartEndless", endlessTable.gameObject, new Vector3(0f, 0.6f, 0f), interact);
+            startEndless.enabled = false;
             startEndless.OnButtonClicked.AddListener(endlessTable.StartEndless);
             Fields.Set(Placeholders.Fill(endlessTable, endlessCanvas), ("asyncLoader", loader), ("endlessId", RouteAssets.EndlessScene),
                 ("startButton", startEndless), ("buttonCollider", startEndless.GetComponent<Collider>()));
@@ -234,8 +235,6 @@ namespace Play
                 label.gameObject.SetActive(true);
 
             var arcadeCanvas = Ui.Node("Arcade", null);
-            var arcade = Station<ArcadeMachine>("ArcadeMachine", new Vector3(-3f, 1f, -3f));
-            Arcade(arcade, arcadeCanvas, radio, move, cancel);
 
             var micCanvas = Ui.Node("FeedbackWindow", menu, false);
             Ui.Button("FeedbackOpenForm", micCanvas, pauseMenu.OpenFeedbackForm);
@@ -253,7 +252,7 @@ namespace Play
             var slot = Placeholders.Fill(slotObject.AddComponent<PuttableSlotMachine>());
             Fields.Set(slot, ("interactCost", SlotMachineCost), ("winChance", 0.5f), ("moneyAmountMinPrize", 1), ("moneyAmountMaxPrize", 20));
 
-            foreach (var station in new MonoBehaviour[] { routesTable, endlessTable, endlessTv, whiteboard, arcade, mic, dummy })
+            foreach (var station in new MonoBehaviour[] { routesTable, endlessTable, endlessTv, whiteboard, mic, dummy })
                 Fields.Set(station, ("hubManagerSocket", hubSocket));
 
             // --- wiring ------------------------------------------------------------------------------
@@ -313,7 +312,11 @@ namespace Play
                 .On("Proceed", hubObjectController.Proceed)
                 .On("DecoratePanel", decorating.ChoosePuttablePanelAction);
             new GameObject("Keyboard").AddComponent<HubKeys>();
-            Common.DataPersistanceManager(); // last: its Start loads the save into objects whose Start has run
+            Common.DataPersistanceManager(); // its Start loads the save into the objects above, after their Start
+            // The arcade's Start comes after the load, so its start panel shows the saved high score.
+            var arcade = Station<ArcadeMachine>("ArcadeMachine", new Vector3(-3f, 1f, -3f));
+            Arcade(arcade, arcadeCanvas, radio, move, cancel);
+            Fields.Set(arcade, ("hubManagerSocket", hubSocket));
         }
 
         /// <summary>The string-table entries the hub looks up (route and puttable names); a LocalizedString shows as "Table/Entry".</summary>
@@ -554,7 +557,11 @@ namespace Play
             }
             var slots = new List<ActivePuttableUpgradeUI>();
             for (int i = 0; i < UpgradesLimit; i++)
-                slots.Add(Placeholders.Fill(Ui.Node("UpgradeSlot" + (i + 1), menu).AddComponent<ActivePuttableUpgradeUI>(), menu));
+            {
+                var slot = Ui.Node("UpgradeSlot" + (i + 1), menu).AddComponent<ActivePuttableUpgradeUI>();
+                Fields.Set(slot, ("removePuttableButton", Ui.Button("RemoveUpgrade" + (i + 1), slot.gameObject, slot.RemovePuttable)));
+                slots.Add(Placeholders.Fill(slot, menu));
+            }
             string Id(RouteType t, string g) => RouteAssets.Of(t).PuttableDatas.First(p => p.Id.EndsWith("-" + g)).Id;
             Fields.Set(Placeholders.Fill(puttables, menu), ("puttablesManagerSocket", socket), ("hubManagerSocket", hubSocket),
                 ("stateController", state), ("interactableRaycast", raycast), ("isHub", true), ("busObject", bus), ("routes", routes),
