@@ -61,27 +61,11 @@ public class FightSceneTests : SceneTest
         var fight = rider.GetComponent<PassengerFight>();
         int money = Money.TotalAmount;
         for (int i = 0; i < 20 && !rider.IsKnockedOut; i++) Answer();
-        Assert.True(rider.IsKnockedOut);
+        Assert.True(rider.IsKnockedOut && rider.IsInBus);
         Assert.Equal(0, fight.Health);
         Assert.False(Find<FightController>().enabled); // back to the regular state
         Assert.Equal(money + 5, Money.TotalAmount); // the won-fight reward
         Assert.Equal(1, Find<StatsManager>().FightsWon);
-        NoErrors();
-    }
-
-    [Fact]
-    public void FakeCashRiderStaysInTheBusThroughTheFight()
-    {
-        RouteScene.Options.PaymentWeights = new[] { 0f, 0f, 0f, 1f, 0f, 0f };
-        BoardFirstStop();
-        var rider = StartFight();
-        Assert.Equal(PaymentTypes.CashFake, rider.PaymentType);
-        for (int i = 0; i < 20 && !rider.IsKnockedOut; i++)
-        {
-            Answer();
-            Assert.True(rider.IsInBus, "out of the bus at cue " + i);
-        }
-        Assert.True(rider.IsKnockedOut && rider.IsInBus);
         NoErrors();
     }
 

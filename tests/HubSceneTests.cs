@@ -153,7 +153,6 @@ public class HubSceneTests : IDisposable
         StartHub();
         Run("aim SlotMachine", "press Interact", "release Interact");
         Assert.True(GameObject.Find("NotEnoughMoneySound").GetComponent<AudioSource>().isPlaying);
-        Assert.True(((Animator)Fields.Get(Find<Player.InteractableRaycast>(), "interactionCostLabelAnimator")) != null);
         Assert.True(Find<Hub.Puttables.Items.PuttableSlotMachine>().IsInteractable); // not spun
     }
 

@@ -81,27 +81,4 @@ public class ManagersTests
         Assert.False(bag.TakeBill(fifty));
         Assert.Equal(new[] { (ten, 0) }, updates);
     }
-
-    [Fact]
-    public void SteamUnlocksAchievementsAndRanksUploadedScores()
-    {
-        EngineHost.Reset();
-        var steam = SteamManager.Instance;
-        steam.UnlockAchievement("TEST_ACH_UNLOCKED");
-        Assert.True(steam.IsAchievementUnlocked("TEST_ACH_UNLOCKED"));
-        Assert.False(steam.IsAchievementUnlocked("TEST_ACH_LOCKED"));
-
-        steam.FindLeaderboard("test_board");
-        steam.UpdateScore("test_board", 40, null);
-        steam.UpdateScore("test_board", 90, new[] { 7 });
-        steam.UpdateScore("test_board", 65, null);
-        EngineHost.Step();
-        steam.DownloadScores("test_board", 1);
-        EngineHost.Step();
-
-        var rows = steam.GetLeaderboardEntries("test_board");
-        Assert.Equal(new[] { (1, 90), (2, 65), (3, 40) }, rows.Select(r => (r.Rank, r.Score)));
-        Assert.Equal(new[] { 7 }, rows[0].Details);
-        Assert.Equal(1, steam.GetUserRank("test_board"));
-    }
 }

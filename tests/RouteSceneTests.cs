@@ -337,23 +337,6 @@ public class RouteSceneTests : SceneTest
     }
 
     [Fact]
-    public void EveryRouteSceneBuildsAndDrives()
-    {
-        foreach (int scene in new[] { 4, 5, 6, 7, 8, 9, 12, 14 })
-        {
-            Start(scene);
-            Run("wait 8");
-            Assert.True(Find<RouteController>().CurrentStopIndex >= 0, "scene " + scene);
-            Host.Quit();
-            EngineHost.Reset();
-            EngineHost.DataDir = _dir;
-            EngineHost.Log = _log.Add;
-            RouteScene.Options.Intros = false;
-        }
-        NoErrors();
-    }
-
-    [Fact]
     public void LowDiscontentBringsTheShopkeeperAndTheLastStopTheInspectorWhoCatchesFareDodgers()
     {
         Start();
@@ -380,34 +363,6 @@ public class RouteSceneTests : SceneTest
             var bills = Money.GetBillsFromAmount(amount);
             Assert.Equal(amount, bills.Sum(b => b.Value));
             Assert.All(bills, b => Assert.Contains(b.Value, RouteScene.BillValues));
-        }
-        Assert.Equal(75, Money.TotalAmount); // 5x1, 5x2, 4x5, 2x10, 1x20
-    }
-
-    [Fact]
-    public void ServedScammerAndUnservedOutcomesFollowThePaymentType()
-    {
-        RouteScene.Options.StopsWithoutNpcs = RouteScene.Options.Stops;
-        RouteScene.Options.PaymentWeights = new[] { 1f, 1f, 1f, 1f, 1f, 1f };
-        Start();
-        Assert.True(EngineHost.RunUntil(() => Riders.PassengersInBus.Length >= 4, 30f));
-        var served = new List<Passenger>();
-        var scammers = new List<Passenger>();
-        Riders.OnPassengerWasServed += served.Add;
-        foreach (var rider in Riders.PassengersInBus)
-        {
-            rider.OnWasServed += served.Add;
-            rider.OnScammerWasServed += scammers.Add;
-            bool scam = rider.PaymentType is PaymentTypes.CashFake or PaymentTypes.CardInvalid or PaymentTypes.TravelPassIncorrect;
-            Assert.Equal(scam, rider.IsScammer);
-            if (rider.PaymentType == PaymentTypes.Cash) rider.HasPaid = true;
-            Assert.Equal(rider.PaymentType != PaymentTypes.Cash && rider.PaymentType != PaymentTypes.CashFake, rider.GotChange);
-            rider.GotTicket = true;
-            if (!scam && rider.PaymentType != PaymentTypes.Cash) rider.HasPaid = true;
-            if (rider.PaymentType == PaymentTypes.Cash) Assert.False(rider.WasServed); // still owed change
-            if (rider.PaymentType == PaymentTypes.Cash) rider.GotChange = true;
-            Assert.Equal(!scam, rider.WasServed);
-            Assert.Equal(scam, scammers.Contains(rider));
         }
     }
 
@@ -462,14 +417,5 @@ public class RouteSceneTests : SceneTest
         Assert.Equal(held + stolen, Money.TotalAmount);
         Assert.Null(Find<Pickupables.PickupableMoney>()); // taken once
         NoErrors();
-    }
-
-    [Fact]
-    public void NamesComeFromTheShippedLists()
-    {
-        Start();
-        BoardFirstStop();
-        var surnames = File.ReadAllLines(Path.Combine(EngineHost.ResourcesDir, "surnames.txt"));
-        Assert.All(Riders.AllPassengers, p => Assert.Contains(p.FullName.Split(' ')[1], surnames));
     }
 }

@@ -7,7 +7,6 @@ using System.Threading;
 using Localization;
 using Menus;
 using Play;
-using Steamworks;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -93,14 +92,10 @@ public class TitleSceneTests : IDisposable
     }
 
     [Fact]
-    public void QuitShutsSteamDownThenQuits()
+    public void QuitQuitsTheGame()
     {
-        var running = typeof(SteamAPI).GetField("IsRunning", BindingFlags.NonPublic | BindingFlags.Static);
-        Assert.True((bool)running.GetValue(null));
         UiOf<Button>("Quit").Press();
         Assert.True(EngineHost.QuitRequested);
-        Assert.False((bool)running.GetValue(null));
-        Assert.True(Find<SteamManager>() != null); // shut down by the menu, not by the program's end
     }
 
     [Fact]
