@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's physics (Unity engine): colliders with world bounds, rigidbodies, layers and
-// scene queries (Raycast/RaycastAll/OverlapSphere/OverlapBox/CheckSphere). Boxes and spheres are hit as
-// their shapes; capsules, character controllers and mesh colliders as their world bounds. The fixed-step
+// scene queries (Raycast/RaycastAll/OverlapSphere/CheckSphere). Boxes and spheres are hit as
+// their shapes; capsules and character controllers as their world bounds. The fixed-step
 // simulation (integration, trigger and collision messages) is in PhysicsWorld.cs.
 using System;
 using System.Collections.Generic;
@@ -21,9 +21,6 @@ namespace UnityEngine
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        /// <summary>The hit body's transform, else the collider's.</summary>
-        public Transform transform => rigidbody != null ? rigidbody.transform : collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     /// <summary>Layer bits; the names table starts with the engine's built-in layers and the host adds its own.</summary>
@@ -39,16 +36,6 @@ namespace UnityEngine
 
         /// <summary>Host: names a layer (as the project's tag manager does).</summary>
         public static void SetLayerName(int layer, string name) => s_names[layer] = name;
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_names[layer] ?? "" : "";
-        public static int NameToLayer(string layerName) => Array.IndexOf(s_names, layerName);
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (var n in layerNames)
-                if (NameToLayer(n) is int l && l >= 0) mask |= 1 << l;
-            return mask;
-        }
 
         internal static void ResetNames()
         {
@@ -63,7 +50,6 @@ namespace UnityEngine
     {
         public const int DefaultRaycastLayers = ~0x4;
         public const int AllLayers = ~0;
-        public const int IgnoreRaycastLayer = 0x4;
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         /// <summary>Whether queries with QueryTriggerInteraction.UseGlobal hit triggers.</summary>
         public static bool queriesHitTriggers { get; set; } = true;
@@ -82,10 +68,6 @@ namespace UnityEngine
                 if (!any || h.distance < hitInfo.distance) { hitInfo = h; any = true; }
             return any;
         }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 
         /// <summary>Every collider the ray enters, nearest first.</summary>
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
@@ -113,21 +95,6 @@ namespace UnityEngine
         public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
             OverlapSphere(position, radius, layerMask, queryTriggerInteraction).Length > 0;
-
-        /// <summary>Colliders whose bounds meet the world box around the (rotated) query box.</summary>
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = AllLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            var box = new Bounds(center, Vector3.zero);
-            for (int i = 0; i < 8; i++)
-                box.Encapsulate(center + orientation * Vector3.Scale(halfExtents, PhysicsWorld.Corner(i) * 2f));
-            var list = new List<Collider>();
-            foreach (var c in PhysicsWorld.Queryable(layerMask, queryTriggerInteraction))
-                if (PhysicsWorld.Intersects(box, c.bounds, 0f)) list.Add(c);
-            return list.ToArray();
-        }
-
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents) => OverlapBox(center, halfExtents, Quaternion.identity);
 
         private static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction qti)
         {
@@ -253,25 +220,6 @@ namespace UnityEngine
         public override Vector3 ClosestPoint(Vector3 position) => PhysicsWorld.CapsuleClosest(transform, center, radius, height, direction, position);
     }
 
-    /// <summary>Stands as the box around its mesh.</summary>
-    public class MeshCollider : Collider
-    {
-        public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
-
-        public override Bounds bounds
-        {
-            get
-            {
-                if (sharedMesh == null) return base.bounds;
-                var mb = sharedMesh.bounds;
-                var b = new Bounds(transform.TransformPoint(mb.center), Vector3.zero);
-                for (int i = 0; i < 8; i++) b.Encapsulate(transform.TransformPoint(mb.center + Vector3.Scale(PhysicsWorld.Corner(i), mb.size)));
-                return b;
-            }
-        }
-    }
-
     public struct ContactPoint
     {
         public Vector3 point { get; set; }
@@ -287,7 +235,6 @@ namespace UnityEngine
         public Rigidbody rigidbody { get; set; }
         public Vector3 relativeVelocity { get; set; }
         public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
-        public int contactCount => contacts.Length;
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider != null ? collider.gameObject : null;
         public Transform transform => gameObject != null ? gameObject.transform : null;
         public ContactPoint GetContact(int index) => contacts[index];
@@ -308,14 +255,13 @@ namespace UnityEngine
 
     /// <summary>
     /// Moved by PhysicsWorld each fixed step unless kinematic: forces added since the last step, gravity
-    /// (useGravity), drag, then velocity; frozen axes keep still. MovePosition/MoveRotation take effect at
+    /// (useGravity), drag, then velocity; frozen axes keep still. MovePosition takes effect at
     /// the next step. Bodies joined by CharacterJoints move as one piece (see PhysicsWorld).
     /// </summary>
     public class Rigidbody : Component
     {
-        [NonSerialized] internal Vector3 m_impulse, m_deltaV, m_torque;
+        [NonSerialized] internal Vector3 m_impulse, m_deltaV;
         [NonSerialized] internal Vector3? m_movePosition;
-        [NonSerialized] internal Quaternion? m_moveRotation;
         [NonSerialized] internal Rigidbody m_anchor;
         [NonSerialized] internal Vector3 m_offset;
         [NonSerialized] internal Quaternion m_offsetRotation;
@@ -346,7 +292,6 @@ namespace UnityEngine
         }
 
         public void MovePosition(Vector3 position) => m_movePosition = position;
-        public void MoveRotation(Quaternion rotation) => m_moveRotation = rotation;
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
@@ -361,27 +306,6 @@ namespace UnityEngine
         }
 
         public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(force), mode);
-
-        /// <summary>A push away from the explosion, fading linearly to nothing at radius (full strength with radius 0).</summary>
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f,
-            ForceMode mode = ForceMode.Force)
-        {
-            var from = explosionPosition - Vector3.up * upwardsModifier;
-            var d = position - from;
-            float dist = Vector3.Distance(position, explosionPosition);
-            if (explosionRadius > 0f && dist > explosionRadius) return;
-            float scale = explosionRadius > 0f ? 1f - dist / explosionRadius : 1f;
-            AddForce((d.sqrMagnitude > 1e-8f ? d.normalized : Vector3.up) * (explosionForce * scale), mode);
-        }
-
-        /// <summary>Turns the body (the inertia is taken as the mass).</summary>
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
-        {
-            if (isKinematic) return;
-            bool perMass = mode == ForceMode.Force || mode == ForceMode.Impulse;
-            bool perStep = mode == ForceMode.Force || mode == ForceMode.Acceleration;
-            m_torque += torque * ((perStep ? Time.fixedDeltaTime : 1f) / (perMass ? mass : 1f));
-        }
     }
 
     /// <summary>
