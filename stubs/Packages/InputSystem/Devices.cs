@@ -1,6 +1,6 @@
 // Stand-in for the Input System package's devices and controls (UnityEngine.InputSystem, .Controls,
-// .XInput, .DualShock, .LowLevel). The host adds devices with InputSystem.AddDevice and sets control
-// values with SetValue; the last added device of a kind is its `current`.
+// .XInput, .DualShock, .LowLevel). The host adds devices with InputSystem.AddDevice; the last added
+// device of a kind is its `current`. Controls read their default value.
 using System;
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;
@@ -11,17 +11,13 @@ namespace UnityEngine.InputSystem
     {
         public string name { get; internal set; }
         public InputDevice device { get; internal set; }
-        public string displayName => name;
         /// <summary>"&lt;Layout&gt;/name", the form binding paths use.</summary>
         public virtual string path => "<" + device.layout + ">/" + name;
     }
 
     public abstract class InputControl<TValue> : InputControl where TValue : struct
     {
-        private TValue _value;
-        public TValue ReadValue() => _value;
-        /// <summary>Host: the control's current state.</summary>
-        public void SetValue(TValue value) => _value = value;
+        public TValue ReadValue() => default;
     }
 
     public class InputDevice : InputControl
@@ -77,8 +73,6 @@ namespace UnityEngine.InputSystem
 
         // A new run of the program starts with no handlers: those of earlier scenes' objects are gone.
         static InputSystem() => EngineHost.Resetting += () => onActionChange = null;
-
-        public static IReadOnlyList<InputDevice> devices => Devices;
 
         /// <summary>Host: connects a device of type T and makes it current.</summary>
         public static T AddDevice<T>() where T : InputDevice

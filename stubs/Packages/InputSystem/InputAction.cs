@@ -67,13 +67,6 @@ namespace UnityEngine.InputSystem
         public bool inProgress => phase == InputActionPhase.Started || phase == InputActionPhase.Performed;
 
         public void Enable() { if (enabled) return; enabled = true; phase = InputActionPhase.Waiting; InputSystem.RaiseChange(this, InputActionChange.ActionEnabled); }
-        public void Disable()
-        {
-            if (!enabled) return;
-            if (inProgress) Raise(InputActionPhase.Canceled, canceled, InputActionChange.ActionCanceled);
-            enabled = false; phase = InputActionPhase.Disabled;
-            InputSystem.RaiseChange(this, InputActionChange.ActionDisabled);
-        }
 
         public TValue ReadValue<TValue>() where TValue : struct => _value is TValue v ? v : default;
         public bool IsPressed() => enabled && inProgress;
@@ -169,7 +162,6 @@ namespace UnityEngine.InputSystem
             internal CallbackContext(InputAction action, InputActionPhase phase) { this.action = action; _phase = phase; }
 
             public InputAction action { get; }
-            public InputActionPhase phase => _phase;
             public bool started => _phase == InputActionPhase.Started;
             public bool performed => _phase == InputActionPhase.Performed;
             public bool canceled => _phase == InputActionPhase.Canceled;

@@ -46,19 +46,5 @@ namespace UnityEngine.EventSystems
             if (selected != null)
                 foreach (var h in selected.GetComponents<ISelectHandler>()) h.OnSelect(data);
         }
-
-        /// <summary>Host: the submit input, sent to the selected object (as the input module does).</summary>
-        public void SendSubmit()
-        {
-            if (currentSelectedGameObject == null) return;
-            foreach (var h in currentSelectedGameObject.GetComponents<ISubmitHandler>()) h.OnSubmit(new BaseEventData(this));
-        }
-
-        /// <summary>Host: the cancel input, sent to the selected object.</summary>
-        public void SendCancel()
-        {
-            if (currentSelectedGameObject == null) return;
-            foreach (var h in currentSelectedGameObject.GetComponents<ICancelHandler>()) h.OnCancel(new BaseEventData(this));
-        }
     }
 }
