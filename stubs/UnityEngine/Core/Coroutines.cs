@@ -83,21 +83,16 @@ namespace UnityEngine
     public partial class AsyncOperation : YieldInstruction
     {
         internal int m_framesLeft = 3;
-        internal Action m_onDone;
         private float m_progress;
 
         public float progress { get => m_progress; internal set => m_progress = value; }
         public bool isDone { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed;
 
         internal void Finish()
         {
             progress = 1f;
             isDone = true;
-            completed?.Invoke(this);
         }
     }
 }

@@ -470,7 +470,6 @@ namespace UnityEngine
                     DestroyGameObject(go);
             s_behaviours.RemoveAll(mb => mb.m_destroyed);
             s_activeScene = index;
-            Time.s_levelLoadTime = Time.s_time;
             BeginBuild();
             try
             {

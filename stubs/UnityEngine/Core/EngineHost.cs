@@ -5,8 +5,7 @@
 //                     Called by LoadSceneNow and by SceneManager.LoadScene(Async). Lifecycle is held while
 //                     it runs: Awake/OnEnable come after it returns, for everything it made, in order.
 //   Build(action)     Same holding of Awake/OnEnable around any set-up code (so fields can be filled first).
-//   NewPrefab(name) / MakePrefab(go)
-//                     Template objects outside the scene: no lifecycle, not found by Find*, kept across
+//   NewPrefab(name)   Template objects outside the scene: no lifecycle, not found by Find*, kept across
 //                     scene loads, can't be destroyed. Children parented under a template are templates too.
 //                     Object.Instantiate(template) makes live scene copies.
 //   LoadSceneNow(i) / LoadFirstScene(i)   Destroys scene objects (except DontDestroyOnLoad) and builds scene i.
@@ -93,15 +92,6 @@ namespace UnityEngine
         public static GameObject NewPrefab(string name)
         {
             var go = new GameObject(name, typeof(Transform), false) { m_asset = true };
-            return go;
-        }
-
-        /// <summary>Turns a root object into a template (detached from its parent first); it leaves the scene's lifecycle.</summary>
-        public static GameObject MakePrefab(GameObject go)
-        {
-            go.transform.SetParent(null, true);
-            go.m_asset = true;
-            Engine.Refresh(go);
             return go;
         }
 

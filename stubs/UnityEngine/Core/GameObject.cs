@@ -126,25 +126,11 @@ namespace UnityEngine
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return !(component is null);
-        }
-
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
             foreach (var c in m_components)
                 if (!c.m_destroyed && c is T t) list.Add(t);
-            return list.ToArray();
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            var list = new List<Component>();
-            foreach (var c in m_components)
-                if (!c.m_destroyed && type.IsInstanceOfType(c)) list.Add(c);
             return list.ToArray();
         }
 
@@ -191,20 +177,6 @@ namespace UnityEngine
                     if (!c.m_destroyed && c is T found) return found;
             }
             return default;
-        }
-
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            for (var t = m_transform; !(t is null); t = t.m_parent)
-            {
-                if (!includeInactive && !t.m_gameObject.activeInHierarchy) continue;
-                foreach (var c in t.m_gameObject.m_components)
-                    if (!c.m_destroyed && c is T found) list.Add(found);
-            }
-            return list.ToArray();
         }
 
         // --- finding -----------------------------------------------------------------------------

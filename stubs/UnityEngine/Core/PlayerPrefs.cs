@@ -49,7 +49,6 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) => Set(key, "int", value.ToString(System.Globalization.CultureInfo.InvariantCulture));
         public static void SetFloat(string key, float value) => Set(key, "float", value.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
-        public static void SetString(string key, string value) => Set(key, "string", value ?? "");
 
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) =>
@@ -59,21 +58,7 @@ namespace UnityEngine
         public static float GetFloat(string key, float defaultValue) =>
             Get(key, "float") is string s ? float.Parse(s, System.Globalization.CultureInfo.InvariantCulture) : defaultValue;
 
-        public static string GetString(string key) => GetString(key, "");
-        public static string GetString(string key, string defaultValue) => Get(key, "string") ?? defaultValue;
-
         public static bool HasKey(string key) => Entries.ContainsKey(key);
-
-        public static void DeleteKey(string key)
-        {
-            if (Entries.Remove(key)) Save();
-        }
-
-        public static void DeleteAll()
-        {
-            Entries.Clear();
-            Save();
-        }
 
         public static void Save()
         {

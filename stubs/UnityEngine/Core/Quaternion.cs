@@ -25,8 +25,6 @@ namespace UnityEngine
             }
         }
 
-        public void Normalize() { this = normalized; }
-
         /// <summary>Euler angles in degrees (0..360), rotation applied around z, then x, then y.</summary>
         public Vector3 eulerAngles
         {

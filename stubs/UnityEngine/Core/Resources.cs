@@ -12,7 +12,6 @@ namespace UnityEngine
         public TextAsset(string text) { m_text = text ?? ""; }
 
         public string text => m_text;
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(m_text);
         public override string ToString() => m_text;
     }
 

@@ -5,7 +5,6 @@ namespace UnityEngine.SceneManagement
     {
         internal int m_index;
         public int buildIndex => m_index;
-        public bool isLoaded => true;
     }
 
     /// <summary>
@@ -15,9 +14,6 @@ namespace UnityEngine.SceneManagement
     public static partial class SceneManager
     {
         public static Scene GetActiveScene() => new Scene { m_index = Engine.s_activeScene };
-
-        /// <summary>Loads at the end of the current frame.</summary>
-        public static void LoadScene(int sceneBuildIndex) => Engine.RequestSceneLoad(sceneBuildIndex, null);
 
         /// <summary>Progress climbs to 0.9 over three frames; the load then happens at the end of a frame
         /// (once allowSceneActivation is true) and isDone turns true.</summary>

@@ -7,7 +7,7 @@ namespace UnityEngine
     /// <summary>Frame clock driven by EngineHost.Step: scaled time, unscaled (real) time and the fixed step.</summary>
     public static partial class Time
     {
-        internal static float s_time, s_deltaTime, s_unscaledTime, s_unscaledDeltaTime, s_fixedTime, s_levelLoadTime;
+        internal static float s_time, s_deltaTime, s_unscaledTime, s_unscaledDeltaTime, s_fixedTime;
         internal static bool s_inFixedStep;
         private static float s_timeScale = 1f;
 
@@ -15,10 +15,8 @@ namespace UnityEngine
         public static float deltaTime => s_inFixedStep ? fixedDeltaTime : s_deltaTime;
         public static float unscaledTime => s_unscaledTime;
         public static float unscaledDeltaTime => s_unscaledDeltaTime;
-        public static float fixedTime => s_fixedTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float realtimeSinceStartup => s_unscaledTime;
-        public static float timeSinceLevelLoad => s_time - s_levelLoadTime;
         public static int frameCount { get; internal set; }
 
         public static float timeScale
@@ -29,7 +27,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            s_time = s_deltaTime = s_unscaledTime = s_unscaledDeltaTime = s_fixedTime = s_levelLoadTime = 0f;
+            s_time = s_deltaTime = s_unscaledTime = s_unscaledDeltaTime = s_fixedTime = 0f;
             s_timeScale = 1f;
             fixedDeltaTime = 0.02f;
             frameCount = 0;
@@ -43,17 +41,13 @@ namespace UnityEngine
         private static string Text(object message) => message?.ToString() ?? "Null";
 
         public static void Log(object message) => EngineHost.Write("[Log] " + Text(message));
-        public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => EngineHost.Write("[Warning] " + Text(message));
-        public static void LogWarning(object message, Object context) => LogWarning(message);
 
         public static void LogError(object message)
         {
             EngineHost.ErrorCount++;
             EngineHost.Write("[Error] " + Text(message));
         }
-
-        public static void LogError(object message, Object context) => LogError(message);
 
         public static void LogException(Exception exception) => LogException(exception, null);
 
@@ -88,7 +82,6 @@ namespace UnityEngine
         }
 
         public static string version => "1.0";
-        public static bool isPlaying => true;
         public static int targetFrameRate { get; set; } = -1;
 
         /// <summary>Sets EngineHost.QuitRequested; the host decides when to stop.</summary>
@@ -172,8 +165,6 @@ namespace UnityEngine
             new Resolution { width = 1920, height = 1080, refreshRate = 144 },
             new Resolution { width = 2560, height = 1440, refreshRate = 60 },
         };
-
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
