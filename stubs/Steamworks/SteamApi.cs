@@ -7,19 +7,9 @@ namespace Steamworks
 {
     public static class SteamAPI
     {
-        internal static bool IsRunning;
+        public static bool Init() => true;
 
-        public static bool Init()
-        {
-            IsRunning = true;
-            return true;
-        }
-
-        public static void Shutdown()
-        {
-            IsRunning = false;
-            CallResults.Clear();
-        }
+        public static void Shutdown() => CallResults.Clear();
 
         public static void RunCallbacks() => CallResults.Run();
     }

@@ -96,8 +96,6 @@ namespace Steamworks
             _call = hAPICall.m_SteamAPICall;
             CallResults.Listen(_call, result => _func?.Invoke((T)result, false));
         }
-
-        public bool IsActive() => _call != 0 && CallResults.IsPending(_call);
     }
 
     /// <summary>
@@ -117,8 +115,6 @@ namespace Steamworks
         }
 
         public static void Listen(ulong call, Action<object> listener) => Listeners[call] = listener;
-
-        public static bool IsPending(ulong call) => Posted.ContainsKey(call);
 
         /// <summary>
         /// Only results posted before this run are delivered; results nobody listens to are

@@ -15,7 +15,6 @@ namespace UnityEngine
         public int shortNameHash { get; set; }
         public float normalizedTime { get; set; }
         public float length { get; set; }
-        public bool IsName(string name) => fullPathHash == Animator.StringToHash(name);
     }
 
     /// <summary>
@@ -141,11 +140,7 @@ namespace UnityEngine
         public bool GetBool(string name) => GetBool(StringToHash(name));
         public bool GetBool(int id) => _bools.TryGetValue(id, out var v) && v;
         public void SetFloat(string name, float value) => _floats[StringToHash(name)] = value;
-        public void SetFloat(int id, float value) => _floats[id] = value;
-        public float GetFloat(string name) => _floats.TryGetValue(StringToHash(name), out var v) ? v : 0f;
         public void SetInteger(string name, int value) => _ints[StringToHash(name)] = value;
-        public void SetInteger(int id, int value) => _ints[id] = value;
-        public int GetInteger(string name) => _ints.TryGetValue(StringToHash(name), out var v) ? v : 0;
 
         /// <summary>Set until the next animator update consumes it by entering a state (kept while nothing takes it).</summary>
         public void SetTrigger(string name)
@@ -154,8 +149,6 @@ namespace UnityEngine
         }
 
         public void ResetTrigger(string name) => _triggers.Remove(name);
-        /// <summary>Whether a trigger is set and not yet consumed (for the host).</summary>
-        public bool IsTriggerSet(string name) => _triggers.Contains(name);
 
         // --- states ---------------------------------------------------------------------------------
 
@@ -175,9 +168,6 @@ namespace UnityEngine
             int hash = StringToHash(st.name);
             return new AnimatorStateInfo { fullPathHash = hash, shortNameHash = hash, length = length, normalizedTime = length > 0f ? st.time / length : 1f };
         }
-
-        /// <summary>The name of the current state of a layer (for the host; null when none).</summary>
-        public string CurrentStateName(int layer = 0) => _states.TryGetValue(layer, out var st) ? st.name : null;
 
         /// <summary>Back to the default state with parameters cleared.</summary>
         public void Rebind()

@@ -4,15 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Shader : Object
-    {
-        private static readonly Dictionary<string, int> Ids = new Dictionary<string, int>();
-        public static int PropertyToID(string name)
-        {
-            if (!Ids.TryGetValue(name, out var id)) Ids[name] = id = Ids.Count + 1;
-            return id;
-        }
-    }
+    public class Shader : Object { }
 
     /// <summary>Keeps property values by name; `color` is the "_Color" property.</summary>
     public class Material : Object
@@ -38,18 +30,13 @@ namespace UnityEngine
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
         public void SetFloat(string name, float value) => _floats[name] = value;
-        public void SetFloat(int nameID, float value) => _floats["#" + nameID] = value;
         public float GetFloat(string name) => _floats.TryGetValue(name, out var v) ? v : 0f;
-        public float GetFloat(int nameID) => GetFloat("#" + nameID);
-        public void SetInt(string name, int value) => SetFloat(name, value);
         public void SetColor(string name, Color value) => _colors[name] = value;
-        public void SetColor(int nameID, Color value) => _colors["#" + nameID] = value;
         public Color GetColor(string name) => _colors.TryGetValue(name, out var c) ? c : Color.white;
         public void SetTexture(string name, Texture value) => _textures[name] = value;
         public Texture GetTexture(string name) => _textures.TryGetValue(name, out var t) ? t : null;
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
         public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
     }
 
     public class Texture : Object { }

@@ -66,9 +66,6 @@ namespace Cinemachine
 
         internal static void ResetAll() => s_brains.Clear();
 
-        /// <summary>The live virtual camera (null when there is none).</summary>
-        public CinemachineVirtualCamera ActiveVirtualCamera => CinemachineVirtualCamera.Live();
-
         internal static void UpdateAll()
         {
             s_brains.RemoveAll(b => b.m_destroyed);

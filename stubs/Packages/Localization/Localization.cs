@@ -83,7 +83,6 @@ namespace UnityEngine.Localization.Settings
     /// <summary>Something a coroutine can yield on; done at once (nothing loads asynchronously here).</summary>
     public class InitializationOperation : IEnumerator
     {
-        public bool IsDone => true;
         public object Current => null;
         public bool MoveNext() => false;
         public void Reset() { }
@@ -162,7 +161,6 @@ namespace UnityEngine.Localization.Metadata
     public class MetadataAttribute : Attribute
     {
         public MetadataType AllowedTypes { get; set; } = MetadataType.All;
-        public bool AllowMultiple { get; set; } = true;
     }
 
     public class MetadataCollection

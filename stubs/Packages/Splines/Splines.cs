@@ -19,8 +19,6 @@ namespace Unity.Mathematics
         public static float3 operator -(float3 a, float3 b) => new float3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static float3 operator -(float3 a) => new float3(-a.x, -a.y, -a.z);
         public static float3 operator *(float3 a, float b) => new float3(a.x * b, a.y * b, a.z * b);
-        public static float3 operator *(float a, float3 b) => b * a;
-        public static float3 operator /(float3 a, float b) => new float3(a.x / b, a.y / b, a.z / b);
         public override string ToString() => $"float3({x}f, {y}f, {z}f)";
     }
 }
@@ -46,8 +44,6 @@ namespace UnityEngine.Splines
 
         /// <summary>Raised for any edit: the spline, the knot index (or -1) and what changed.</summary>
         public static event Action<Spline, int, SplineModification> Changed;
-
-        public int Count => _knots.Count;
 
         public bool Closed
         {
@@ -91,8 +87,6 @@ namespace UnityEngine.Splines
 
         public IReadOnlyList<Spline> Splines => _splines;
         public Spline Spline => _splines.Count > 0 ? _splines[0] : null;
-
-        public void AddSpline(Spline spline) => _splines.Add(spline);
 
         /// <summary>World-space length of the first spline.</summary>
         public float CalculateLength() => CalculateLength(0);
