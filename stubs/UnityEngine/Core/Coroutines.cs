@@ -29,10 +29,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
 
-    public sealed partial class WaitForEndOfFrame : YieldInstruction { }
-
-    public sealed partial class WaitForFixedUpdate : YieldInstruction { }
-
     /// <summary>A yield instruction whose routine waits while keepWaiting is true (checked every frame).</summary>
     public abstract partial class CustomYieldInstruction : IEnumerator
     {
@@ -70,13 +66,6 @@ namespace UnityEngine
         private readonly Func<bool> m_Predicate;
         public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
         public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed partial class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
     }
 
     /// <summary>Progress of a scene load; yield it to wait until it is done.</summary>

@@ -409,8 +409,6 @@ namespace UnityEngine
         {
             switch (c.m_wait)
             {
-                case WaitForEndOfFrame _: return phase == Phase.EndOfFrame;
-                case WaitForFixedUpdate _: return phase == Phase.Fixed;
                 case Coroutine other: return phase == Phase.Update && other.m_done;
                 case AsyncOperation op: return phase == Phase.Update && op.isDone && c.m_waitFrame < Time.frameCount;
                 case WaitForSeconds _: return phase == Phase.Update && c.m_waitFrame < Time.frameCount && s_time + 1e-5 >= c.m_resumeTime;

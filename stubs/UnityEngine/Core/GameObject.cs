@@ -76,8 +76,7 @@ namespace UnityEngine
         {
             if (m_destroyed) throw new MissingReferenceException("The object of type 'GameObject' has been destroyed.");
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && GetComponent(t) is null) AddComponent(t);
+                if (GetComponent(req.m_Type0) is null) AddComponent(req.m_Type0);
             if (typeof(Transform).IsAssignableFrom(componentType))
             {
                 if (componentType.IsInstanceOfType(m_transform)) return m_transform;
