@@ -29,10 +29,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
 
-    public sealed partial class WaitForEndOfFrame : YieldInstruction { }
-
-    public sealed partial class WaitForFixedUpdate : YieldInstruction { }
-
     /// <summary>A yield instruction whose routine waits while keepWaiting is true (checked every frame).</summary>
     public abstract partial class CustomYieldInstruction : IEnumerator
     {
@@ -72,32 +68,20 @@ namespace UnityEngine
         public override bool keepWaiting => !m_Predicate();
     }
 
-    public sealed partial class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
-
     /// <summary>Progress of a scene load; yield it to wait until it is done.</summary>
     public partial class AsyncOperation : YieldInstruction
     {
         internal int m_framesLeft = 3;
-        internal Action m_onDone;
         private float m_progress;
 
         public float progress { get => m_progress; internal set => m_progress = value; }
         public bool isDone { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed;
 
         internal void Finish()
         {
             progress = 1f;
             isDone = true;
-            completed?.Invoke(this);
         }
     }
 }

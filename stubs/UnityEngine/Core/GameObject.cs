@@ -76,8 +76,7 @@ namespace UnityEngine
         {
             if (m_destroyed) throw new MissingReferenceException("The object of type 'GameObject' has been destroyed.");
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && GetComponent(t) is null) AddComponent(t);
+                if (GetComponent(req.m_Type0) is null) AddComponent(req.m_Type0);
             if (typeof(Transform).IsAssignableFrom(componentType))
             {
                 if (componentType.IsInstanceOfType(m_transform)) return m_transform;
@@ -126,25 +125,11 @@ namespace UnityEngine
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return !(component is null);
-        }
-
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
             foreach (var c in m_components)
                 if (!c.m_destroyed && c is T t) list.Add(t);
-            return list.ToArray();
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            var list = new List<Component>();
-            foreach (var c in m_components)
-                if (!c.m_destroyed && type.IsInstanceOfType(c)) list.Add(c);
             return list.ToArray();
         }
 
@@ -191,20 +176,6 @@ namespace UnityEngine
                     if (!c.m_destroyed && c is T found) return found;
             }
             return default;
-        }
-
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            for (var t = m_transform; !(t is null); t = t.m_parent)
-            {
-                if (!includeInactive && !t.m_gameObject.activeInHierarchy) continue;
-                foreach (var c in t.m_gameObject.m_components)
-                    if (!c.m_destroyed && c is T found) list.Add(found);
-            }
-            return list.ToArray();
         }
 
         // --- finding -----------------------------------------------------------------------------
