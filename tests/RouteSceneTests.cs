@@ -226,6 +226,7 @@ public class RouteSceneTests : SceneTest
         Assert.Equal('E', Finish(true, 3f)); // a worse run does not replace the best
         Assert.Equal('F', Finish(false, 10f)); // a lost run grades F
         Assert.Equal('C', SavedNote(route.SceneId));
+        Assert.True(Unlocked(route.NotesPuttableDatas["C"].Id)); // and keeps the unlocks
         Assert.Equal('A', Finish(true, 10f)); // 10 of 11: A; S needs the full score (the money goal's share too)
         Assert.Equal('S', Finish(true, 11f));
         Assert.Equal('S', SavedNote(route.SceneId));

@@ -50,7 +50,6 @@ namespace Play
             Common.EventSystem();
             Fields.Set(Common.LocalizationManager(), ("phrasePriorities", PhrasePriorities()));
             Texts();
-            Common.DataPersistanceManager();
             Root("Keys").AddComponent<HubKeys>(); // Escape is Cancel and Pause; presses between frames land in the next frame
             BuildManagers();
             BuildWorld();
@@ -61,6 +60,7 @@ namespace Play
             BuildFightsAndVisitors();
             BuildBusSystems();
             RouteSupport.Fill(_roots.ToArray());
+            Common.DataPersistanceManager(); // last: its Start loads the save into objects whose Start has run
             EngineHost.Log("[Host] route " + Route.RouteType + (IsNight ? " (night)" : " (day)") + ": " + _stops.Length + " stops");
         }
 

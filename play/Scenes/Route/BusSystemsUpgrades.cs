@@ -48,10 +48,6 @@ namespace Play
         {
             foreach (var pair in UpgradeKinds) UpgradeTemplate(pair.Key, pair.Value);
             AddInteractTypes(InteractableUpgrades);
-            // The save is loaded in DataPersistanceManager.Start, which here runs before PuttablesManager.Start
-            // lists the puttable data; the list is given now (Start adds only what is missing).
-            var datas = (List<Hub.Puttables.PuttableData>)Fields.Get(_puttables, "_puttableDatas");
-            datas.AddRange(RouteAssets.Puttables.Where(d => !datas.Contains(d)));
         }
 
         private static void UpgradeTemplate(string id, Type kind)
