@@ -41,10 +41,10 @@ namespace Play
             _stats = Manager<StatsManager>("StatsManager");
             RouteSupport.Leave(_stats, "statsWhiteboard");
             _passengers = Manager<PassengersManager>("PassengersManager");
-            _money = Manager<MoneyManager>("MoneyManager");
             _controllers = Manager<ControllerManager>("ControllerManager");
             _shopkeepers = Manager<ShopkeeperManager>("ShopkeeperManager");
             _assessment = Manager<AssessmentManager>("AssessmentManager");
+            _money = Manager<MoneyManager>("MoneyManager"); // after the assessment: its money-goal intro waits for the route intro
             _rules = Manager<SuddenRulesManager>("SuddenRulesManager");
             _gameEnd = Manager<GameEndManager>("GameEndManager");
             _consumables = Manager<ConsumablesManager>("ConsumablesManager");
