@@ -958,6 +958,14 @@ namespace Passengers
         public void UnsetSandy() { _isSandy = false; if (particlesController) particlesController.StopSandyParticles(); }
         public void SetWet() { _isWet = true; if (particlesController) particlesController.PlayWetParticles(); }
         public void UnsetWet() { _isWet = false; if (particlesController) particlesController.StopWetParticles(); }
+
+        /// <summary>Newspapers the rider comes onto soak up his water, if he is wet.</summary>
+        public void HandleNewspapersTriggerEnter(Hub.Puttables.Items.PuttableAbsorbentNewspapers papers)
+        {
+            if (!_isWet) return;
+            UnsetWet();
+            papers.Absorb();
+        }
         public void SetSlippery() { _isSlippery = true; if (particlesController) particlesController.PlaySlipperyParticles(); }
         public void UnsetSlippery() { _isSlippery = false; if (particlesController) particlesController.StopSlipperyParticles(); }
         public void SetMouthwashed() { _isMouthwashed = true; if (particlesController) particlesController.PlayMouthwashedParticles(); }

@@ -185,11 +185,7 @@ namespace Play
                         else dispenser.TryRemoveNPCInSight(other.gameObject);
                         break;
                     case PuttableRulebreakerDetector detector when enter && passenger != null && passenger.IsInBus: detector.ScanNPC(passenger); break;
-                    // Newspapers under a wet rider soak the water up.
-                    case PuttableAbsorbentNewspapers papers when enter && passenger != null && passenger.IsWet:
-                        passenger.UnsetWet();
-                        papers.Absorb();
-                        break;
+                    case PuttableAbsorbentNewspapers papers when enter && passenger != null: passenger.HandleNewspapersTriggerEnter(papers); break;
                     case PuttableDoorSensor sensor:
                         if (enter) sensor.HandlePlayerTriggerEnter();
                         else sensor.HandlePlayerTriggerExit();
