@@ -205,7 +205,9 @@ namespace Play
                 ("indicatorImage", Ui.Image("Result", endPanel)), ("background", Ui.Image("Background", endPanel)),
                 ("wonIndicator", Assets.Sprite("Won")), ("lostIndicator", Assets.Sprite("Lost")), ("dayBackground", Assets.Sprite("DayBackground")),
                 ("nightBackground", Assets.Sprite("NightBackground")), ("asyncLoader", loader));
-            Fields.Set(_gameEnd, ("routeInfoLocalizeEvent", LocalizedText("RouteInfo", endPanel)));
+            Fields.Set(_gameEnd, ("routeInfoLocalizeEvent", LocalizedText("RouteInfo", endPanel)),
+                ("routeCompletedKey", new UnityEngine.Localization.LocalizedString("InGame", "routeCompletedKey")),
+                ("routeFailedKey", new UnityEngine.Localization.LocalizedString("InGame", "routeFailedKey")));
             foreach (var counter in new[] { "LegalPassengersServed", "ScammersKickedOut", "RulebreakersKickedOut", "RulebreakersNoticed", "FightsWon", "InspectorAttacksAvoided", "MoneyGoal" })
                 Fields.Set(_assessment, (char.ToLowerInvariant(counter[0]) + counter.Substring(1) + "TMP", Ui.Text(counter, endPanel)));
         }
