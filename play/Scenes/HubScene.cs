@@ -109,7 +109,7 @@ namespace Play
             var sway = hands.AddComponent<Sway>();
             Fields.Set(sway, ("lookAction", look));
             var playerSounds = Placeholders.Fill(hands.AddComponent<PlayerSounds>());
-            Fields.Set(playerSounds, ("minPitch", 0.9f), ("maxPitch", 1.1f));
+            Fields.Set(playerSounds, ("minPitch", 0.9f), ("maxPitch", 1.1f), ("legHasHitPitch", 1f), ("legHasNotHitPitch", 1.2f), ("legHasHitVolumeMultiplier", 1.5f));
             var legObject = new GameObject("Leg");
             legObject.transform.SetParent(_player.transform, false);
             var leg = Placeholders.Fill(legObject.AddComponent<LegAttack>());

@@ -78,6 +78,7 @@ namespace Play
             var sway = hands.AddComponent<Sway>();
             Fields.Set(sway, ("lookAction", Inputs.Ref("Look", "<Mouse>/delta")), ("smoothness", 5f));
             var sounds = RouteSupport.Node("PlayerSounds", _player, Vector3.zero).AddComponent<PlayerSounds>();
+            Fields.Set(sounds, ("minPitch", 0.9f), ("maxPitch", 1.1f), ("legHasHitPitch", 1f), ("legHasNotHitPitch", 1.2f), ("legHasHitVolumeMultiplier", 1.5f));
             var leg = RouteSupport.Node("Leg", _player, new Vector3(0.2f, 0.8f, 0.3f), 0); // the kick reaches the people the body passes through
             // The kick clip: the attack starts, lands and ends by animation events.
             var legAnimator = leg.AddComponent<Animator>();
