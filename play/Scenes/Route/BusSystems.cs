@@ -120,12 +120,12 @@ namespace Play
                 Fields.Set(door, ("openSound", Sound(door.gameObject, "OpenSound")), ("closeSound", Sound(door.gameObject, "CloseSound")));
             for (int i = 0; i < 2; i++)
             {
-                var button = BusPart(i == 0 ? "FrontDoorButton" : "RearDoorButton", new Vector3(0.9f, 1.3f, i == 0 ? 3.3f : -1.7f), new Vector3(0.15f, 0.15f, 0.1f));
+                var button = BusPart(i == 0 ? "FrontDoorButton" : "RearDoorButton", new Vector3(0.9f, 1.3f, i == 0 ? 1.7f : -1.7f), new Vector3(0.15f, 0.15f, 0.1f));
                 button.AddComponent<Animator>();
                 Fields.Set(button.AddComponent<DoorButton>(), ("orderId", i + 1), ("doors", doors.Skip(2 * i).Take(2).ToArray()),
                     ("pressSound", Sound(button, "PressSound")), ("deactivatedSound", Sound(button, "DeactivatedSound")), ("openTime", 3f));
             }
-            var bell = BusPart("BellButton", new Vector3(-0.9f, 1.3f, 0f), new Vector3(0.15f, 0.15f, 0.1f));
+            var bell = BusPart("BellButton", new Vector3(0.9f, 1.3f, 0f), new Vector3(0.15f, 0.15f, 0.1f));
             bell.AddComponent<Animator>();
             var ring = Sound(bell, "BellSound");
             var busButton = bell.AddComponent<BusButton>();
@@ -148,7 +148,7 @@ namespace Play
             for (int i = 0; i < levers.Length; i++)
             {
                 var lever = levers[i];
-                lever.transform.localPosition = new Vector3(-1f, 1.5f, -3f + 2f * i); // within reach from the aisle
+                lever.transform.localPosition = new Vector3(-1f, 2.1f, -3f + 2f * i); // within reach from the aisle, above the seated riders' heads
                 RouteSupport.Box(lever.gameObject, Vector3.zero, new Vector3(0.3f, 0.5f, 0.3f));
                 var lamp = RouteSupport.Node("Lamp", lever.gameObject, new Vector3(1f, 0.8f, 0f));
                 lamp.AddComponent<MeshRenderer>().sharedMaterials = new[] { Assets.Material("Lamp") };
