@@ -107,12 +107,17 @@ public class FightSceneTests : SceneTest
         var rider = StartFight();
         for (int i = 0; i < 20 && !rider.IsKnockedOut; i++) Answer();
         Assert.True(rider.IsKnockedOut && rider.IsInBus);
-        Run("wait 0.5", "aim KnockedOutRider", "press Interact", "wait 0.3");
+        Run("aim FrontDoorButton", "press Interact", "release Interact", "wait 0.5", "aim KnockedOutRider", "press Interact", "wait 0.3");
         var hips = rider.GetComponent<Utils.Ragdolls.PassengerRagdollController>().RagdollRoot;
         Assert.True(hips.GetComponent<Utils.Ragdolls.RagdollBone>().IsInteracted); // held in front of the camera
         Assert.True(Vector3.Distance(hips.position, Camera.main.transform.position) < 2.5f);
+        var bus = Find<BusUnit>().transform;
+        Run("aim BellButton", "wait 0.3"); // on the wall between the doors: the body stops at it
+        Assert.True(bus.InverseTransformPoint(hips.position).x < 1.3f);
         float discontent = Riders.AverageDiscontent;
-        Run("aim OutOfTheDoor", "wait 0.3", "release Interact", "wait 1.5");
+        Run("aim OutOfTheDoor", "set Move 0 1"); // along the wall to the open front doors
+        Assert.True(EngineHost.RunUntil(() => bus.InverseTransformPoint(Camera.main.transform.position).z > 2.2f, 5f));
+        Run("set Move 0 0", "aim OutOfTheDoor", "wait 0.3", "release Interact", "wait 1.5");
         Assert.True(rider.KickedOut);
         Assert.True(Riders.AverageDiscontent > discontent); // an honest rider thrown out upsets the others
         Assert.False(rider.IsInBus);
@@ -310,6 +315,8 @@ public class FightSceneTests : SceneTest
         Assert.True(EngineHost.RunUntil(() => ai.IsFollowingPlayer, 20f)); // a rider without a ticket was found
         Assert.True(inspector.FoundScammer);
         Assert.True(GameObject.Find("InspectorChase").activeSelf);
+        Run("aim OutOfTheDoor", "set Move 0 1", "wait 2.5", "set Move 0 0"); // the wall and the closed doors keep the player in
+        Assert.True(Find<BusUnit>().transform.InverseTransformPoint(Find<Player.PlayerController>().transform.position).x < 1.3f);
         Assert.True(EngineHost.RunUntil(() => GameEnd.GameEndManager.IsGameEnd, 20f)); // he catches the player: the run is lost
         Assert.Equal("Lost", GameObject.Find("Result").GetComponent<UnityEngine.UI.Image>().sprite.name);
     }

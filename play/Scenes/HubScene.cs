@@ -55,6 +55,8 @@ namespace Play
         public override void Build()
         {
             GameLayers.Name();
+            // The stations' blank boxes are only pointed at; the player walks past them (they stand on his ways).
+            Physics.IgnoreLayerCollision(GameLayers.Player, GameLayers.Interactable);
             var routes = RouteAssets.All;
             Texts(routes);
             var hubSocket = Assets.Get<HubManagerSocket>();

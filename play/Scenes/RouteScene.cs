@@ -110,8 +110,9 @@ namespace Play
             Physics.IgnoreLayerCollision(BusBody, GameLayers.Interactable);
             // Handed things (items, hands, bag, ticket roll) are only pointed at, never touch anything (the layer collision matrix).
             for (int layer = 0; layer < 32; layer++) Physics.IgnoreLayerCollision(Handing, layer);
-            // The player's body does not shove the people in the bus (they are placed by their agents).
+            // The player's body does not shove the people in the bus (they are placed by their agents), nor their bones.
             Physics.IgnoreLayerCollision(GameLayers.Player, GameLayers.Interactable);
+            Physics.IgnoreLayerCollision(GameLayers.Player, Ragdoll);
         }
     }
 }

@@ -386,7 +386,8 @@ namespace UnityEngine
 
     /// <summary>
     /// A capsule (height along Y) moved by Move. Moving down onto the top of a solid collider beneath it
-    /// stops it there and makes it grounded; it is not stopped sideways.
+    /// stops it there and makes it grounded; sideways it stops at solid colliders above its step (it
+    /// slides along them).
     /// </summary>
     public class CharacterController : Collider
     {
@@ -406,6 +407,7 @@ namespace UnityEngine
             var before = transform.position;
             float bottomBefore = bounds.min.y;
             transform.position = before + motion;
+            transform.position += PhysicsWorld.SidePush(this, bottomBefore + stepOffset, -motion);
             isGrounded = false;
             if (motion.y <= 0f && PhysicsWorld.GroundBelow(this, bottomBefore + stepOffset, out float top) && top >= bounds.min.y - skinWidth)
             {

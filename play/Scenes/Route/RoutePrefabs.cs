@@ -48,7 +48,7 @@ namespace Play
             p.AddComponent<ShadowAgentTieToObject>();
             var ragdoll = p.AddComponent<PassengerRagdollController>();
             Fields.Set(ragdoll, ("ragdollRoot", hips.transform), ("mainRigidbody", rb), ("mainCollider", body),
-                ("obstaclesMask", (LayerMask)(1 << GameLayers.Ground)), ("interactAction", Inputs.Ref("Interact")),
+                ("obstaclesMask", (LayerMask)GameLayers.Mask(GameLayers.Ground, RouteLayers.BusBody)), ("interactAction", Inputs.Ref("Interact")),
                 ("timeToTransitionBones", 0.3f));
             Fields.Set(passenger, ("rb", rb), ("lookAtLevel", look.transform), ("interactionDistance", 1.2f), ("rotateSpeed", 6f),
                 ("itemSpawnLocation", itemSpot.transform), ("additionalItemSpawnLocation", extraSpot.transform),

@@ -175,9 +175,13 @@ namespace Play
             {
                 foreach (var right in new[] { false, true })
                 {
-                    var leaf = RouteSupport.Node("Door" + (z > 0 ? "Front" : "Rear") + (right ? "R" : "L"), _bus, new Vector3(1.3f, 1f, z + (right ? -0.4f : 0.4f)));
-                    leaf.AddComponent<Animator>();
-                    doors.Add(Fields.Set(leaf.AddComponent<BusDoor>(), ("isRight", right), ("initialIsOpen", false)));
+                    var leaf = RouteSupport.Node("Door" + (z > 0 ? "Front" : "Rear") + (right ? "R" : "L"), _bus, new Vector3(1.3f, 1f, z + (right ? -0.4f : 0.4f)), RouteLayers.BusBody);
+                    // Its leaf closes half the doorway; its close clip ends by turning the leaf's collider back on.
+                    var leafBox = RouteSupport.Box(leaf, new Vector3(0.3f, 0.25f, right ? 0.1f : -0.1f), new Vector3(0.6f, 2.5f, 0.6f));
+                    var animator = leaf.AddComponent<Animator>();
+                    animator.RegisterBoolTransition("IsOpen", false, "Close", 0.5f);
+                    animator.RegisterEvent("Close", 0.5f, "EnableColliders");
+                    doors.Add(Fields.Set(leaf.AddComponent<BusDoor>(), ("isRight", right), ("initialIsOpen", false), ("colliders", new Collider[] { leafBox })));
                 }
                 entrances.Add(RouteSupport.Node("Entrance" + (z > 0 ? "Front" : "Rear"), _bus, new Vector3(1.1f, 0f, z)).transform);
             }

@@ -51,7 +51,7 @@ namespace Play
             // The bus body: what lies in it rides along; a spot out of the right-hand doors to throw things to.
             Fields.Set(_bus.AddComponent<BusInterior>(), ("space", _bus.transform.Find("BusTrigger").GetComponent<BoxCollider>()),
                 ("doors", Fields.Get(_busUnit, "doors")));
-            RouteSupport.Node("OutOfTheDoor", _bus, new Vector3(6f, 1.2f, 0f));
+            RouteSupport.Node("OutOfTheDoor", _bus, new Vector3(6f, 1.2f, 2.5f));
             Fields.Set(_bus.GetComponent<BusInterior>(), ("downedMarker", RouteSupport.Node("KnockedOutRider", _bus, Vector3.down * 50f).transform));
         }
     }
