@@ -55,6 +55,8 @@ namespace Play
         public override void Build()
         {
             GameLayers.Name();
+            // The stations' blank boxes are only pointed at; the player walks past them (they stand on his ways).
+            Physics.IgnoreLayerCollision(GameLayers.Player, GameLayers.Interactable);
             var routes = RouteAssets.All;
             Texts(routes);
             var hubSocket = Assets.Get<HubManagerSocket>();
@@ -109,7 +111,7 @@ namespace Play
             var sway = hands.AddComponent<Sway>();
             Fields.Set(sway, ("lookAction", look));
             var playerSounds = Placeholders.Fill(hands.AddComponent<PlayerSounds>());
-            Fields.Set(playerSounds, ("minPitch", 0.9f), ("maxPitch", 1.1f));
+            Fields.Set(playerSounds, ("minPitch", 0.9f), ("maxPitch", 1.1f), ("legHasHitPitch", 1f), ("legHasNotHitPitch", 1.2f), ("legHasHitVolumeMultiplier", 1.5f));
             var legObject = new GameObject("Leg");
             legObject.transform.SetParent(_player.transform, false);
             var leg = Placeholders.Fill(legObject.AddComponent<LegAttack>());

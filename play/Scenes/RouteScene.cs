@@ -50,7 +50,6 @@ namespace Play
             Common.EventSystem();
             Fields.Set(Common.LocalizationManager(), ("phrasePriorities", PhrasePriorities()));
             Texts();
-            Common.DataPersistanceManager();
             Root("Keys").AddComponent<HubKeys>(); // Escape is Cancel and Pause; presses between frames land in the next frame
             BuildManagers();
             BuildWorld();
@@ -61,6 +60,7 @@ namespace Play
             BuildFightsAndVisitors();
             BuildBusSystems();
             RouteSupport.Fill(_roots.ToArray());
+            Common.DataPersistanceManager(); // last: its Start loads the save into objects whose Start has run
             EngineHost.Log("[Host] route " + Route.RouteType + (IsNight ? " (night)" : " (day)") + ": " + _stops.Length + " stops");
         }
 
@@ -110,8 +110,9 @@ namespace Play
             Physics.IgnoreLayerCollision(BusBody, GameLayers.Interactable);
             // Handed things (items, hands, bag, ticket roll) are only pointed at, never touch anything (the layer collision matrix).
             for (int layer = 0; layer < 32; layer++) Physics.IgnoreLayerCollision(Handing, layer);
-            // The player's body does not shove the people in the bus (they are placed by their agents).
+            // The player's body does not shove the people in the bus (they are placed by their agents), nor their bones.
             Physics.IgnoreLayerCollision(GameLayers.Player, GameLayers.Interactable);
+            Physics.IgnoreLayerCollision(GameLayers.Player, Ragdoll);
         }
     }
 }

@@ -48,10 +48,6 @@ namespace Play
         {
             foreach (var pair in UpgradeKinds) UpgradeTemplate(pair.Key, pair.Value);
             AddInteractTypes(InteractableUpgrades);
-            // The save is loaded in DataPersistanceManager.Start, which here runs before PuttablesManager.Start
-            // lists the puttable data; the list is given now (Start adds only what is missing).
-            var datas = (List<Hub.Puttables.PuttableData>)Fields.Get(_puttables, "_puttableDatas");
-            datas.AddRange(RouteAssets.Puttables.Where(d => !datas.Contains(d)));
         }
 
         private static void UpgradeTemplate(string id, Type kind)
@@ -189,11 +185,7 @@ namespace Play
                         else dispenser.TryRemoveNPCInSight(other.gameObject);
                         break;
                     case PuttableRulebreakerDetector detector when enter && passenger != null && passenger.IsInBus: detector.ScanNPC(passenger); break;
-                    // Newspapers under a wet rider soak the water up.
-                    case PuttableAbsorbentNewspapers papers when enter && passenger != null && passenger.IsWet:
-                        passenger.UnsetWet();
-                        papers.Absorb();
-                        break;
+                    case PuttableAbsorbentNewspapers papers when enter && passenger != null: passenger.HandleNewspapersTriggerEnter(papers); break;
                     case PuttableDoorSensor sensor:
                         if (enter) sensor.HandlePlayerTriggerEnter();
                         else sensor.HandlePlayerTriggerExit();
