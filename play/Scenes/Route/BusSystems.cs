@@ -162,7 +162,7 @@ namespace Play
                 Fields.Set(lever, ("lights", new[] { light }), ("pullSound", Sound(lever.gameObject, "PullSound")));
             }
             var g = _generator.gameObject;
-            g.transform.localPosition = new Vector3(-1f, 0.4f, -4.3f); // on the floor in the rear left corner, behind the seats
+            g.transform.localPosition = new Vector3(1f, 0.4f, 0.9f); // on the floor by the right wall between the doors, clear of the seats
             RouteSupport.Box(g, Vector3.zero, new Vector3(0.6f, 0.8f, 0.5f));
             var icons = new Renderer[4];
             for (int i = 0; i < icons.Length; i++)
