@@ -541,6 +541,7 @@ public class BusSystemsTests : SceneTest
             var holder = riders[i % riders.Length];
             var item = factory.CreateItem((Transform)Fields.Get(holder, "additionalItemSpawnLocation"), holder);
             item.ApplyInitialEffect();
+            holder.IsImmuned = kind == AdditionalItem.OxygenTank; // a tank leaking by an immune rider ties no one
             item.Activate();
             items.Add(item);
             Run("wait 0.2");

@@ -40,8 +40,8 @@ namespace Passengers.AdditionalItems.OxygenTank
             // Knocks the holder into ragdoll with zero force so the bone can follow the tank.
             _holder.GetComponent<PassengerAI>().HandleGettingHit(Vector3.zero, 0f, ForceMode.Impulse, false);
 
-            // Only a holder without immunity is tied to the tank. The drop's Start still reads
-            // these values, so it depends on them being set here.
+            // Only a holder without immunity is tied to the tank; the drop's Start skips the
+            // holder part when these values are not set.
             if (!_holder.IsImmuned)
             {
                 spawnedDrop.Holder = _holder;

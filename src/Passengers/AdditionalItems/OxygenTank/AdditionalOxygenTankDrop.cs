@@ -60,14 +60,17 @@ namespace Passengers.AdditionalItems.OxygenTank
             _lastHitSoundTime = Time.time;
             appearSound.Play();
 
-            // Makes the holder's bone follow the tank, offset by holdPosOffset.
-            _boneToHoldTank.LocationToCopy = transform;
-            _boneToHoldTank.CopyLocationPosOffset = holdPosOffset;
-
             _leakStartTime = Time.time;
             _leakLocationIndex = Random.Range(0, leakLocations.Length);
             leakParticles[_leakLocationIndex].Play();
             _lastLeakLocationChangeTime = Time.time;
+
+            // An immune holder was not tied to the tank (see AdditionalOxygenTank.Activate).
+            if (_holder == null) return;
+
+            // Makes the holder's bone follow the tank, offset by holdPosOffset.
+            _boneToHoldTank.LocationToCopy = transform;
+            _boneToHoldTank.CopyLocationPosOffset = holdPosOffset;
 
             var fight = _holder.GetComponent<PassengerFight>();
             // Records whether the holder was already knocked out, so the untie step does not
