@@ -312,6 +312,7 @@ public class BusSystemsTests : SceneTest
         Host.Start(6);
         var windows = UnityEngine.Object.FindObjectsOfType<BreakableWindow>();
         Assert.Equal(8, windows.Length);
+        Run("aim Window5", "wait 0.1", "press Interact", "release Interact"); // a whole window, the first thing pointed at: nothing to do
         var breaks = new List<float>();
         Assert.True(Until(() =>
         {

@@ -191,7 +191,8 @@ namespace Player
                 return;
             }
 
-            if (PauseMenu.IsPaused || _interactableObject == null)
+            // A target never interactable since the scene started has no type to look up yet.
+            if (PauseMenu.IsPaused || _interactableObject == null || _currentType == null)
             {
                 return;
             }
