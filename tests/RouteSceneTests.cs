@@ -55,6 +55,8 @@ public class RouteSceneTests : SceneTest
     {
         RouteScene.Options.StopsWithoutNpcs = RouteScene.Options.Stops;
         Start();
+        var boardedAt = new List<float>();
+        Riders.OnPassengerEnteredBus += p => boardedAt.Add(Math.Abs(p.transform.localPosition.x));
         BoardFirstStop();
         Assert.All(Riders.PassengersInBus, p => Assert.Equal(Find<BusUnit>().transform, p.transform.parent));
         // Riders take seats or stand; those whose stop it is walk off there and are removed.
@@ -74,6 +76,7 @@ public class RouteSceneTests : SceneTest
             return GameEndManager.IsGameEnd;
         }, 90f);
         Assert.True(sat && stood);
+        Assert.All(boardedAt, x => Assert.InRange(x, 0f, 1.9f)); // through a doorway, not from beside the bus on a bend
         Assert.NotEmpty(left);
         Assert.All(left, p => Assert.Null(p.transform.parent));
         NoErrors();
