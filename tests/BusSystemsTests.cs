@@ -221,6 +221,7 @@ public class BusSystemsTests : SceneTest
     [Fact]
     public void DoorButtonsToggleTheirDoorsAndRefuseWhenBrokenOrHeld()
     {
+        RouteScene.Options.MinPassengers = RouteScene.Options.MaxPassengers = 0; // no rider comes up to pay in between
         Host.Start(3);
         var bus = Find<BusUnit>();
         Assert.True(Until(() => Find<RouteController>().CurrentStopIndex == 0 && !bus.IsStopped, 30f));

@@ -87,6 +87,7 @@ public class FightSceneTests : SceneTest
     [Fact]
     public void KnockedOutRiderIsCarriedAndThrownOutOfTheDoor()
     {
+        RouteScene.Options.MaxPassengers = 1; // no other rider comes up to pay in between
         BoardFirstStop();
         var rider = StartFight();
         for (int i = 0; i < 20 && !rider.IsKnockedOut; i++) Answer();
@@ -284,7 +285,7 @@ public class FightSceneTests : SceneTest
     {
         BoardFirstStop();
         Shop.TicketsGrenadePurchased = true;
-        Run("aim passenger:0", "press ActivateConsumable", "release ActivateConsumable");
+        Run("aim passenger:0", "press ActivateConsumable", "release ActivateConsumable", "wait 0.3", "aim passenger:0"); // still at the rider when it leaves the hand
         Vector3 at = Vector3.zero;
         var grenade = UnityEngine.Object.FindObjectOfType<Handing.Shop.SellableItems.TicketsGrenade.TicketsGrenade>(true);
         EngineHost.RunUntil(() => { if (grenade.gameObject.activeInHierarchy) at = grenade.transform.position; return !grenade.gameObject.activeInHierarchy && at != Vector3.zero; }, 5f);

@@ -114,7 +114,7 @@ namespace Play
             left.RegisterEvent("TicketsGrenade", 0f, "ShowTool", "TicketsGrenade");
 
             // The hammer: swung at what is in front (the inspector falls where he stands).
-            var hammer = Tool(right, "InspectorHammer", new Vector3(0f, -0.4f, 1f), new Vector3(0.8f, 1.6f, 1.6f));
+            var hammer = Tool(right, "InspectorHammer", new Vector3(0f, -0.4f, 0.8f), new Vector3(0.8f, 1.6f, 2f));
             Fields.Set(hammer.AddComponent<InspectorHammer>(), ("controllerMask", (LayerMask)passengers), ("col", hammer.GetComponent<BoxCollider>()),
                 ("attackClip", Assets.Get<AnimationClip>("InspectorHammerSwing", c => c.length = HammerClip)));
             hammer.AddComponent<Rigidbody>().isKinematic = true;
