@@ -44,14 +44,13 @@ namespace Steamworks
         private class Board
         {
             public string Name;
-            public readonly List<(int Score, int[] Details, long Order)> Scores = new();
+            public readonly List<(int Score, int[] Details)> Scores = new();
         }
 
         private static readonly HashSet<string> Achievements = new();
         private static readonly Dictionary<string, int> Stats = new();
         private static readonly List<Board> Boards = new();
         private static readonly List<List<(int Rank, int Score, int[] Details)>> Downloads = new();
-        private static long _uploads;
 
         // A new run (EngineHost.Reset) starts with an empty account again.
         static SteamUserStats() => UnityEngine.EngineHost.Resetting += () =>
@@ -60,7 +59,6 @@ namespace Steamworks
             Stats.Clear();
             Boards.Clear();
             Downloads.Clear();
-            _uploads = 0;
             CallResults.Clear();
         };
 
@@ -124,7 +122,7 @@ namespace Steamworks
             if (board != null && (board.Scores.Count == 0 || nScore > board.Scores[0].Score))
             {
                 board.Scores.Clear();
-                board.Scores.Add((nScore, details, ++_uploads));
+                board.Scores.Add((nScore, details));
             }
 
             return CallResults.Post(new LeaderboardScoreUploaded_t
@@ -146,7 +144,7 @@ namespace Steamworks
             var board = GetBoard(hSteamLeaderboard);
             var rows = board == null
                 ? new List<(int Rank, int Score, int[] Details)>()
-                : Ranked(board).Select((s, i) => (Rank: i + 1, s.Score, s.Details))
+                : board.Scores.Select((s, i) => (Rank: i + 1, s.Score, s.Details))
                     .Where(r => r.Rank >= nRangeStart && r.Rank <= nRangeEnd)
                     .ToList();
             Downloads.Add(rows);
@@ -185,8 +183,5 @@ namespace Steamworks
             int index = (int)handle.m_SteamLeaderboard - 1;
             return index >= 0 && index < Boards.Count ? Boards[index] : null;
         }
-
-        private static List<(int Score, int[] Details, long Order)> Ranked(Board board) =>
-            board.Scores.OrderByDescending(s => s.Score).ThenBy(s => s.Order).ToList();
     }
 }
