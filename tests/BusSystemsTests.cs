@@ -192,9 +192,10 @@ public class BusSystemsTests : SceneTest
         NoErrors();
     }
 
-    // 52: the dinosaur catching the bus while it stands at a stop ends the run without replaying the stop.
+    // 52: the dinosaur catching the bus while it stands at a stop ends the run without replaying the stop or
+    // driving on.
     [Fact]
-    public void DinosaurAtAStopDoesNotReplayTheStop()
+    public void DinosaurAtAStopNeitherReplaysTheStopNorDrivesOn()
     {
         RouteScene.Options.StopsWithoutNpcs = 1;
         Host.Start(7);
@@ -204,6 +205,8 @@ public class BusSystemsTests : SceneTest
         bus.OnStop += () => stops++;
         foreach (var p in Riders.PassengersInBus) p.IncreaseDiscontent(1f);
         Assert.True(Until(() => GameEndManager.IsGameEnd, 10f));
+        Run("wait 10"); // past the stop's own wait: the bus stays where the dinosaur caught it
+        Assert.True(bus.IsStopped);
         Assert.Equal(0, stops);
         NoErrors();
     }

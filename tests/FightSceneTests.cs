@@ -128,6 +128,20 @@ public class FightSceneTests : SceneTest
         NoErrors();
     }
 
+    /// <summary>40: on a bend the shut front doors and the wall beside them keep the player walking into them inside.</summary>
+    [Fact]
+    public void ShutDoorsHoldThePlayerOnABend()
+    {
+        Host.Start(3);
+        var bus = Find<BusUnit>();
+        Assert.True(EngineHost.RunUntil(() => !bus.IsStopped && Mathf.Abs(Mathf.Sin(2f * bus.transform.eulerAngles.y * Mathf.Deg2Rad)) > 0.9f, 20f));
+        var player = Find<Player.PlayerController>().transform;
+        player.localPosition = new Vector3(0.9f, 0f, 2f);
+        Run("aim OutOfTheDoor", "set Move 0 1", "wait 1", "set Move 0 0");
+        Assert.True(bus.transform.InverseTransformPoint(player.position).x < 1.3f);
+        NoErrors();
+    }
+
     [Fact]
     public void KickKnocksTheRiderInFrontOver()
     {

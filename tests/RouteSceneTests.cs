@@ -208,11 +208,11 @@ public class RouteSceneTests : SceneTest
     {
         RouteScene.Options.StopsWithoutNpcs = RouteScene.Options.Stops;
         var route = RouteScene.RouteOf(3).route;
-        char Finish(bool won, float score)
+        char Finish(bool won, float score, float shown = -1f)
         {
             Host.Start(3);
             var assessment = Find<AssessmentManager>();
-            Fields.Set(assessment, ("_maxScoreWithoutMoneyGoal", 10f), ("_currentScoreWithoutMoneyGoal", score), ("_currentScore", score));
+            Fields.Set(assessment, ("_maxScoreWithoutMoneyGoal", 10f), ("_currentScoreWithoutMoneyGoal", score), ("_currentScore", shown < 0f ? score : shown));
             Find<GameEndManager>().EndGame(won);
             char note = assessment.Note;
             Host.Quit();
@@ -231,7 +231,8 @@ public class RouteSceneTests : SceneTest
         Assert.Equal('F', Finish(false, 10f)); // a lost run grades F
         Assert.Equal('C', SavedNote(route.SceneId));
         Assert.True(Unlocked(route.NotesPuttableDatas["C"].Id)); // and keeps the unlocks
-        Assert.Equal('A', Finish(true, 10f)); // 10 of 11: A; S needs the full score (the money goal's share too)
+        // 10 of 11: A, though a bar showed the bonus (11) while the goal was met; S needs the goal met at the end
+        Assert.Equal('A', Finish(true, 10f, 11f));
         Assert.Equal('S', Finish(true, 11f));
         Assert.Equal('S', SavedNote(route.SceneId));
         Assert.True(Unlocked(route.NotesPuttableDatas["S"].Id));

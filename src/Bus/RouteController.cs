@@ -857,6 +857,7 @@ namespace Bus
             // The bus is stopped for good here. _dinosaurAnimationPlaying is never cleared in this
             // class, so the sequence runs once and then blocks Update and dinosaur moves.
             busController.InitialStop();
+            busController.MovingForbidden = true;
             _dinosaurAnimationPlaying = true;
 
             // Ground shake sound here

@@ -707,6 +707,7 @@ namespace Routes.Assessment
                     // is met, the current score gains the same 20.
                     float moneyGoalAchievedScore = _maxScoreWithoutMoneyGoal * moneyGoalAchievedScorePercentage;
                     _maxScore = _maxScoreWithoutMoneyGoal + moneyGoalAchievedScore;
+                    _currentScore = _currentScoreWithoutMoneyGoal;
                     if (moneyManagerSocket.Instance.WasMoneyGoalAchieved())
                         _currentScore = _currentScoreWithoutMoneyGoal + moneyGoalAchievedScore;
                 }
@@ -987,6 +988,7 @@ namespace Routes.Assessment
             {
                 float moneyGoalAchievedScore = _maxScoreWithoutMoneyGoal * moneyGoalAchievedScorePercentage;
                 _maxScore = _maxScoreWithoutMoneyGoal + moneyGoalAchievedScore;
+                _currentScore = _currentScoreWithoutMoneyGoal;
                 if (moneyManagerSocket.Instance.WasMoneyGoalAchieved())
                     _currentScore = _currentScoreWithoutMoneyGoal + moneyGoalAchievedScore;
             }
@@ -1033,6 +1035,7 @@ namespace Routes.Assessment
             {
                 float moneyGoalAchievedScore = _maxScoreWithoutMoneyGoal * moneyGoalAchievedScorePercentage;
                 _maxScore = _maxScoreWithoutMoneyGoal + moneyGoalAchievedScore;
+                _currentScore = _currentScoreWithoutMoneyGoal;
                 if (moneyManagerSocket.Instance.WasMoneyGoalAchieved())
                     _currentScore = _currentScoreWithoutMoneyGoal + moneyGoalAchievedScore;
             }
