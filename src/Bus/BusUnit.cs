@@ -128,7 +128,7 @@ namespace Bus
         public bool EnableSpaceWindows { set => enableSpaceWindows = value; }
         public bool EnableUnderwaterWindows { set => enableUnderwaterWindows = value; }
 
-        public bool WaterSurfaceActive => waterSurface.activeSelf;
+        public bool WaterSurfaceActive => waterSurface != null && waterSurface.activeSelf;
         public float WaterSlowdownModifier => _waterSlowdownModifier;
 
         public bool PlayerInBus { get => _playerInBus; set => _playerInBus = value; }
@@ -584,6 +584,11 @@ namespace Bus
         /// </summary>
         private void ManageWaterSurface()
         {
+            if (waterSurface == null)
+            {
+                return;
+            }
+
             int brokenWindowCount = windows.Count(window => window.IsBroken && window.IsUnderwater);
             
             float newPosY = _waterSurfaceInitialY;
