@@ -214,10 +214,12 @@ namespace Fight
             Func<bool> endCondition = () => Time.time >= currentTime + blockedAnimationDuration;
 
             _flashCoroutine = StartCoroutine(PlayFlashAnimation(blockedFlashSpeed, endCondition));
+            var flashCoroutine = _flashCoroutine;
 
             // Uses the same end condition as the flash, so the sway and material restore happens
             // as the flash stops.
             yield return new WaitUntil(endCondition);
+            if (_flashCoroutine != flashCoroutine) yield break;
 
             _flashCoroutine = null;
             _swaySmoothTime = defaultSwaySmoothTime;
@@ -268,8 +270,10 @@ namespace Fight
             Func<bool> endCondition = () => Time.time >= currentTime + damagedAnimationDuration;
 
             _flashCoroutine = StartCoroutine(PlayFlashAnimation(damagedFlashSpeed, endCondition));
+            var flashCoroutine = _flashCoroutine;
 
             yield return new WaitUntil(endCondition);
+            if (_flashCoroutine != flashCoroutine) yield break;
             handLeft.material.SetFloat("_FlashValue", 0f);
             handRight.material.SetFloat("_FlashValue", 0f);
             _swaySmoothTime = defaultSwaySmoothTime;
