@@ -236,8 +236,8 @@ namespace Fight
             _activePassengerFightController = _activePassenger.GetComponent<PassengerFight>();
             _activePassengerFightController.SetAggressive();
             _activePassengerFightController.StartFightingStage();
-            // Passenger events are subscribed on every enable. OnTakeDamage is unsubscribed in
-            // OnDisable, while OnAttack is not.
+            // Passenger events are subscribed on every enable. OnTakeDamage and OnAttack are
+            // unsubscribed in OnDisable.
             _activePassengerFightController.OnAttack += TryGetHit;
             opponentHealthbar.Initialize(_activePassengerFightController.MaxHealth,
                 _activePassengerFightController.Health);
@@ -797,6 +797,7 @@ namespace Fight
             if (_activePassengerFightController != null)
             {
                 _activePassengerFightController.OnTakeDamage -= UpdateOpponentHealthSlider;
+                _activePassengerFightController.OnAttack -= TryGetHit;
             }
 
             _prevBtn1 = false;
