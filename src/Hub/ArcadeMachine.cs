@@ -511,11 +511,12 @@ namespace Hub
 
         public void SaveData(ref GameData data)
         {
-            // Saves the last run's score only when it beats the stored best, so a weaker later run
-            // never lowers it.
-            if (_score > data.Arcade8bitHighscore)
+            // Saves the best of the in-memory high score and the current run only when it beats the
+            // stored best, so a weaker later run never lowers it.
+            int best = Mathf.Max(_score, _highscore);
+            if (best > data.Arcade8bitHighscore)
             {
-                data.Arcade8bitHighscore = _score;
+                data.Arcade8bitHighscore = best;
             }
         }
 
