@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Hub.Puttables.Items
 {
     /// <summary>
-    /// Pulls registered rigidbodies toward this object every frame with a force of constant size,
+    /// Pulls registered rigidbodies toward this object every physics step with a force of constant size,
     /// whatever the distance.
     /// </summary>
     public class PuttableValuablesMagnet : MonoBehaviour
@@ -12,7 +12,7 @@ namespace Hub.Puttables.Items
         [SerializeField] private float magnetForce;
         private List<Rigidbody> _valuablesRigidbodies = new List<Rigidbody>();
 
-        private void Update()
+        private void FixedUpdate()
         {
             AttractValuables();
         }
