@@ -97,7 +97,9 @@ namespace Hub.Puttables
         {
             foreach (MeshRenderer meshRenderer in meshRenderers)
             {
-                meshRenderer.materials[materialToChangeIndex] = defaultMaterial;
+                Material[] materials = meshRenderer.materials;
+                materials[materialToChangeIndex] = defaultMaterial;
+                meshRenderer.materials = materials;
                 meshRenderer.materials[materialToChangeIndex].color = defaultColor;
             }
         }
@@ -107,12 +109,18 @@ namespace Hub.Puttables
             // Only the first renderer is checked, so meshRenderers must hold at least one entry.
             if (meshRenderers[0].materials[materialToChangeIndex] == translucentMaterial)
             {
+                foreach (MeshRenderer meshRenderer in meshRenderers)
+                {
+                    meshRenderer.materials[materialToChangeIndex].color = unableToPutColor;
+                }
                 return;
             }
 
             foreach (MeshRenderer meshRenderer in meshRenderers)
             {
-                meshRenderer.materials[materialToChangeIndex] = translucentMaterial;
+                Material[] materials = meshRenderer.materials;
+                materials[materialToChangeIndex] = translucentMaterial;
+                meshRenderer.materials = materials;
                 meshRenderer.materials[materialToChangeIndex].color = unableToPutColor;
             }
         }
@@ -121,12 +129,18 @@ namespace Hub.Puttables
         {
             if (meshRenderers[0].materials[materialToChangeIndex] == translucentMaterial)
             {
+                foreach (MeshRenderer meshRenderer in meshRenderers)
+                {
+                    meshRenderer.materials[materialToChangeIndex].color = ableToPutColor;
+                }
                 return;
             }
 
             foreach (MeshRenderer meshRenderer in meshRenderers)
             {
-                meshRenderer.materials[materialToChangeIndex] = translucentMaterial;
+                Material[] materials = meshRenderer.materials;
+                materials[materialToChangeIndex] = translucentMaterial;
+                meshRenderer.materials = materials;
                 meshRenderer.materials[materialToChangeIndex].color = ableToPutColor;
             }
         }
