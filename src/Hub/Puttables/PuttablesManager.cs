@@ -385,6 +385,7 @@ namespace Hub.Puttables
             // Add throws on a duplicate id. BlockPuttable below keeps the same UI from spawning
             // the item again.
             _putPuttablesTransforms.Add(puttableDataId, _puttableGhostInstance.transform);
+            PuttableItem placedPuttableItem = _puttableGhostInstance;
             // These removal handlers capture this placement's data and ghost reference. They undo
             // the counts, the upgrade slot and the tracking lists that are set up below.
             _puttableGhostInstance.OnRemoved += () =>
@@ -405,7 +406,7 @@ namespace Hub.Puttables
                 }
                 UpdateUpgradeAmountTMP();
                 _activePuttableDatas.Remove(puttableData);
-                _activePuttableItems.Remove(_puttableGhostInstance);
+                _activePuttableItems.Remove(placedPuttableItem);
             };
             // Parenting to the bus makes the saved localPosition and localRotation relative to the
             // bus.
