@@ -41,11 +41,11 @@ namespace Menus {
             if (infoOverlayPanel == null) {
                 return;
             }
-            // Ignored at game end and during pause so the overlay does not cover those screens.
-            if (GameEnd.GameEndManager.IsGameEnd) {
+            // Opening is ignored at game end and during pause so the overlay does not cover those screens.
+            if (GameEnd.GameEndManager.IsGameEnd && context.performed) {
                 return;
             }
-            if (PauseMenu.IsPaused) {
+            if (PauseMenu.IsPaused && context.performed) {
                 return;
             }
 
