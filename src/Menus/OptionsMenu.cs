@@ -204,9 +204,9 @@ namespace Menus {
             resolutionDropdown.value = currentResolutionIndex;
             resolutionDropdown.RefreshShownValue();
             
-            // A saved index is used as is; if the display now has fewer sizes than when it was
-            // saved, resolutions[resolutionIndex] throws.
-            if (PlayerPrefs.HasKey("resolution")) {
+            // A saved index is used only while the display still lists that many sizes; otherwise
+            // the current size stays selected.
+            if (PlayerPrefs.HasKey("resolution") && PlayerPrefs.GetInt("resolution") < resolutions.Count) {
                 int resolutionIndex = PlayerPrefs.GetInt("resolution");
                 SetResolution(resolutionIndex);
                 resolutionDropdown.value = resolutionIndex;
