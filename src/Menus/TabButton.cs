@@ -52,9 +52,9 @@ namespace Menus
 
         public void SetHoverSprite()
         {
-            // The active state is read from the right image's current sprite. Hovering an active
-            // tab shows the active-hover pair rather than plain hover.
-            if (rightImage.sprite == rightTabActive)
+            // The active state is read from the right image's current sprite, or the left one's when
+            // there is no right image. Hovering an active tab shows the active-hover pair rather than plain hover.
+            if (rightImage != null ? rightImage.sprite == rightTabActive : leftImage != null && leftImage.sprite == leftTabActive)
             {
                 if (leftImage != null)
                     leftImage.sprite = leftTabActiveHover;
