@@ -342,7 +342,7 @@ namespace Money
             // if very much - remove all money
             if (amount > TotalAmount)
             {
-                _playerBills.ToList().ForEach(b => bagUnit.SetBillAmount(b.Key, 0));
+                _playerBills.ToList().ForEach(b => { _playerBills[b.Key] = 0; bagUnit.SetBillAmount(b.Key, 0); });
                 foreach (var b in initialAmounts)
                 {
                     bagUnit.SetBillAmount(b.Bill, 0);
