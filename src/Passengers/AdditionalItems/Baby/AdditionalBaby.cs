@@ -37,6 +37,9 @@ namespace Passengers.AdditionalItems.Baby
         [SerializeField] private float turnOffChanceIncrement;
         
         [SerializeField] private ParticleSystem noiseParticles;
+        private Transform _noiseParticlesParent;
+        private Vector3 _noiseParticlesLocalPosition;
+        private Quaternion _noiseParticlesLocalRotation;
 
         #region Public
 
@@ -54,6 +57,14 @@ namespace Passengers.AdditionalItems.Baby
             _turnOnChance = initialTurnOnChance;
             _turnOffChance = initialTurnOffChance;
             _lastDecisionTime = Time.time + makeDecisionCooldown;
+        }
+
+        private void OnDestroy()
+        {
+            if (noiseParticles != null && _noiseParticlesParent != null && noiseParticles.transform.parent == null)
+            {
+                Destroy(noiseParticles.gameObject);
+            }
         }
 
         #endregion
@@ -94,6 +105,18 @@ namespace Passengers.AdditionalItems.Baby
             
             // Unparenting keeps the particles in world space so they do not inherit the holder's
             // scale or movement.
+            var particlesTransform = noiseParticles.transform;
+            if (particlesTransform.parent != null)
+            {
+                _noiseParticlesParent = particlesTransform.parent;
+                _noiseParticlesLocalPosition = particlesTransform.localPosition;
+                _noiseParticlesLocalRotation = particlesTransform.localRotation;
+            }
+            else if (_noiseParticlesParent != null)
+            {
+                particlesTransform.position = _noiseParticlesParent.TransformPoint(_noiseParticlesLocalPosition);
+                particlesTransform.rotation = _noiseParticlesParent.rotation * _noiseParticlesLocalRotation;
+            }
             noiseParticles.transform.SetParent(null);
             noiseParticles.transform.localScale = Vector3.one;
             noiseParticles.Play();
