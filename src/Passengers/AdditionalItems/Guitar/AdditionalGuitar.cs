@@ -42,11 +42,28 @@ namespace Passengers.AdditionalItems.Guitar
         [SerializeField] private float turnOffChanceIncrement;
 
         [SerializeField] private ParticleSystem noiseParticles;
+        private Transform _particlesParent;
+        private Vector3 _particlesLocalPos;
+        private Quaternion _particlesLocalRot;
         
+        private void OnDestroy()
+        {
+            // Detached particles are not destroyed with the guitar.
+            if (noiseParticles != null && noiseParticles.transform.parent == null)
+            {
+                Destroy(noiseParticles.gameObject);
+            }
+        }
+
         private void Start()
         {
             // Any hit stops the playing.
             _holder.OnGettingHit += () => { Deactivate(); };
+            
+            // Original placement of the particles, used to bring them back to the guitar on each start.
+            _particlesParent = noiseParticles.transform.parent;
+            _particlesLocalPos = noiseParticles.transform.localPosition;
+            _particlesLocalRot = noiseParticles.transform.localRotation;
             
             _turnOnChance = initialTurnOnChance;
             _turnOffChance = initialTurnOffChance;
@@ -93,6 +110,10 @@ namespace Passengers.AdditionalItems.Guitar
             
             // Detached so the guitar's transform does not carry the particles; scale reset to one
             // for the same reason.
+            if (_particlesParent != null)
+            {
+                noiseParticles.transform.SetPositionAndRotation(_particlesParent.TransformPoint(_particlesLocalPos), _particlesParent.rotation * _particlesLocalRot);
+            }
             noiseParticles.transform.SetParent(null);
             noiseParticles.transform.localScale = Vector3.one;
             noiseParticles.Play();
