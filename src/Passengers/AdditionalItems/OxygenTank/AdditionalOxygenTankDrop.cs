@@ -131,11 +131,11 @@ namespace Passengers.AdditionalItems.OxygenTank
                 leakParticles[_leakLocationIndex].Play();
             }
 
-            // Thrust points opposite to the nozzle direction and is applied in the tank's local
-            // space every frame.
+            // Thrust points opposite to the nozzle direction and is applied in world space
+            // every frame.
             Vector3 forceDirection = -leakLocations[_leakLocationIndex].forward;
 
-            rb.AddRelativeForce(forceDirection * leakForce, ForceMode.Force);
+            rb.AddForce(forceDirection * leakForce, ForceMode.Force);
         }
 
         public override void OnCollisionEnter(Collision other)
