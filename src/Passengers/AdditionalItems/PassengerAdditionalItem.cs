@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 namespace Passengers.AdditionalItems
@@ -40,10 +41,17 @@ namespace Passengers.AdditionalItems
                 _holder = value;
                 _holder.OnKnockedOut += _ =>
                 {
+                    OnHolderKnockedOut?.Invoke();
                     FullyDeactivate();
                 };
             }
         }
+
+        /// <summary>
+        /// Raised on the holder's knock-out just before the item is fully deactivated, so a
+        /// knock-out effect subscribed later still runs while the item can be used.
+        /// </summary>
+        protected event Action OnHolderKnockedOut;
 
         [SerializeField] protected Material defaultMat;
         public Material DefaultMat => defaultMat;

@@ -31,7 +31,7 @@ namespace Passengers.AdditionalItems.AnimalFeedBag
             _lastDecisionTime = Time.time + makeDecisionCooldown;
             
             _holder.OnGettingHit += Activate;
-            _holder.OnKnockedOut += (_) => Activate();
+            OnHolderKnockedOut += Activate;
         }
 
         public override void Activate()

@@ -12,7 +12,7 @@ namespace Passengers.AdditionalItems.Baban
         private void Start()
         {
             _holder.OnGettingHit += Activate;
-            _holder.OnKnockedOut += _ => Activate();
+            OnHolderKnockedOut += Activate;
         }
 
         public override void Activate()

@@ -32,7 +32,7 @@ namespace Passengers.AdditionalItems.BlackHoleBag
             _holder.OnGettingHit += Activate;
             // The knockout event passes an argument that Activate does not take, so a lambda
             // discards it.
-            _holder.OnKnockedOut += _ => Activate();
+            OnHolderKnockedOut += Activate;
         }
         
         public override void Activate()

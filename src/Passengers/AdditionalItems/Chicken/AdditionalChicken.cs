@@ -13,7 +13,7 @@ namespace Passengers.AdditionalItems.Chicken
         private void Start()
         {
             _holder.OnGettingHit += Activate;
-            _holder.OnKnockedOut += _ => Activate();
+            OnHolderKnockedOut += Activate;
         }
         
         public override void Activate()

@@ -35,7 +35,7 @@ namespace Passengers.AdditionalItems.CornBucket
             // Both holder events reuse Activate, so the drop budget and the activation guards
             // cover them too.
             _holder.OnGettingHit += Activate;
-            _holder.OnKnockedOut += _ => Activate();
+            OnHolderKnockedOut += Activate;
         }
         
         public override void Activate()

@@ -27,7 +27,7 @@ namespace Passengers.AdditionalItems.CrabBucket
             _lastDecisionTime = Time.time + makeDecisionCooldown;
             
             _holder.OnGettingHit += Activate;
-            _holder.OnKnockedOut += _ => { Activate();};
+            OnHolderKnockedOut += Activate;
         }
         
         public override void Activate()

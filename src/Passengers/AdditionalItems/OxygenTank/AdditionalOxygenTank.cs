@@ -18,7 +18,7 @@ namespace Passengers.AdditionalItems.OxygenTank
         private void Start()
         {
             _holder.OnGettingHit += Activate;
-            _holder.OnKnockedOut += passenger => Activate();
+            OnHolderKnockedOut += Activate;
             _lastDecisionTime = Time.time + makeDecisionCooldown;
         }
 

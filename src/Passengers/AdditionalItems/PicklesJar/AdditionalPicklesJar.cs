@@ -32,7 +32,7 @@ namespace Passengers.AdditionalItems.PicklesJar
             _lastDecisionTime = Time.time + makeDecisionCooldown;
             _holder.OnGettingHit += Activate;
             // Both holder events share Activate, so a hit and a knockout each cost one drop.
-            _holder.OnKnockedOut += passenger => Activate();
+            OnHolderKnockedOut += Activate;
         }
 
         public override void Activate()

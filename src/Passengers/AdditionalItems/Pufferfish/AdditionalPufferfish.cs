@@ -9,7 +9,7 @@ namespace Passengers.AdditionalItems.Pufferfish {
 
     private void Start() {
       _holder.OnGettingHit += () => Activate();
-      _holder.OnKnockedOut += _ => Activate();
+      OnHolderKnockedOut += Activate;
     }
 
 

@@ -27,7 +27,7 @@ namespace Passengers.AdditionalItems.SeaUrchin {
       // These handlers are never removed, so they can fire after this object is destroyed. The
       // this == null check in Activate covers that case.
       _holder.OnGettingHit += () => Activate();
-      _holder.OnKnockedOut += _ => Activate();
+      OnHolderKnockedOut += Activate;
     }
 
 

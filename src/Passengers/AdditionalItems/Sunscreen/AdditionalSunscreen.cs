@@ -28,7 +28,7 @@ namespace Passengers.AdditionalItems.Sunscreen
             _lastDecisionTime = Time.time + makeDecisionCooldown;
 
             _holder.OnGettingHit += Activate;
-            _holder.OnKnockedOut += _ => { Activate(); }; 
+            OnHolderKnockedOut += Activate; 
         }
 
         public override void Activate()

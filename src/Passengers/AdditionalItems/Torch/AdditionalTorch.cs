@@ -17,7 +17,7 @@ namespace Passengers.AdditionalItems.Torch
         private void Start()
         {
             _holder.OnGettingHit += Activate;
-            _holder.OnKnockedOut += _ =>
+            OnHolderKnockedOut += () =>
             {
                 Activate();
             };

@@ -28,7 +28,7 @@ namespace Passengers.AdditionalItems.ToxicFlower
             // First random cloud waits at least two cooldowns from start.
             _lastDecisionTime = Time.time + makeDecisionCooldown;
             _holder.OnGettingHit += Activate;
-            _holder.OnKnockedOut += _ =>
+            OnHolderKnockedOut += () =>
             {
                 Activate();
             };

@@ -30,7 +30,7 @@ namespace Passengers.AdditionalItems.TubeBorsch
             // cooldowns.
             _lastDecisionTime = Time.time + makeDecisionCooldown;
             _holder.OnGettingHit += Activate;
-            _holder.OnKnockedOut += _ =>
+            OnHolderKnockedOut += () =>
             {
                 Activate();
             };
