@@ -34,6 +34,11 @@ namespace Passengers.AdditionalItems.Speaker {
       _lastDecisionTime = Time.time + makeDecisionCooldown;
     }
 
+    private void OnDestroy() {
+      // Detached particles are not destroyed with the speaker.
+      if (noiseParticles != null && noiseParticles.transform.parent == null) Destroy(noiseParticles.gameObject);
+    }
+
     public override void Activate() {
       if (!_canBeUsed) return;
       if (_isActivated) return;
@@ -55,6 +60,7 @@ namespace Passengers.AdditionalItems.Speaker {
       // Unparents the particles so they stay in place and keep their own scale instead of
       // following the holder.
       noiseParticles.transform.SetParent(null);
+      noiseParticles.transform.position = transform.position;
       noiseParticles.transform.localScale = Vector3.one;
       noiseParticles.Play();
 
