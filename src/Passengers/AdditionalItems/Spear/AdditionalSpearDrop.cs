@@ -113,7 +113,7 @@ namespace Passengers.AdditionalItems.Spear
 
                 // 0 degrees means the spear hit straight into the surface; a glancing hit beyond
                 // maxImpactAngle bounces off.
-                float impactAngle = Vector3.Angle(transform.forward, -closestContact.normal);
+                float impactAngle = Vector3.Angle(transform.up, -closestContact.normal);
                 if (impactAngle > maxImpactAngle)
                 {
                     return;
