@@ -169,6 +169,7 @@ namespace Passengers
             {
                 // Without a dinosaur marker, -1 is passed, and it is never used because every
                 // dinosaur step checks the flag.
+                yield return new WaitUntil(() => gameObject.activeInHierarchy);
                 StartCoroutine(SetThresholdsSmoothly(controllerThresholdValue, shopkeeperThresholdValue, hasDinosaurThreshold ? dinosaurThresholdValue : -1));
             }
             else
