@@ -86,9 +86,8 @@ namespace Passengers.Items.Cash
 
         public override void RenderItem(Action callback = null)
         {
-            // The callback is not forwarded to the base, so a caller's callback is never invoked
-            // here.
-            base.RenderItem();
+            // The callback is forwarded to the base, which invokes it.
+            base.RenderItem(callback);
             valueTMP.enabled = true;
         }
 
