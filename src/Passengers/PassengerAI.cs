@@ -137,6 +137,8 @@ namespace Passengers
 
         private bool SetRandomSeat()
         {
+            if (_chosenSeat != null && !_isSitting) _chosenSeat.IsOccupied = false;
+
             var unoccupiedSeats = passengersManagerSocket.Instance.Seats.Where(s => !s.IsOccupied).ToList();
 
             if (unoccupiedSeats.Count == 0) return false;
@@ -151,6 +153,8 @@ namespace Passengers
 
         private bool SetFurthestSeat()
         {
+            if (_chosenSeat != null && !_isSitting) _chosenSeat.IsOccupied = false;
+
             var unoccupiedSeats = passengersManagerSocket.Instance.Seats.Where(s => !s.IsOccupied).ToList();
 
             if (unoccupiedSeats.Count == 0) return false;
