@@ -357,7 +357,7 @@ namespace Passengers
                 var year = Convert.ToInt32(suitablePassengerTypeToSpawn.DateOfBirth);
                 var date = DetermineDateOfBirth(ageGroup);
 
-                dateOfBirth = new DateTime(year, date.Month, date.Day);
+                dateOfBirth = new DateTime(year, date.Month, Math.Min(date.Day, DateTime.DaysInMonth(year, date.Month)));
             }
             else
             {
@@ -703,7 +703,7 @@ namespace Passengers
                 var year = Convert.ToInt32(typeToSpawn.DateOfBirth);
                 var date = DetermineDateOfBirth(ageGroup);
 
-                dateOfBirth = new DateTime(year, date.Month, date.Day);
+                dateOfBirth = new DateTime(year, date.Month, Math.Min(date.Day, DateTime.DaysInMonth(year, date.Month)));
             }
             else
             {
