@@ -18,6 +18,7 @@ namespace Pickupables
         [SerializeField] private LayerMask collisionSoundMask;
         [SerializeField] protected Rigidbody rb;
         [SerializeField] private float destroyDelay;
+        private Coroutine _removeCoroutine;
 
         [SerializeField] private AudioSource pickupSound;
         [SerializeField] protected AudioSource hitSound;
@@ -67,6 +68,11 @@ namespace Pickupables
         {
             if ((busMask.value & 1 << other.transform.gameObject.layer) > 0)
             {
+                if (_removeCoroutine != null)
+                {
+                    StopCoroutine(_removeCoroutine);
+                    _removeCoroutine = null;
+                }
                 _isInBus = true;
                 _busTransform = other.transform;
                 _busUnit = _busTransform.GetComponentInParent<Bus.BusUnit>();
@@ -82,7 +88,7 @@ namespace Pickupables
                 transform.SetParent(null);
                 // Items that fall out are removed after a delay and shrink away instead of
                 // vanishing at once.
-                StartCoroutine( RemoveItemWithDelay(destroyDelay));
+                _removeCoroutine = StartCoroutine( RemoveItemWithDelay(destroyDelay));
                 _isInBus = false;
             }
         }
