@@ -135,6 +135,11 @@ namespace Player
                     // crosshair was off, not every frame.
                     if (!_isCrosshairActive || _raycastedObj != hit.collider.gameObject)
                     {
+                        if (_raycastedObj != hit.collider.gameObject)
+                        {
+                            _currentObjTime = 0;
+                            interactProgress.fillAmount = 0;
+                        }
                         _raycastedObj = hit.collider.gameObject;
 
                         // Remove outlines of all objejcts
