@@ -115,7 +115,7 @@ namespace Player
                     NavMeshHit hit;
                     // Snaps the spot onto the bus floor area within 3 units; if nothing is found,
                     // the unsnapped spot is kept.
-                    if (NavMesh.SamplePosition(_targetPos, out hit, 3f, 1 << busFloorAreaType))
+                    if (NavMesh.SamplePosition(transform.parent.TransformPoint(_targetPos), out hit, 3f, 1 << busFloorAreaType))
                     {
                         _targetPos = transform.parent.InverseTransformPoint(hit.position);
                     }
@@ -153,7 +153,7 @@ namespace Player
                     _targetPos = _activeNPC.transform.localPosition +
                                  secondTemp * _activeNPC.InteractionDistance;
                     NavMeshHit hit;
-                    if (NavMesh.SamplePosition(_targetPos, out hit, 3f, 1 << busFloorAreaType))
+                    if (NavMesh.SamplePosition(transform.parent.TransformPoint(_targetPos), out hit, 3f, 1 << busFloorAreaType))
                     {
                         _targetPos = transform.parent.InverseTransformPoint(hit.position);
                     }
@@ -181,7 +181,7 @@ namespace Player
                 {
                     _targetPos = pos;
                     NavMeshHit hit;
-                    if (NavMesh.SamplePosition(_targetPos, out hit, 3f, 1 << busFloorAreaType))
+                    if (NavMesh.SamplePosition(transform.parent.TransformPoint(_targetPos), out hit, 3f, 1 << busFloorAreaType))
                     {
                         _targetPos = transform.parent.InverseTransformPoint(hit.position);
                     }
