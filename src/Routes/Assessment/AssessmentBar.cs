@@ -384,8 +384,9 @@ namespace Routes.Assessment
             }
             else
             {
-                // The instant path bypasses the coroutine, so _currentTargetValue keeps its old
-                // value and a later OnDisable will snap back to that value.
+                // The instant path bypasses the coroutine, so the target is stored here for a later
+                // OnDisable.
+                _currentTargetValue = value;
                 assessmentSlider.value = value;
                 UpdateNoteImage(value);
                 _currentPercentage = value / assessmentSlider.maxValue;
