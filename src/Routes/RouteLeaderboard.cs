@@ -26,6 +26,8 @@ namespace Routes
 
         [SerializeField] private GameObject rowObjectPrefab;
 
+        private int longestEntryCount;
+
         [SerializeField] private Sprite fNoteSprite;
         [SerializeField] private Sprite eNoteSprite;
         [SerializeField] private Sprite dNoteSprite;
@@ -125,10 +127,11 @@ namespace Routes
                 }
             }
 
-            // Content height is row count times prefab row height, e.g. 12 entries of 40 units
+            // Content height is the longer list's row count times prefab row height, e.g. 12 entries of 40 units
             // give 480, so the scrollbar range matches the rows.
             var rowHeight = rowObjectPrefab.GetComponent<RectTransform>().rect.height;
-            var contentHeight = entries.Count * rowHeight;
+            longestEntryCount = Mathf.Max(longestEntryCount, entries.Count);
+            var contentHeight = longestEntryCount * rowHeight;
             scrollableContent.GetComponent<RectTransform>().sizeDelta = new Vector2(0f, contentHeight);
         }
 
