@@ -77,8 +77,6 @@ namespace Routes
 
 		void Start()
 		{
-			flipPageLeftAction.action.performed += FlipPageLeftWrapper;
-			flipPageRightAction.action.performed += FlipPageRightWrapper;
 			showLeaderboardAction.action.performed += ShowLeaderboardWrapper;
 			leaderboards.ForEach(leaderboard =>
 			{
@@ -379,6 +377,12 @@ namespace Routes
 
 				_routePages[i].UnlockRoutesTemp();
 			}
+		}
+
+		private void OnEnable()
+		{
+			flipPageLeftAction.action.performed += FlipPageLeftWrapper;
+			flipPageRightAction.action.performed += FlipPageRightWrapper;
 		}
 
 		/// <summary>
