@@ -538,6 +538,7 @@ namespace Shop.Consumables
         {
             _ownedConsumables.Add(SellableItemType.TicketsGrenade);
             _hasTicketsGrenade = true;
+            _ticketsGrenadeUsed = false;
             UpdateConsumableIcons();
         }
 
