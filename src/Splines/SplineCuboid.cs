@@ -40,8 +40,8 @@ namespace Splines
 
         private void Awake()
         {
-            // Awake and OnEnable both subscribe, so the handler can be attached twice and Rebuild
-            // can run twice per change.
+            // Awake and OnEnable both subscribe; OnEnable removes any earlier subscription first,
+            // so the handler is attached once.
             Spline.Changed += OnSplineChanged;
             Rebuild();
         }
@@ -240,6 +240,7 @@ namespace Splines
 
         private void OnEnable()
         {
+            Spline.Changed -= OnSplineChanged;
             Spline.Changed += OnSplineChanged;
             // Only the sample lists are refreshed here. The mesh is rebuilt only in Awake or on a
             // spline change.
