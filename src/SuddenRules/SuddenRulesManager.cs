@@ -209,7 +209,7 @@ namespace SuddenRules
 			{
 				// In endless runs big and small rules alternate, and small ones are used once the
 				// big pool is empty. Each chosen rule is removed, so it is never drawn twice.
-				if (_lastWasBigRule || bigSuddenRulesOptions.Count == 0)
+				if ((_lastWasBigRule && smallSuddenRulesOptions.Count > 0) || bigSuddenRulesOptions.Count == 0)
 				{
 					rule = smallSuddenRulesOptions[Random.Range(0, smallSuddenRulesOptions.Count)];
 					smallSuddenRulesOptions.Remove(rule);
