@@ -103,6 +103,7 @@ namespace Tutorial
         [SerializeField]
         private Material glowMaterial;
         private Dictionary<GameObject, Material> originalMaterials = new();
+        private Dictionary<GameObject, Material[]> _originalMaterialArrays = new();
 
         [SerializeField]
         private Image lowerScreenHint;
@@ -693,8 +694,8 @@ namespace Tutorial
         }
 
         /// <summary>
-        /// Gives the object a single glow material that carries the original base map. The first
-        /// material is remembered only on the first call, so calling this twice still restores the
+        /// Gives the object a single glow material that carries the original base map. The original
+        /// materials are remembered only on the first call, so calling this twice still restores the
         /// true original.
         /// </summary>
         public void SetGlowMaterial(GameObject obj)
@@ -708,6 +709,7 @@ namespace Tutorial
             if (!originalMaterials.ContainsKey(obj))
             {
                 originalMaterials.Add(obj, renderer.materials[0]);
+                _originalMaterialArrays[obj] = currentMaterials;
             }
 
             glowMaterials[0] = new Material(glowMaterial);
@@ -715,7 +717,7 @@ namespace Tutorial
             renderer.materials = glowMaterials;
         }
         /// <summary>
-        /// Puts back the remembered first material only. Objects that were never made to glow are
+        /// Puts back the remembered original materials. Objects that were never made to glow are
         /// left unchanged.
         /// </summary>
         public void ResetGlowMaterial(GameObject obj)
@@ -730,6 +732,11 @@ namespace Tutorial
                 renderer.materials = originalMaterialsArray;
                 // Removes any null slots that remain from the array built in SetGlowMaterial.
                 renderer.materials = renderer.materials.Where(m => m != null).ToArray();
+                if (_originalMaterialArrays.TryGetValue(obj, out var allMaterials))
+                {
+                    _originalMaterialArrays.Remove(obj);
+                    renderer.materials = allMaterials;
+                }
             }
         }
 
