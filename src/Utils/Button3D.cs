@@ -92,7 +92,7 @@ namespace Utils
             }
 
             // Input is ignored while paused or when the cursor isn't over this button.
-            if (PauseMenu.IsPaused)
+            if (PauseMenu.IsPaused || !enabled)
             {
                 return;
             }
