@@ -78,10 +78,27 @@ namespace Utils
             {
                 // A zero newScaleX or newScaleZ divides by zero here and leaves infinite
                 // positions.
-                Refresh(1 / newScaleX, 1 / newScaleZ);
+                Unscale(planeMesh, newScaleX, newScaleZ, 0);
+                Unscale(frontBorderMesh, newScaleX, 1, biasX);
+                Unscale(backBorderMesh, newScaleX, 1, biasX);
+                Unscale(leftBorderMesh, newScaleZ, 1, biasZ);
+                Unscale(rightBorderMesh, newScaleZ, 1, biasZ);
                 Initialize(false);
                 Refresh(newScaleX, newScaleZ);
             }
+        }
+
+        private static void Unscale(ProBuilderMesh mesh, float scaleX, float scaleZ, float bias)
+        {
+            Vertex[] vertices = mesh.GetVertices();
+            for (int i = 0; i < vertices.Length; i++)
+            {
+                var position = vertices[i].position;
+                position.x -= position.x < 0 ? -bias : bias;
+                vertices[i].position = Vector3.Scale(position, new Vector3(1 / scaleX, 1, 1 / scaleZ));
+            }
+
+            mesh.SetVertices(vertices);
         }
 
         private void LateUpdate()
