@@ -487,7 +487,8 @@ namespace Utils
                 }
             
                 // If we have any display strings, return the concatenated string
-                return displayString.Trim();
+                if (!string.IsNullOrEmpty(displayString))
+                    return displayString.Trim();
             }
 
             return action.action.GetBindingDisplayString();
