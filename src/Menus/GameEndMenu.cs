@@ -41,9 +41,9 @@ namespace Menus {
                 if (device is Gamepad || device is Keyboard) {
                     // Tutorial is checked before endless, and the regular panel is the fallback
                     // when neither is open.
-                    if (tutorialEndPanel.activeSelf) {
+                    if (tutorialEndPanel != null && tutorialEndPanel.activeSelf) {
                         EventSystem.current.SetSelectedGameObject(firstItemTutorial);
-                    } else if (endlessEndPanel.activeSelf) {
+                    } else if (endlessEndPanel != null && endlessEndPanel.activeSelf) {
                         EventSystem.current.SetSelectedGameObject(firstItemEndless);
                     } else {
                         EventSystem.current.SetSelectedGameObject(firstItem);
