@@ -144,7 +144,7 @@ namespace Bus.Windows
             waterPouringParticles.Stop();
         }
 
-        void Update()
+        void FixedUpdate()
         {
             if (!_isBroken)
                 return;
@@ -152,7 +152,7 @@ namespace Bus.Windows
             if (!isUnderwater)
             {
                 // Overlap scans are throttled to one per interval, but the pull force is applied
-                // every frame to whatever was collected.
+                // every physics step to whatever was collected.
                 if (Time.time - _checkForThingsTimer > checkForThingsInterval)
                 {
                     _checkForThingsTimer = Time.time;

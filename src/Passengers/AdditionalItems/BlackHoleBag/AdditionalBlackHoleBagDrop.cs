@@ -123,7 +123,7 @@ namespace Passengers.AdditionalItems.BlackHoleBag
             }
         }
 
-        private void Update()
+        private void FixedUpdate()
         {
             if (!_isAttracting) return;
             

@@ -53,7 +53,7 @@ namespace Passengers.AdditionalItems.JellyfishJar
             _noWaterDisappearTimer = Time.time;
         }
 
-        private void Update()
+        private void FixedUpdate()
         {
             // Leaving water restores gravity and free rotation once, then restarts the expiry
             // clock; after noWaterDisappearTime seconds out of water the drop hides and is
@@ -70,7 +70,7 @@ namespace Passengers.AdditionalItems.JellyfishJar
                 
                 if (Time.time - _noWaterDisappearTimer > noWaterDisappearTime)
                 {
-                    // Runs every frame once expired, so HideItem may be called again until the
+                    // Runs every physics step once expired, so HideItem may be called again until the
                     // object is gone.
                     HideItem(() => Destroy(gameObject));
                 }

@@ -103,11 +103,11 @@ namespace Passengers.AdditionalItems.OxygenTank
             if (statsManagerSocket?.Instance != null) statsManagerSocket.Instance.OxygenTanksCollected++;
         }
 
-        public void Update()
+        public void FixedUpdate()
         {
             if (!_isFlying) return;
 
-            // After leakTime the jet stops. The rest of this frame still applies force once.
+            // After leakTime the jet stops. The rest of this step still applies force once.
             if (Time.time - _leakStartTime > leakTime)
             {
                 airHissSound.Stop();
@@ -132,7 +132,7 @@ namespace Passengers.AdditionalItems.OxygenTank
             }
 
             // Thrust points opposite to the nozzle direction and is applied in world space
-            // every frame.
+            // every physics step.
             Vector3 forceDirection = -leakLocations[_leakLocationIndex].forward;
 
             rb.AddForce(forceDirection * leakForce, ForceMode.Force);

@@ -45,8 +45,8 @@ namespace Passengers.AdditionalItems.Pufferfish {
       _appearTime = Time.time;
     }
 
-    private void Update() {
-      // Explode calls Destroy, which is deferred, so the rest of this frame still runs.
+    private void FixedUpdate() {
+      // Explode calls Destroy, which is deferred, so the rest of this step still runs.
       if (Time.time - _appearTime > explodeTime) Explode();
 
       // Out of water, gravity is restored. In water, gravity is replaced by the sway forces.
