@@ -58,10 +58,12 @@ public class FightSceneTests : SceneTest
     {
         BoardFirstStop();
         var rider = StartFight();
+        RouteScene.ExtraFactory(AdditionalItem.BeachBall).CreateItem((Transform)Fields.Get(rider, "additionalItemSpawnLocation"), rider);
         var fight = rider.GetComponent<PassengerFight>();
         int money = Money.TotalAmount;
         for (int i = 0; i < 20 && !rider.IsKnockedOut; i++) Answer();
         Assert.True(rider.IsKnockedOut && rider.IsInBus);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Passengers.AdditionalItems.BeachBall.AdditionalBeachBallDrop>()); // the knock-out drops the rider's ball
         Assert.Equal(0, fight.Health);
         Assert.False(Find<FightController>().enabled); // back to the regular state
         Assert.Equal(money + 5, Money.TotalAmount); // the won-fight reward
@@ -73,12 +75,24 @@ public class FightSceneTests : SceneTest
     public void UnblockedPunchesCostHealthAndLosingEndsTheFightStunned()
     {
         BoardFirstStop();
+        int Health() => (int)Fields.Get(Find<FightController>(), "_health");
         var rider = StartFight();
+        int health = Health();
+        Assert.True(EngineHost.RunUntil(() => Health() != health, 10f)); // an unanswered attack
+        int hit = health - Health();
+        Run("press Cancel", "release Cancel", "wait 1"); // walked away: the next fight with the rider is the second
+        Assert.False(Find<FightController>().enabled);
+        StartFight();
+        health = Health();
+        Assert.True(EngineHost.RunUntil(() => Health() != health, 10f));
+        Assert.Equal(hit, health - Health()); // an attack costs as much as in the first fight
         int money = Money.TotalAmount;
         for (int i = 0; i < 20 && Find<FightController>().enabled; i++) Answer(block: false);
         Assert.True(rider.HasWonFight); // the rider won: the player ran out of health
         Assert.False(rider.IsKnockedOut);
         Assert.Equal(money - 10, Money.TotalAmount); // the lost-fight fine
+        Money.DeductAmountFromBag(Money.TotalAmount + 1); // a fine above what the bag holds empties it
+        Assert.Equal(0, Money.TotalAmount);
         Run("wait 2.5"); // stunned, then back to the regular state
         Assert.Equal(StateControl.States.RegularState, Find<StateControl.StateController>().CurrentState);
         NoErrors();

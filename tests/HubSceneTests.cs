@@ -235,6 +235,7 @@ public class HubSceneTests : IDisposable
         Assert.True(Saved().PuttablesPositions.ContainsKey("suburbs-day-E"));
         Run("click Resume", "aim Puttable_suburbs-day-E(Clone)", "press Interact", "release Interact", "wait 0.1");
         Assert.Null(GameObject.Find("Puttable_suburbs-day-E(Clone)"));
+        Assert.All((List<PuttableItem>)Fields.Get(Find<PuttablesManager>(), "_activePuttableItems"), item => Assert.True(item != null)); // the taken one is no longer listed
 
         // Taking a saved upgrade off (its slot's remove button) makes room for one on the left wall; the route's bus has it
         // at the same place, 0.05 off its wall (inner face at x = -1.3), facing into the bus, its area over the aisle.
@@ -265,6 +266,7 @@ public class HubSceneTests : IDisposable
         int score = (int)Fields.Get(arcade, "_score");
         Assert.True(score > 0);
         Assert.Equal("Score " + score, GameObject.Find("GameOverScore").GetComponent<TMPro.TMP_Text>().text);
+        Run("press Proceed", "release Proceed", "wait 0.1"); // a new run starts from 0 before the cabinet is left
         Run("press Cancel", "release Cancel", "wait 0.2", "press Pause", "release Pause");
         Assert.Equal(score, Saved().Arcade8bitHighscore);
     }

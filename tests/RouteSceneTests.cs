@@ -59,6 +59,13 @@ public class RouteSceneTests : SceneTest
         Riders.OnPassengerEnteredBus += p => boardedAt.Add(Math.Abs(p.transform.localPosition.x));
         BoardFirstStop();
         Assert.All(Riders.PassengersInBus, p => Assert.Equal(Find<BusUnit>().transform, p.transform.parent));
+        // A rider's behaviour reset on its way to a seat gives that seat up for the one it picks next.
+        PassengerAI walker = null;
+        Assert.True(EngineHost.RunUntil(() => (walker = Riders.PassengersInBus.Select(p => p.GetComponent<PassengerAI>())
+            .FirstOrDefault(a => Fields.Get(a, "_chosenSeat") != null && !a.GetComponent<Passenger>().IsSitting)) != null, 20f));
+        int occupied = Riders.Seats.Count(s => s.IsOccupied);
+        for (int i = 0; i < 3; i++) walker.SetBusBehaviour();
+        Assert.Equal(occupied, Riders.Seats.Count(s => s.IsOccupied));
         // Riders take seats or stand; those whose stop it is walk off there and are removed.
         var left = new HashSet<Passenger>();
         var rode = new HashSet<Passenger>();
