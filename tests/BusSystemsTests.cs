@@ -33,7 +33,7 @@ public class BusSystemsTests : SceneTest
     /// <summary>Closes the sudden-rule panel (Proceed after its no-input time).</summary>
     private static void CloseRulePanel() => Run("wait 1.1", "press Proceed", "release Proceed", "wait 0.1");
 
-    // 51: with frequency 1 a rule is drawn at stops 1..3 (not at stop 0 nor the last stop), shown on the
+    // with frequency 1 a rule is drawn at stops 1..3 (not at stop 0 nor the last stop), shown on the
     // panel (paused until Proceed), on the bus board and in the info overlay; banning rules fine each
     // violator at each stop (count x the fine drawn at apply).
     [Fact]
@@ -81,7 +81,7 @@ public class BusSystemsTests : SceneTest
         NoErrors();
     }
 
-    // 51: no rule is drawn at a stop reached with the inspector aboard.
+    // no rule is drawn at a stop reached with the inspector aboard.
     [Fact]
     public void NoRuleIsDrawnWhileTheInspectorIsAboard()
     {
@@ -106,7 +106,7 @@ public class BusSystemsTests : SceneTest
         Assert.NotEmpty(drawnAt);
     }
 
-    // 51: each environment rule changes the balance values or the scene when applied.
+    // each environment rule changes the balance values or the scene when applied.
     [Fact]
     public void EnvironmentRulesChangeTheBalanceAndTheScene()
     {
@@ -168,7 +168,7 @@ public class BusSystemsTests : SceneTest
         NoErrors();
     }
 
-    // 52: the discontent bar follows the riders' average; on the prehistoric route, past the balance
+    // the discontent bar follows the riders' average; on the prehistoric route, past the balance
     // threshold (0.9) the dinosaur catches the bus and the run ends lost.
     [Fact]
     public void DiscontentBarShowsTheAverageAndTheDinosaurEndsTheRunPastItsThreshold()
@@ -192,7 +192,7 @@ public class BusSystemsTests : SceneTest
         NoErrors();
     }
 
-    // 52: the dinosaur catching the bus while it stands at a stop ends the run without replaying the stop or
+    // the dinosaur catching the bus while it stands at a stop ends the run without replaying the stop or
     // driving on.
     [Fact]
     public void DinosaurAtAStopNeitherReplaysTheStopNorDrivesOn()
@@ -218,7 +218,7 @@ public class BusSystemsTests : SceneTest
 
     private static AudioSource Sound(string owner, string name) => Named(owner).transform.Find(name).GetComponent<AudioSource>();
 
-    // 45: a door button toggles its two doors (between stops), the bell button rings; a broken door's
+    // a door button toggles its two doors (between stops), the bell button rings; a broken door's
     // button or one held by the door sensor answers with its deactivated sound; doors blocked by the
     // inspector stay shut.
     [Fact]
@@ -263,7 +263,7 @@ public class BusSystemsTests : SceneTest
         NoErrors();
     }
 
-    // 47: at night the four levers start lit and drain the generator (60) 1 a second each; at 0 an outage
+    // at night the four levers start lit and drain the generator (60) 1 a second each; at 0 an outage
     // turns them all off and locks them; refilling (10 from the bag) brings back those that were on.
     // By day the night parts are hidden.
     [Fact]
@@ -306,7 +306,7 @@ public class BusSystemsTests : SceneTest
         Assert.All(UnityEngine.Object.FindObjectsOfType<LightLever>(true), l => Assert.False(l.gameObject.activeSelf));
     }
 
-    // 46: in space a window breaks at each balance interval (4 s here); its air leak knocks the riders
+    // in space a window breaks at each balance interval (4 s here); its air leak knocks the riders
     // near it down and pulls them out through the window's gap in the side wall (a kick-out); a whole
     // window's pane holds them in. Holding Interact for its repair time (2 s) mends it.
     [Fact]
@@ -357,7 +357,7 @@ public class BusSystemsTests : SceneTest
         NoErrors();
     }
 
-    // 46: underwater a broken window lets the water in (balance speed per broken window); it slows the
+    // underwater a broken window lets the water in (balance speed per broken window); it slows the
     // riders, past 1.5 m the underwater view starts and after the drowning time the run is lost.
     [Fact]
     public void UnderwaterWindowsFloodTheBusAndDrownTheRun()
@@ -379,7 +379,7 @@ public class BusSystemsTests : SceneTest
         Assert.True(SteamManager.Instance.IsAchievementUnlocked("ACH_DROWN"));
     }
 
-    // 48: the radio plays its calm part from the start; Interact pauses and resumes it; when an
+    // the radio plays its calm part from the start; Interact pauses and resumes it; when an
     // inspector is due the calm part fades out and the tense part in.
     [Fact]
     public void RadioTogglesAndTurnsTenseWhileAnInspectorIsComing()
@@ -424,7 +424,7 @@ public class BusSystemsTests : SceneTest
             "\"PuttablesRotations\":{\"keys\":[" + Keys(ids) + "],\"values\":[" + string.Join(",", placed.Select(p => Q(HubRotation(p.at)))) + "]}}");
     }
 
-    // 50: every upgrade kind placed in the hub is put in the bus at its place; the interactable ones work
+    // every upgrade kind placed in the hub is put in the bus at its place; the interactable ones work
     // (ticket printer +1 ticket once refilled, slot machine for 5, slowdown button halves the speed, tip
     // jar hands its tips over) and the door sensor opens the nearest doors while the player is by it.
     [Fact]
@@ -490,7 +490,7 @@ public class BusSystemsTests : SceneTest
         NoErrors();
     }
 
-    // 49: on each route the riders carry that route's extra items (chance 1 here) and come stinky, sandy,
+    // on each route the riders carry that route's extra items (chance 1 here) and come stinky, sandy,
     // wet or with flies (chance 0.8); the items run (no errors) for two stops.
     [Fact]
     public void RidersCarryTheirRoutesExtrasAndStatuses()
@@ -527,7 +527,7 @@ public class BusSystemsTests : SceneTest
         }
     }
 
-    // 49: every extra kind (all 32), given to a rider, takes effect and acts for a few seconds, then stops
+    // every extra kind (all 32), given to a rider, takes effect and acts for a few seconds, then stops
     // for good when fully deactivated (what StopAnnoyance does).
     [Fact]
     public void EveryExtraKindActsAndStops()
@@ -561,7 +561,7 @@ public class BusSystemsTests : SceneTest
         NoErrors();
     }
 
-    // 50: under water the foam sealant mends the broken windows within its reach (after its repair time) and
+    // under water the foam sealant mends the broken windows within its reach (after its repair time) and
     // the drain pump keeps the water from rising.
     [Fact]
     public void SealantMendsNearbyWindowsAndThePumpDrainsTheWater()
@@ -584,7 +584,7 @@ public class BusSystemsTests : SceneTest
         NoErrors();
     }
 
-    // 50: the upgrades that act on riders passing by: the passenger wiper cleans the sandy ones, the safe
+    // the upgrades that act on riders passing by: the passenger wiper cleans the sandy ones, the safe
     // field makes those who come into it immune (and not those away from it).
     [Fact]
     public void WiperCleansSandyRidersAndTheSafeFieldGuardsThoseInside()
@@ -640,7 +640,7 @@ public class BusSystemsTests : SceneTest
         area.enabled = true;
     }
 
-    // 50: the POS pillar calls unpaid card riders over and charges them; it and the drain pump break at
+    // the POS pillar calls unpaid card riders over and charges them; it and the drain pump break at
     // random (a roll each cooldown), the broken pillar stops charging, and fixing either costs its fix cost (5).
     [Fact]
     public void PosPillarChargesCardRidersAndItAndTheDrainPumpBreakAndCostTheirFixToMend()
@@ -674,7 +674,7 @@ public class BusSystemsTests : SceneTest
         NoErrors();
     }
 
-    // 50: the mood dispenser sprays the riders in its sight once they reach its threshold (their discontent
+    // the mood dispenser sprays the riders in its sight once they reach its threshold (their discontent
     // drops to 0), then waits its cooldown (3 s here); the rulebreaker detector marks the riders a sudden rule
     // bans as they pass (after its delay), not the others.
     [Fact]
@@ -707,7 +707,7 @@ public class BusSystemsTests : SceneTest
         NoErrors();
     }
 
-    // 50: the speed pad speeds the player up for its duration (5 s); the valuables magnet draws a valuable
+    // the speed pad speeds the player up for its duration (5 s); the valuables magnet draws a valuable
     // lying in its area to itself; the cloud blower blows the flies off the riders in front of it; the
     // inspector trap and the gum stand in the bus, and the trap is gone once its snapping clip has played.
     [Fact]
@@ -747,7 +747,7 @@ public class BusSystemsTests : SceneTest
         NoErrors();
     }
 
-    // 49: a rider's small umbrella, opened, swings: its open clip plays the sound and makes its reach live for
+    // a rider's small umbrella, opened, swings: its open clip plays the sound and makes its reach live for
     // the swing only; closing plays the close sound.
     [Fact]
     public void TheUmbrellaSwingsItsReachOnlyWhileOpening()

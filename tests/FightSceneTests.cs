@@ -123,7 +123,7 @@ public class FightSceneTests : SceneTest
         NoErrors();
     }
 
-    /// <summary>40: a body held outside the wall of the turned bus is out, though within the bus trigger's world-aligned box.</summary>
+    /// <summary>a body held outside the wall of the turned bus is out, though within the bus trigger's world-aligned box.</summary>
     [Fact]
     public void KnockedOutRiderOutsideTheTurnedBusIsOut()
     {
@@ -142,7 +142,7 @@ public class FightSceneTests : SceneTest
         NoErrors();
     }
 
-    /// <summary>40: on a bend the shut front doors and the wall beside them keep the player walking into them inside.</summary>
+    /// <summary>on a bend the shut front doors and the wall beside them keep the player walking into them inside.</summary>
     [Fact]
     public void ShutDoorsHoldThePlayerOnABend()
     {
@@ -235,7 +235,7 @@ public class FightSceneTests : SceneTest
         NoErrors();
     }
 
-    // 43: shopkeepers at stops in a row: the one the player shops with stays the shopkeeper of the visit
+    // shopkeepers at stops in a row: the one the player shops with stays the shopkeeper of the visit
     // when a later one boards; the one whose stay runs out leaves, and the last one's leaving ends the shopping.
     [Fact]
     public void TheShopkeeperWhoseStayRunsOutLeavesAndAnotherAboardStays()
@@ -256,7 +256,7 @@ public class FightSceneTests : SceneTest
         NoErrors();
     }
 
-    // 43/34/36: after the shop closes, the terminal and the ticket roll serve the riders again.
+    // after the shop closes, the terminal and the ticket roll serve the riders again.
     [Fact]
     public void AfterTheShopACardRiderPaysAtThePosAndGetsATicket()
     {
@@ -384,7 +384,7 @@ public class FightSceneTests : SceneTest
         Run("wait 2");
         Assert.True(inspector == null); // removed
         var stats = Find<StatsManager>();
-        Assert.Equal((1, 1), (stats.TicketInspectorsMet, stats.TicketInspectorsSentAway)); // 59: the whiteboard's counters
+        Assert.Equal((1, 1), (stats.TicketInspectorsMet, stats.TicketInspectorsSentAway)); // the whiteboard's counters
         NoErrors();
     }
 
@@ -470,7 +470,7 @@ public class FightSceneTests : SceneTest
         NoErrors();
     }
 
-    // 42, 44: the inspector's leaving and the bus waiting for him, the trap and gum puttables against him,
+    // the inspector's leaving and the bus waiting for him, the trap and gum puttables against him,
     // and what the mop, fan and water pump do to what they are held at.
 
     /// <summary>The player: its place and heading in the bus (what walking up to something does).</summary>

@@ -46,7 +46,7 @@ public class RouteSceneTests : SceneTest
         Assert.Equal('F', Find<AssessmentManager>().Note); // nobody served: below the E threshold
         Assert.Equal(1, Find<StatsManager>().RoutesCompleted);
         Assert.Equal(RouteScene.Options.Stops, Find<StatsManager>().StopsVisited);
-        Assert.True(SteamManager.Leaderboards.ContainsKey("ROUTE_SUBURBS")); // the board the hub's route book reads (19)
+        Assert.True(SteamManager.Leaderboards.ContainsKey("ROUTE_SUBURBS")); // the board the hub's route book reads
         NoErrors();
     }
 

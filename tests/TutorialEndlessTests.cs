@@ -21,7 +21,7 @@ public class TutorialEndlessTests : SceneTest
     /// <summary>The straight chunks in the scene (live copies under the chunk locations).</summary>
     private static EndlessChunk[] Straights => UnityEngine.Object.FindObjectsOfType<EndlessChunk>().Where(c => !c.IsCorner).ToArray();
 
-    /// <summary>58: the run streams its chunks, counts stops past a lap, raises the balance values and alternates big and small rules (score kept above 0).</summary>
+    /// <summary>the run streams its chunks, counts stops past a lap, raises the balance values and alternates big and small rules (score kept above 0).</summary>
     [Fact]
     public void EndlessRunStreamsChunksAndCountsStopsPastTheLap()
     {
@@ -55,7 +55,7 @@ public class TutorialEndlessTests : SceneTest
         NoErrors();
     }
 
-    /// <summary>58/60: an unserved rider brings the periodic score below E: the run ends, uploads (stops, [time, note, %]) to ENDLESS and saves last and best.</summary>
+    /// <summary>an unserved rider brings the periodic score below E: the run ends, uploads (stops, [time, note, %]) to ENDLESS and saves last and best.</summary>
     [Fact]
     public void EndlessRunEndsBelowEAndKeepsTheBestRun()
     {
@@ -66,7 +66,7 @@ public class TutorialEndlessTests : SceneTest
         Assert.True(GameObject.Find("EndlessEndPanel").activeSelf);
         Assert.Equal(stops.ToString(), GameObject.Find("StopsSurvived").GetComponent<TMPro.TMP_Text>().text);
         Assert.Equal('F', Find<AssessmentManager>().Note);
-        // 60: the score reaches the Steam stand-in and reads back, as the hub's TV reads it.
+        // the score reaches the Steam stand-in and reads back, as the hub's TV reads it.
         var steam = SteamManager.Instance;
         steam.FindLeaderboard("ENDLESS");
         Assert.True(EngineHost.RunUntil(() => SteamManager.Leaderboards["ENDLESS"].IsInitialized, 2f));
@@ -93,7 +93,7 @@ public class TutorialEndlessTests : SceneTest
         NoErrors();
     }
 
-    /// <summary>58/60: 30 and 60 stops, 30 and 60 minutes unlock their achievements (read back from the Steam stand-in).</summary>
+    /// <summary>30 and 60 stops, 30 and 60 minutes unlock their achievements (read back from the Steam stand-in).</summary>
     [Fact]
     public void EndlessAchievementsForStopsAndMinutes()
     {
@@ -135,7 +135,7 @@ public class TutorialEndlessTests : SceneTest
         return "";
     }
 
-    /// <summary>57: the tutorial's steps wait for the player's action; the texts carry the bound keys.</summary>
+    /// <summary>the tutorial's steps wait for the player's action; the texts carry the bound keys.</summary>
     [Fact]
     public void TutorialStepsWaitForThePlayer()
     {
@@ -157,7 +157,7 @@ public class TutorialEndlessTests : SceneTest
         NoErrors();
     }
 
-    /// <summary>57/60: the example command file plays the ten sequences in order to the end: riders kicked into the inspector beat him, he leaves, the end panel and the achievement (read back from Steam) follow.</summary>
+    /// <summary>the example command file plays the ten sequences in order to the end: riders kicked into the inspector beat him, he leaves, the end panel and the achievement (read back from Steam) follow.</summary>
     [Fact]
     public void TutorialPlaysItsSequencesInOrder()
     {
@@ -197,7 +197,7 @@ public class TutorialEndlessTests : SceneTest
         Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
     }
 
-    /// <summary>57: felled by the hammer where he stands (not walking off), the caught inspector still counts as leaving and gone: the tutorial ends.</summary>
+    /// <summary>felled by the hammer where he stands (not walking off), the caught inspector still counts as leaving and gone: the tutorial ends.</summary>
     [Fact]
     public void TutorialEndsWhenTheHammerFellsTheInspector()
     {

@@ -112,7 +112,7 @@ namespace Play
             return source;
         }
 
-        // 45: a button for the front doors and one for the rear doors (OrderId 1, 2), and the bell button.
+        // a button for the front doors and one for the rear doors (OrderId 1, 2), and the bell button.
         private void BuildDoorButtons()
         {
             var doors = _busUnit.Doors;
@@ -140,7 +140,7 @@ namespace Play
             return e;
         }
 
-        // 47: the levers get a handle box, a lamp (a light under a renderer) and the area they light;
+        // the levers get a handle box, a lamp (a light under a renderer) and the area they light;
         // the generator a box and four energy icons. On day routes BusUnit.Start hides them.
         private void BuildNightParts()
         {
@@ -173,7 +173,7 @@ namespace Play
                 ("lowEnergySound", Sound(g, "LowEnergySound", 1f, 60f)));
         }
 
-        // 46: eight windows in the gaps of the side walls (a broken one's gap is open: the air leak pulls riders
+        // eight windows in the gaps of the side walls (a broken one's gap is open: the air leak pulls riders
         // and pickups out through it); the water surface (hidden at the floor) rises up to 2 m; under 1.5 m of
         // water the underwater profile and the drowning countdown start.
         private void BuildWindows()
@@ -229,7 +229,7 @@ namespace Play
                 Fields.Set(_balance, ("busWindowBreakMinInterval", min), ("busWindowBreakMaxInterval", BusOptions.WindowBreakMax ?? Math.Max(min, _balance.BusWindowBreakMaxInterval)));
         }
 
-        // 48: the radio above the driver's seat, in fade mode: the calm part plays, the tense part comes in while an inspector is due.
+        // the radio above the driver's seat, in fade mode: the calm part plays, the tense part comes in while an inspector is due.
         private void BuildRadio()
         {
             var radio = BusPart("Radio", new Vector3(0.9f, 2f, 2.6f), new Vector3(0.3f, 0.15f, 0.15f));

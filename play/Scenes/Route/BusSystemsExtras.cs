@@ -1,4 +1,4 @@
-// Host, route scenes: the passenger extras (49). Each extra item kind has a factory asset and an item
+// Host, route scenes: the passenger extras. Each extra item kind has a factory asset and an item
 // template (the item script with its drop, decal or cloud templates: drops are pickupables, spills
 // are cleanable slowing decals, the toxic cloud a flying cloud); the riders of a route carry the
 // kinds ExtraItems lists (BusSystemsOptions.ExtraChance per rider). The stinky, sandy, wet and flies

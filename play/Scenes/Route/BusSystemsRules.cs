@@ -1,4 +1,4 @@
-// Host, route scenes: the sudden rules (51). The 37 rule assets (the ticket price rule is shown from
+// Host, route scenes: the sudden rules. The 37 rule assets (the ticket price rule is shown from
 // the start; the others are drawn every RuleFrequency stops from the route's pool), the rule panel
 // (pauses until Proceed), the rule icons on the bus board, the violators counter and the info-overlay
 // entries. Banning rules fine 3..7 per violator at each stop; environment rules change 20..40 %.

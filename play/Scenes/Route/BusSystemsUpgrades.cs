@@ -1,4 +1,4 @@
-// Host, route scenes: the in-bus upgrades (50). The puttables placed in the hub are saved with their
+// Host, route scenes: the in-bus upgrades. The puttables placed in the hub are saved with their
 // place in the bus; PuttablesManager.LoadData puts each one's in-game template there. The templates
 // (RouteAssets.InGamePrefab, empty) get their parts here, once: a body to point at (interactable
 // kinds), an "Area" trigger in front of them and a PuttableTriggers component that passes what
