@@ -149,8 +149,8 @@ namespace Fight
             }
             // Velocity is reset every frame, so SmoothDamp moves only a fraction of the way each
             // frame instead of carrying momentum.
-            Vector3 _velocity = Vector3.zero;
-            transform.localPosition = Vector3.SmoothDamp(transform.localPosition, _swayTargetPos, ref _velocity, _swaySmoothTime);
+            Vector3 velocity = Vector3.zero;
+            transform.localPosition = Vector3.SmoothDamp(transform.localPosition, _swayTargetPos, ref velocity, _swaySmoothTime);
         }
 
         /// <summary>

@@ -376,8 +376,7 @@ namespace Fight
                     continue;
                 }
                 
-                var moveVector = Vector2.right;
-                fightActionUIs[i].RectTransform.anchoredPosition += moveVector * Time.deltaTime * _actionsSpeed;
+                fightActionUIs[i].RectTransform.anchoredPosition += Vector2.right * Time.deltaTime * _actionsSpeed;
 
                 // Speed goes up once per cue per frame, so more cues on screen make it climb
                 // faster, up to maxActionsSpeed. It is shared, so all cues move at the same rate.

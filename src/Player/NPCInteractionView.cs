@@ -109,9 +109,9 @@ namespace Player
                 // A sitting passenger uses its own mask so its seat can be left out of the check.
                 if (!Physics.Raycast(checkingPos, direction.normalized, _activeNPC.InteractionDistance + 0.75f, _activeNPC.IsSitting ? sittingObstaclesMask : obstaclesMask))
                 {
-                    Vector3 temp = Quaternion.LookRotation(targetedForward) * pointPosition;
+                    Vector3 targetDirection = Quaternion.LookRotation(targetedForward) * pointPosition;
                     _targetPos = _activeNPC.transform.localPosition +
-                                 temp * _activeNPC.InteractionDistance;
+                                 targetDirection * _activeNPC.InteractionDistance;
                     NavMeshHit hit;
                     // Snaps the spot onto the bus floor area within 3 units; if nothing is found,
                     // the unsnapped spot is kept.
@@ -149,9 +149,9 @@ namespace Player
                 // This side uses a 0.5 margin where the first side uses 0.75.
                 if (!Physics.Raycast(checkingPos, secondDirection.normalized, _activeNPC.InteractionDistance + 0.5f, _activeNPC.IsSitting ? sittingObstaclesMask : obstaclesMask))
                 {
-                    Vector3 secondTemp = Quaternion.LookRotation(targetedForward) * secondPointPosition;
+                    Vector3 secondTargetDirection = Quaternion.LookRotation(targetedForward) * secondPointPosition;
                     _targetPos = _activeNPC.transform.localPosition +
-                                 secondTemp * _activeNPC.InteractionDistance;
+                                 secondTargetDirection * _activeNPC.InteractionDistance;
                     NavMeshHit hit;
                     if (NavMesh.SamplePosition(transform.parent.TransformPoint(_targetPos), out hit, 3f, 1 << busFloorAreaType))
                     {
@@ -171,8 +171,8 @@ namespace Player
 
             // Slots never filled (0 and 8) stay at the zero vector and are still sorted with the
             // rest.
-            List<Vector3> tempList = points.OrderBy(p => Vector3.Distance(transform.localPosition, p)).ToList();
-            foreach (Vector3 pos in tempList)
+            List<Vector3> pointsByDistance = points.OrderBy(p => Vector3.Distance(transform.localPosition, p)).ToList();
+            foreach (Vector3 pos in pointsByDistance)
             {
                 Vector3 obstaclePos = new Vector3(pos.x, transform.position.y + checkObstaclesHeight, pos.z);
                 // Checks a small sphere at each fallback, nearest to the player first, and takes
@@ -189,10 +189,10 @@ namespace Player
                 }
             }
             // When every spot is taken, the player stays in place, snapped onto the bus floor.
-            NavMeshHit hitt;
-            if(NavMesh.SamplePosition(transform.position, out hitt, 3f, 1 << busFloorAreaType))
+            NavMeshHit floorHit;
+            if(NavMesh.SamplePosition(transform.position, out floorHit, 3f, 1 << busFloorAreaType))
             {
-                _targetPos = transform.parent.InverseTransformPoint(hitt.position);
+                _targetPos = transform.parent.InverseTransformPoint(floorHit.position);
             }
         }
 

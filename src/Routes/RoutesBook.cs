@@ -129,20 +129,19 @@ namespace Routes
 		{
 			_routePages = new List<RoutePage>();
 
-			int routeslength = routes.Length;
-			for (int i = 0; i < routeslength; i++)
+			for (int i = 0; i < routes.Length; i++)
 			{
-				RoutePage pageGameObject = Instantiate(routePagePrefab, pageSpawnLocation).GetComponent<RoutePage>();
+				RoutePage page = Instantiate(routePagePrefab, pageSpawnLocation).GetComponent<RoutePage>();
 
-				_routePages.Add(pageGameObject);
+				_routePages.Add(page);
 
-				pageGameObject.RoutesBook = this;
+				page.RoutesBook = this;
 
 				// Each page also gets the previous route, or null for the first page.
-				pageGameObject.Initialize(routes[i], i - 1 < 0 ? null : routes[i - 1], asyncLoader);
+				page.Initialize(routes[i], i - 1 < 0 ? null : routes[i - 1], asyncLoader);
 
 				// Every page starts folded; StartInteraction unfolds the current one.
-				pageGameObject.FoldToRight();
+				page.FoldToRight();
 
 				flipPageSound.Play();
 			}

@@ -61,13 +61,13 @@ namespace SuddenRules
 			// Waits a frame so the localized description has been filled in before it is parsed.
 			yield return new WaitForSeconds(0f);
 			string text = descriptionTMP.text;
-			int num = text.IndexOf("<color=green>") + "<color=green>".Length;
-			int num2 = text.IndexOf("</color>");
+			int formatStart = text.IndexOf("<color=green>") + "<color=green>".Length;
+			int formatEnd = text.IndexOf("</color>");
 			// 13 is the tag length, so a missing tag (IndexOf of -1) gives 12 and falls through to
 			// an empty description.
-			if (num >= 13 && num2 > num)
+			if (formatStart >= 13 && formatEnd > formatStart)
 			{
-				string format = text.Substring(num, num2 - num);
+				string format = text.Substring(formatStart, formatEnd - formatStart);
 				descriptionTMP.text = string.Format(format, _ruleNumber);
 			}
 			else

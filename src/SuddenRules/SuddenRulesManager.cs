@@ -374,39 +374,39 @@ namespace SuddenRules
 		/// </summary>
 		private int GetTotalRulesViolatorsCount()
 		{
-			int num = 0;
-			foreach (Passenger item in passengersManagerSocket.Instance.PassengersInBus)
+			int count = 0;
+			foreach (Passenger passenger in passengersManagerSocket.Instance.PassengersInBus)
 			{
 				foreach (SuddenRule activeRule in _activeRules)
 				{
-					if (activeRule.IsPassengerRuleViolator(item))
+					if (activeRule.IsPassengerRuleViolator(passenger))
 					{
-						num++;
+						count++;
 						break;
 					}
 				}
 			}
-			return num;
+			return count;
 		}
 
 		public int GetTotalFineForRuleViolators()
 		{
-			int num = 0;
+			int totalFine = 0;
 			foreach (SuddenRule activeRule in _activeRules)
 			{
-				num += activeRule.GetFineForRuleViolators();
+				totalFine += activeRule.GetFineForRuleViolators();
 			}
-			return num;
+			return totalFine;
 		}
 
 		public int GetTotalRuleViolatorsAmount()
 		{
-			int num = 0;
+			int total = 0;
 			foreach (SuddenRule activeRule in _activeRules)
 			{
-				num += activeRule.GetRuleViolatorsAmount();
+				total += activeRule.GetRuleViolatorsAmount();
 			}
-			return num;
+			return total;
 		}
 
 		public bool IsPassengerRuleViolator(Passenger passenger)

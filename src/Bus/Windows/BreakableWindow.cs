@@ -167,17 +167,17 @@ namespace Bus.Windows
 
         private void AttractPassengers()
         {
-            foreach (var rgDc in _passengersRagdolls)
+            foreach (var ragdoll in _passengersRagdolls)
             {
-                if (rgDc == null)
+                if (ragdoll == null)
                     continue;
                 
                 // Passengers are pulled toward attractLocation, while pickupables below are pulled
                 // toward the window's own position.
-                Vector3 direction = attractLocation.position - rgDc.RagdollRoot.position;
+                Vector3 direction = attractLocation.position - ragdoll.RagdollRoot.position;
                 // Direction is normalized, so the pull has the same strength at any distance
                 // inside the radius.
-                rgDc.ApplyForceToRagdoll(direction.normalized * attractForce, ForceMode.Force);
+                ragdoll.ApplyForceToRagdoll(direction.normalized * attractForce, ForceMode.Force);
             }
         }
         
