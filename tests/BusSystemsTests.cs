@@ -350,9 +350,9 @@ public class BusSystemsTests : SceneTest
         Assert.True(Until(() => kickedOut.Contains(rider), 10f)); // and out through the window
         Assert.False(rider != null && rider.IsInBus);
 
-        var mend = windows.First(w => w.IsBroken);
-        Run("aim " + mend.name, "hold Interact 2.3");
-        Assert.False(mend.IsBroken);
+        var brokenWindow = windows.First(w => w.IsBroken);
+        Run("aim " + brokenWindow.name, "hold Interact 2.3");
+        Assert.False(brokenWindow.IsBroken);
         Assert.Equal(1, Find<Stats.StatsManager>().WindowsRepaired);
         NoErrors();
     }

@@ -231,7 +231,7 @@ public class FightSceneTests : SceneTest
         Drag(name, "Bag");
         Assert.Equal(money - consumable.Price, Money.TotalAmount);
         Assert.DoesNotContain(consumable, manager.ShopkeeperInBus.SellableItems); // sold once, its slot refilled from the rest
-        Assert.Equal(RouteScene.ShopSlots + 0, manager.ShopkeeperInBus.SellableItems.Count(i => i != null));
+        Assert.Equal(RouteScene.ShopSlots, manager.ShopkeeperInBus.SellableItems.Count(i => i != null));
         NoErrors();
     }
 

@@ -126,7 +126,7 @@ namespace Play
                 case PuttableCloudBlower blower:
                     // It blows (along its right) what stays in its own trigger, in front of it.
                     RouteSupport.Box(prefab, new Vector3(0f, -0.25f, 1.25f), new Vector3(6f, 3f, 2.4f), true);
-                    Fields.Set(blower, ("cloudMask", (LayerMask)~0), ("blowForce", 5f));
+                    Fields.Set(blower, ("cloudMask", (LayerMask)Physics.AllLayers), ("blowForce", 5f));
                     break;
                 case PuttableFoamSealant sealant:
                     Fields.Set(sealant, ("radius", 3f), ("repairTime", 3f));

@@ -137,9 +137,9 @@ namespace Play
             var wipe = Tool(right, "Wipe", new Vector3(0f, 0f, 0.6f), new Vector3(0.6f, 1.5f, 0.8f));
             Fields.Set(wipe.AddComponent<Wipe>(), ("passengersMask", (LayerMask)passengers));
             var fan = Tool(right, "Fan", new Vector3(0f, 0f, 1f), new Vector3(1f, 1f, 2f));
-            Fields.Set(fan.AddComponent<Fan>(), ("blowForce", 5f), ("cloudMask", (LayerMask)~0)); // (it blows what is a flying cloud)
+            Fields.Set(fan.AddComponent<Fan>(), ("blowForce", 5f), ("cloudMask", (LayerMask)Physics.AllLayers)); // (it blows what is a flying cloud)
             var pump = Tool(right, "WaterPump", new Vector3(0f, -1.2f, 0.6f), new Vector3(0.6f, 0.6f, 0.6f));
-            Fields.Set(pump.AddComponent<WaterPump>(), ("triggerMask", (LayerMask)~0), ("pumpForce", 1f));
+            Fields.Set(pump.AddComponent<WaterPump>(), ("triggerMask", (LayerMask)Physics.AllLayers), ("pumpForce", 1f));
             foreach (var held in new[] { mop, wipe, fan, pump }) held.AddComponent<Rigidbody>().isKinematic = true;
             Fields.Set(right.GetComponent<HandTools>(), ("animator", right), ("heldTools", new[] { mop, wipe, fan, pump }));
             Fields.Set(left.GetComponent<HandTools>(), ("animator", left), ("heldTools", new GameObject[0]));

@@ -91,8 +91,7 @@ namespace UnityEngine
         /// <summary>A new, empty template (prefab) root.</summary>
         public static GameObject NewPrefab(string name)
         {
-            var go = new GameObject(name, typeof(Transform), false) { m_asset = true };
-            return go;
+            return new GameObject(name, typeof(Transform), false) { m_asset = true };
         }
 
         public static bool IsPrefab(GameObject go) => go.IsAsset;

@@ -41,7 +41,7 @@ namespace UnityEngine
                 }
                 else
                 {
-                    ex = r12 < 0f ? (float)Math.PI / 2f : -(float)Math.PI / 2f;
+                    ex = r12 < 0f ? Mathf.PI / 2f : -Mathf.PI / 2f;
                     ey = (float)Math.Atan2(-2f * (q.x * q.z - q.w * q.y), 1f - 2f * (q.y * q.y + q.z * q.z));
                     ez = 0f;
                 }
