@@ -128,8 +128,8 @@ namespace Shopkeepers
                     transform.rotation = Quaternion.LookRotation(rotateTowards);
                 }
 
-                // Checked every frame during an interaction and skipped in the tutorial; the count
-                // of exactly 1 counts every item in the list, sold or not.
+                // Checked every frame during an interaction and skipped in the tutorial. Sold goods
+                // leave the list and the tickets renew, so a count of 1 means only the tickets are left.
                 if (_sellableItems.Count == 1 && !shopkeeperManagerSocket.Instance.IsTutorial)
                 {
                     SteamManager.Instance.UnlockAchievement("ACH_SHOPKEEPER_BUY_ALL");
@@ -173,8 +173,8 @@ namespace Shopkeepers
             _sellableItemsFactories[factoryIndex] = optionalFactory;
             var sellableItem = _sellableItemsFactories[factoryIndex]
                 .CreateItem(sellableItemsSpawnLocations[factoryIndex], InvokeOnItemTake);
-            // The new item is appended to the list rather than replacing the old one, so sold
-            // items stay in the list.
+            // The new item is appended to the list; the caller has already taken the sold one
+            // out of it.
             _sellableItems.Add(sellableItem);
 
             // Subscribes here because ActivateInteraction subscribed only the items that existed

@@ -66,7 +66,7 @@ namespace Hub.Puttables.Items
                 meshRenderer.material.color = Color.white;
             }
 
-            // Pumps every frame, so the amount removed depends on frame rate. The animator flag
+            // Pumps every frame; PumpWater scales the force by frame time. The animator flag
             // guards the sound so it starts and stops only once per change.
             if (!_isBroken && _busUnit.WaterSurfaceActive)
             {

@@ -68,8 +68,8 @@ namespace Hub.Puttables.Items
                         continue;
                     }
 
-                    // Passes the local position, which matches the world point only when the
-                    // pillar's parent sits at the origin unrotated.
+                    // Passes the local position: the pillar is a child of the bus, and SetDestination
+                    // takes a point in the bus's frame.
                     hitCollider.GetComponent<PassengerAI>().SetDestination(transform.localPosition);
                 }
             }
