@@ -207,8 +207,8 @@ namespace SuddenRules
 			SuddenRule rule;
 			if (passengersManagerSocket.Instance.IsEndless)
 			{
-				// In endless runs big and small rules alternate, and small ones are used once the
-				// big pool is empty. Each chosen rule is removed, so it is never drawn twice.
+				// In endless runs big and small rules alternate, and one pool is used alone once the
+				// other is empty. Each chosen rule is removed, so it is never drawn twice.
 				if ((_lastWasBigRule && smallSuddenRulesOptions.Count > 0) || bigSuddenRulesOptions.Count == 0)
 				{
 					rule = smallSuddenRulesOptions[Random.Range(0, smallSuddenRulesOptions.Count)];

@@ -91,7 +91,7 @@ namespace Utils
                 return;
             }
 
-            // Input is ignored while paused or when the cursor isn't over this button.
+            // Input is ignored while paused or disabled, or when the cursor isn't over this button.
             if (PauseMenu.IsPaused || !enabled)
             {
                 return;
