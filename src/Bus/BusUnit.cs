@@ -597,17 +597,11 @@ namespace Bus
             {
                 float waterSpeed = balanceManagerSocket.Instance.WaterSpeedPerWindow * brokenWindowCount;
 
-                if (waterSurface != null)
-                {
-                    newPosY = waterSurface.transform.localPosition.y + waterSpeed * Time.deltaTime;
-                }
+                newPosY = waterSurface.transform.localPosition.y + waterSpeed * Time.deltaTime;
             }
             else
             {
-                if (waterSurface != null)
-                {
-                    newPosY = waterSurface.transform.localPosition.y - balanceManagerSocket.Instance.WaterGoAwaySpeed * Time.deltaTime;
-                }
+                newPosY = waterSurface.transform.localPosition.y - balanceManagerSocket.Instance.WaterGoAwaySpeed * Time.deltaTime;
             }
 
             waterSurface.transform.localPosition = new Vector3(waterSurface.transform.localPosition.x, 
