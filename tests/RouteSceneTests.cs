@@ -43,6 +43,8 @@ public class RouteSceneTests : SceneTest
         Assert.True(EngineHost.RunUntil(() => GameEndManager.IsGameEnd, 90f));
         Assert.True(GameObject.Find("GameEndPanel").activeSelf);
         Assert.Equal("Won", GameObject.Find("Result").GetComponent<UnityEngine.UI.Image>().sprite.name);
+        Run("wait 0.1");
+        Assert.Equal(Animator.StringToHash("HappyDance"), GameObject.Find("EndInspector").GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).shortNameHash);
         Assert.Equal('F', Find<AssessmentManager>().Note); // nobody served: below the E threshold
         Assert.Equal(1, Find<StatsManager>().RoutesCompleted);
         Assert.Equal(RouteScene.Options.Stops, Find<StatsManager>().StopsVisited);

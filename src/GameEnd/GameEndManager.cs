@@ -72,9 +72,7 @@ namespace GameEnd
             
             if (isWon)
             {
-                // A won route plays SadIdle and a failed one HappyDance; the pairing is inverted
-                // here.
-                controllerAnimationsGameEnd.SadIdle();
+                controllerAnimationsGameEnd.HappyDance();
                 routeInfoLocalizeEvent.StringReference = routeCompletedKey;
                 if (assessmentManagerSocket.Instance.IsNight)
                 {
@@ -93,7 +91,7 @@ namespace GameEnd
             }
             else
             {
-                controllerAnimationsGameEnd.HappyDance();
+                controllerAnimationsGameEnd.SadIdle();
                 routeInfoLocalizeEvent.StringReference = routeFailedKey;
             }
         }

@@ -127,12 +127,14 @@ namespace Play
                 ("smallSuddenRulesOptions", new List<SuddenRule>()), ("enableSuddenRules", true), ("pauseMenu", _pauseMenu),
                 ("proceedAction", Inputs.Ref("Proceed", "<Keyboard>/space")), ("suddenRulePanelNoInputTime", 1f), ("finesMultiplier", 1f));
 
-            // The inspector figures of the end panels (he dances when the run is lost, sits sad when it is won).
+            // The inspector figures of the end panels (he dances when the run is won, sits sad when it is lost).
             Controllers.ControllerAnimations Figure(string name)
             {
                 var go = Root(name);
                 var figure = go.AddComponent<Controllers.ControllerAnimations>();
-                Fields.Set(figure, ("animator", go.AddComponent<Animator>()));
+                var animator = go.AddComponent<Animator>();
+                foreach (var clip in new[] { "HappyDance", "SadIdle" }) animator.RegisterTransition(clip, clip);
+                Fields.Set(figure, ("animator", animator));
                 RouteSupport.Leave(figure, "aiController");
                 return figure;
             }
