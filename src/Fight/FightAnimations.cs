@@ -241,18 +241,18 @@ namespace Fight
                 OnActionAnimationEnd?.Invoke();
             }
 
-            StartCoroutine(PlayGettingHitImageAnimation());
-            // Hand coroutines need an active object, so the hand flash is skipped while the hands
-            // are inactive.
+            // The overlay runs on the image itself, so it shows even while the hands are inactive.
+            // Hand coroutines need an active object, so the hand flash is skipped then.
+            damagedImage.StartCoroutine(PlayGettingHitImageAnimation());
             if (gameObject.activeInHierarchy) StartCoroutine(PlayGettingHitHandsAnimation());
         }
 
         public IEnumerator PlayGettingHitImageAnimation()
         {
-            yield return StartCoroutine(StaticUtils.ChangeImageOpacity(damagedImage, damagedOpacity, damagedToTargetDuration));
+            yield return damagedImage.StartCoroutine(StaticUtils.ChangeImageOpacity(damagedImage, damagedOpacity, damagedToTargetDuration));
             // Fade back is started without waiting, so the returned coroutine ends before the
             // image is fully cleared.
-            StartCoroutine(StaticUtils.ChangeImageOpacity(damagedImage, 0, damagedToOriginalDuration));
+            damagedImage.StartCoroutine(StaticUtils.ChangeImageOpacity(damagedImage, 0, damagedToOriginalDuration));
         }
 
         public IEnumerator PlayGettingHitHandsAnimation()
@@ -303,8 +303,8 @@ namespace Fight
         
             damagedImage.color = new Color(damagedImage.color.r, damagedImage.color.g, damagedImage.color.b, 0);
         
-            // Also stops the opacity fades and the sway-restoring coroutines that were started on
-            // this object.
+            // Also stops the flash coroutines that were started on this object; the overlay's fades
+            // run on the image and end at 0 by themselves.
             StopAllCoroutines();
         }
     }
